@@ -1,0 +1,12 @@
+using Daldevel.Launcher.Managers;
+
+namespace Daldevel.Launcher.Managers
+{
+    /// <summary>
+    /// Adds no members, so all behaviour comes from WebSourceManager unchanged.
+    /// </summary>
+    public class WindowsWebSourceManager : WebSourceManager
+    {
+
+    }
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Linq;
+using System.Threading;
+
+using Daldevel.Launcher.Api;
+using Daldevel.Launcher.Managers;
+using Daldevel.Launcher.Misc;
+using Daldevel.Protocols;
+
+namespace Daldevel.Launcher.Sessions
+{
+    [SessionType(SessionType.Tunnel, "SSH Tunnel")]
+    [SessionType(SessionType.PortForward, "SSH Port Forward")]
+    public class TunnelSession : InternalSession
+    {
+        public SshTerminal terminal;
+        private bool isConnected;
+
+        protected TunnelSession(BaseSshSettings settings)
+          : base(settings)
+        {
+            Settings = settings;
+
+            LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() => { terminal = App.Current.MainWindow.CreateHosted<SshTerminal>(); });
+        }
+
+        ~TunnelSession()
+        {
+            terminal.Dispose();
+            terminal = null;
+        }
+
+        public override SessionSettings SessionSettings => Settings;
+
+        public BaseSshSettings Settings { get; }
+
+        protected override Result ConnectCore()
+        {
+            ManualResetEvent mre = new ManualResetEvent(false);
+            isConnected = false;
+
+            terminal.NeedPassword += TerminalSettingsOnNeedPassword;
+            terminal.Connected += onConnected;
+            terminal.Disconnected += onDisconnected;
+            terminal.NeedUser += TerminalControl_NeedUser;
+            terminal.SshServerAuthentication += TerminalControl_SshServerAuthentication;
+            terminal.NeedKeyPassword += TerminalOnNeedKeyPassword;
+
+            LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() => terminal.Connect());
+
+            mre.WaitOne();
+
+            terminal.Connected -= onConnected;
+            terminal.Disconnected -= onDisconnected;
+
+            void onConnected(object sender, EventArgs e)
+            {
+                isConnected = true;
+                mre.Set();
+            }
+
+            void onDisconnected(object sender, EventArgs e) => mre.Set();
+
+            if (!isConnected)
+            {
+                return Result.FromError(MsgResources.ConnectionFailed, terminal.DisconnectionReason.CompletionCodeToErrorMessage(DisplayName));
+            }
+
+            return Result.Success;
+        }
+
+        protected override Result DisconnectCore()
+        {
+            ManualResetEvent mre = new ManualResetEvent(false);
+
+            void onDisconnected(object sender, EventArgs e) => mre.Set();
+
+            terminal.Disconnected += onDisconnected;
+            terminal.Disconnect();
+
+            if (isConnected)
+            {
+                mre.WaitOne();
+            }
+
+            terminal.Disconnected -= onDisconnected;
+
+            return base.DisconnectCore();
+        }
+
+        protected override Result InitializeCore()
+        {
+            if (IsCanceled)
+            {
+                State = SessionState.Closed;
+                return Result.FromError(null, null);
+            }
+
+            terminal.TcpKeepAlive = true;
+            terminal.Verbose = true;
+            terminal.LogToTerminal = true;
+            terminal.User = Settings.Username;
+            terminal.Password = SecretStringUtils.FromSecureString(Settings.Password);
+            terminal.Host = Settings.Hostname;
+            terminal.Port = Settings.Port;
+
+            if (Settings.PrivateKeyType != PrivateKeyType.None)
+            {
+                terminal.PublicKeyPassword = SecretStringUtils.FromSecureString(Settings.PrivateKeyPassphrase);
+                terminal.PublicKeyData = SecureStringHelper.ToString(Settings.PrivateKeyData);
+            }
+
+            terminal.DynamicTunnels = Settings.PortForwards.Where(pf => pf.Mode == PortForwardMode.Dynamic).Select(pf => new Tunnel(pf.Source, pf.SourcePort)).ToArray();
+            terminal.LocalTunnels = Settings.PortForwards.Where(pf => pf.Mode == PortForwardMode.Local).Select(pf => new Tunnel(pf.Source, pf.SourcePort, pf.Destination, pf.DestinationPort)).ToArray();
+            terminal.RemoteTunnels = Settings.PortForwards.Where(pf => pf.Mode == PortForwardMode.Remote).Select(pf => new Tunnel(pf.Source, pf.SourcePort, pf.Destination, pf.DestinationPort)).ToArray();
+
+            terminal.InitializeVT100TerminalLauncher();
+
+            return base.InitializeCore();
+        }
+
+        static private SshServerAuthenticationResponse TerminalControl_SshServerAuthentication(object sender, SshServerAuthenticationCode code, string fingerprint)
+        {
+            var actionSheetResult = LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(async () =>
+            {
+                var action = await LauncherApp.Current.Get<WindowsUIManager>().ShowSshServerAuthActionSheetAsync(fingerprint);
+
+                return action;
+            });
+
+            return actionSheetResult.Result;
+        }
+        
+        private string TerminalControl_NeedUser(object sender)
+        {
+            return Settings.Username;
+        }
+
+        private SecretString TerminalOnNeedKeyPassword(object o)
+        {
+            var passwordResult = LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(async () =>
+            {   
+                return SecretStringUtils.FromSecureString(await LauncherApp.Current.Get<UIManager>().GetCustomPasswordAsync(UIResources.FrmPrivateKeyPassphrase_WizardTitle));
+            });
+
+            return passwordResult.Result;
+        }
+
+        private SecretString TerminalSettingsOnNeedPassword(object o) => SecretStringUtils.FromSecureString(Settings.Password);
+    }
+}

@@ -1,0 +1,96 @@
+namespace Daldevel.Protocols
+{
+	/// <summary>
+	/// Represents a command completion code.
+	/// </summary>
+	public enum CompletionCode
+    {
+        /// <summary>
+        /// Zero is success and every failure is negative; codes are grouped by protocol in blocks
+        /// of 1000.
+        /// </summary>
+        SUCCESS = 0,
+        FAIL = -1,
+        FAIL_OUT_OF_MEMORY = -2,
+        FAIL_PERMISSION_DENIED = -3,
+        FAIL_OUT_OF_STORAGE_SPACE = -4,
+        FAIL_FILE_DOES_EXIST = -5,
+        FAIL_INTERRUPTED = -6,
+        FAIL_INVALID_ARG = -7,
+        FAIL_REACHED_LIMIT = -8,
+        FAIL_NAME_TOO_LONG = -9,
+        FAIL_PATH_DOES_NOT_EXIST = -10,
+        FAIL_READ_ONLY = -11,
+        FAIL_OVERFLOW = -12,
+        END_OF_FILE = -13,
+        FAIL_TEMPORARY = -14,
+
+        FAIL_HOST_NOT_FOUND = -15,
+        FAIL_ADDRESS_USED = -16,
+        FAIL_ADDRESS_NOT_AVAILABLE = -17,
+        FAIL_CONNECTION_REFUSED = -18,
+        FAIL_HOST_UNREACHABLE = -19,
+        FAIL_NETWORK_DOWN = -20,
+        FAIL_TIMEOUT = -21,
+        FAIL_CONNECTION_RESET = -22,
+        FAIL_NOT_CONNECTED = -23,
+        FAIL_LISTEN_DENIED = -24,
+        FAIL_ABORTED = -25,
+        FAIL_NOT_IMPLEMENTED = -26,
+        FAIL_ALREADY_CONNECTED = -27,
+        FAIL_NEED_MORE_DATA = -28,
+        FAIL_FILE_CORRUPTED = -29,
+        FAIL_FILE_TYPE_UNKNOWN = -30,
+        FAIL_CERTIFICATE_UNTRUSTED = -31,
+        FAIL_NEED_PASSWORD = -32,
+        FAIL_BUFFER_TOO_SMALL = -33,
+        FAIL_PROTOCOL_ERROR = -34,
+
+        /// <summary>
+        /// FTP codes start at -1000.
+        /// </summary>
+        FTP_FAIL_BAD_REPLY = -1000,
+        FTP_FAIL_LOGGIN_DENIED = -1001,
+        FTP_FAIL_UNEXPECTED_REPLY = -1002,
+        FTP_FAIL_FILE_UNAVAILABLE = -1003,
+        FTP_FAIL_SHUTTING_DOWN = -1004,
+        FTP_FAIL_DATA_CONNECTION = -1005,
+        FTP_FAIL_ABORTED = -1006,
+        FTP_FAIL_SERVER_ERROR = -1007,
+        FTP_FAIL_SERVER_FULL = -1008,
+        FTP_FAIL_SYNTAX_ERROR = -1009,
+        FTP_FAIL_INVALID_ARG = -1010,
+        FTP_FAIL_NOT_IMPLEMENTED = -1011,
+        FTP_FAIL_BAD_SEQUENCE = -1012,
+        FTP_FAIL_NOT_LOGGED_IN = -1013,
+        FTP_FAIL_NO_ACCOUNT = -1014,
+        FTP_FAIL_PERMISSION_DENIED = -1015,
+        FTP_FAIL = -1016,
+        FTP_FAIL_TIMEOUT = -1017,
+        FTP_FAIL_SOME_FILE_NOT_TRANSFERED = -1018,
+        FTP_FAIL_ACTIVE_MODE_CONFLICT = -1019,
+
+        /// <summary>
+        /// WebDAV codes start at -2000.
+        /// </summary>
+        WEBDAV_FAIL_NOT_SUPPORTED = -2000,
+        WEBDAV_FAIL_MOVED = -2001,
+        WEBDAV_FAIL_LOCKED = -2002,
+
+        /// <summary>
+        /// SSH codes start at -3000.
+        /// </summary>
+        SSH_FAIL_CONNECTION = -3000,
+        SSH_FAIL_LOST_CONNETION = -3001,
+		SSH_FAIL_OPERATION_NOT_SUPPORTED_BY_SERVER = -3002,
+        SSH_FAIL_NO_MEDIA = -3003,
+        SSH_FAIL_KEY_DUPLICATE = -3004,
+
+        /// <summary>
+        /// SFTP and SCP share the -4000 block.
+        /// </summary>
+        SFTP_FAIL_NOT_SUPPORTED = -4000,
+
+        SCP_FAIL = -4001,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Daldevel.Protocols
+{
+	public enum CursorType
+	{
+		Block,
+		Underline,
+		VerticalLine
+	}
+}

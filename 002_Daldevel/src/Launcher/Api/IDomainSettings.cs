@@ -1,0 +1,7 @@
+namespace Daldevel.Launcher.Api
+{
+    public interface IDomainSettings
+    {
+        string Domain { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Daldevel.Launcher.Api
+{
+    public class SshTunnelSettings : BaseSshSettings
+    {
+        public SshTunnelSettings() : base(SessionType.Tunnel)
+        { }
+    }
+}

@@ -16,9 +16,9 @@ namespace Daldevel.Launcher.Logging
             SourceFilePath = sourceFilePath;
             SourceLineNumber = sourceLineNumber;
             MemberName = memberName;
-            // Thread 0 is labelled "MainThread"; other threads are labelled by whether they run in
-            // the background.
-            ThreadName = (threadID == 0) ? "MainThread" : (isBackgroundThread) ? "Background Thread" : "Thread";
+            // Thread 1, the UI thread, is labelled "MainThread"; other threads are labelled by
+            // whether they run in the background.
+            ThreadName = (threadID == 1) ? "MainThread" : (isBackgroundThread) ? "Background Thread" : "Thread";
         }
 
         /// <summary>

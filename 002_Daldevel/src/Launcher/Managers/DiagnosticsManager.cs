@@ -5,7 +5,7 @@ using Daldevel.Launcher.DependencyServices;
 
 namespace Daldevel.Launcher.Managers
 {
-    [DependencyService(typeof(DiagnosticsManager), DependencyServiceType.Dedicated)]
+    [DependencyService(typeof(DiagnosticsManager))]
     public class DiagnosticsManager : Manager
     {
         // Fields

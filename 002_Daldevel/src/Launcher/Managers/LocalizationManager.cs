@@ -11,7 +11,7 @@ using Daldevel.Launcher.Localization;
 
 namespace Daldevel.Launcher.Managers
 {
-    [DependencyService(typeof(LocalizationManager), DependencyServiceType.Dedicated)]
+    [DependencyService(typeof(LocalizationManager))]
     public class LocalizationManager : Manager
     {
         // Fields

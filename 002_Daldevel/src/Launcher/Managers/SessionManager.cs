@@ -16,7 +16,7 @@ namespace Daldevel.Launcher.Managers
     /// Built on first request. At construction it scans for Session subclasses marked with
     /// SessionTypeAttribute and maps each SessionType to every class that declares it.
     /// </summary>
-    [DependencyService(typeof(SessionManager), DependencyServiceInstantiationType.OnFirstRequest)]
+    [DependencyService(typeof(SessionManager))]
     public class SessionManager : Manager
     {
         private readonly FileTransferManager fileTransferManager;

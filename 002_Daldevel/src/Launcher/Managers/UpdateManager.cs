@@ -7,7 +7,7 @@ using Daldevel.Launcher.DependencyServices;
 
 namespace Daldevel.Launcher.Managers
 {
-    [DependencyService(typeof(UpdateManager), DependencyServiceInstantiationType.OnFirstRequest)]
+    [DependencyService(typeof(UpdateManager))]
     public class UpdateManager : Manager
     {
         private const string ProductName = "Launcher";
@@ -16,6 +16,15 @@ namespace Daldevel.Launcher.Managers
         private const string ChangeLogUri = "https://updates.example/data/launcherchangehistoryupdate.htm";
 
         private readonly WebClient webClient = new WebClient();
+        private readonly ApplicationSettingsManager applicationSettingsManager;
+
+        /// <summary>
+        /// The addresses come from the settings (UpdateUrl, ReleaseNoteUrl).
+        /// </summary>
+        internal UpdateManager(ApplicationSettingsManager applicationSettingsManager)
+        {
+            this.applicationSettingsManager = applicationSettingsManager;
+        }
 
         public virtual Version CurrentVersion => Assembly.GetExecutingAssembly().GetName().Version;
 
@@ -36,19 +45,19 @@ namespace Daldevel.Launcher.Managers
 
         private Dictionary<string, string> GetProducts()
         {
-            // Expects "key=value" lines and skips "--" comment lines. Text after a second '=' is
-            // dropped, and a duplicate key throws from ToDictionary.
-            return webClient.DownloadString(UpdateRepositoryUri)
+            // Expects "key=value" lines and skips "--" comment lines. A value may hold '=', and a
+            // duplicate key throws from ToDictionary.
+            return webClient.DownloadString(this.applicationSettingsManager.Settings.UpdateUrl)
                 .Split(new[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries)
                 .Where(s => !s.StartsWith("--"))
                 .Where(s => s.Contains("="))
-                .Select(s => s.Split('='))
+                .Select(s => s.Split(new[] { '=' }, 2))
                 .ToDictionary(a => a[0], a => a[1]);
         }
 
         public string GetReleaseNote()
         {
-            return ChangeLogUri;
+            return this.applicationSettingsManager.Settings.ReleaseNoteUrl;
         }
     }
 }

@@ -8,7 +8,6 @@ using Daldevel.Launcher.Helpers;
 using Daldevel.Launcher.Misc;
 using Daldevel.Launcher.Sources;
 using Daldevel.Launcher.Sources.Authentication;
-using Daldevel.Launcher.Sources.Wayk;
 
 namespace Daldevel.Launcher.Managers
 {
@@ -16,7 +15,7 @@ namespace Daldevel.Launcher.Managers
     /// Tracks the signed-in web source. It saves the login details and sends deferred session-close
     /// logs when a source becomes current.
     /// </summary>
-    [DependencyService(typeof(WebSourceManager), DependencyServiceInstantiationType.OnFirstRequest)]
+    [DependencyService(typeof(WebSourceManager))]
     public class WebSourceManager : Manager
     {    
         public delegate void WebSourceEventHandler(WebSourceManager manager, WebSource source);

@@ -10,20 +10,18 @@ using System.IO;
 
 namespace Daldevel.Launcher.Managers
 {
-    [DependencyService(typeof(ApplicationSettingsManager), DependencyInjectionStrategy.PerApplication)]
-    [DependencyService(typeof(WindowsApplicationSettingsManager), DependencyInjectionStrategy.PerApplication)]
+    [DependencyService(typeof(ApplicationSettingsManager))]
+    [DependencyService(typeof(WindowsApplicationSettingsManager))]
     public class WindowsApplicationSettingsManager : ApplicationSettingsManager
     {
         /// <summary>
-        /// Include writes null members. Populate fills members missing from the file with their
-        /// declared defaults on load and writes defaults on save. Indented keeps the file
-        /// hand-editable.
+        /// Include writes null members. Members missing from the file keep the values the
+        /// settings class gives them. Indented keeps the file hand-editable.
         /// </summary>
         private readonly JsonSerializerSettings serializerSettings = new JsonSerializerSettings
         {
             NullValueHandling = NullValueHandling.Include,
             ContractResolver = new DefaultContractResolver(),
-            DefaultValueHandling = DefaultValueHandling.Populate,
             Formatting = Formatting.Indented
         };
 

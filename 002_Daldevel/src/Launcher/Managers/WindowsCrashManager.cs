@@ -7,8 +7,8 @@ using System.Windows.Threading;
 
 namespace Daldevel.Launcher.Managers
 {
-    [DependencyService(typeof(CrashManager), DependencyInjectionStrategy.PerApplication)]
-    [DependencyService(typeof(WindowsCrashManager), DependencyInjectionStrategy.PerApplication)]
+    [DependencyService(typeof(CrashManager))]
+    [DependencyService(typeof(WindowsCrashManager))]
     public class WindowsCrashManager : CrashManager
     {
         private readonly LogManager logManager;

@@ -9,8 +9,8 @@ using System.Text;
 
 namespace Daldevel.Launcher.Managers
 {
-    [DependencyService(typeof(CredentialManager), DependencyInjectionStrategy.PerApplication)]
-    [DependencyService(typeof(WindowsCredentialManager), DependencyInjectionStrategy.PerApplication)]
+    [DependencyService(typeof(CredentialManager))]
+    [DependencyService(typeof(WindowsCredentialManager))]
     public class WindowsCredentialManager : CredentialManager
     {
         /// <summary>

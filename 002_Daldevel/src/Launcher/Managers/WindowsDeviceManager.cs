@@ -3,8 +3,8 @@ using System;
 
 namespace Daldevel.Launcher.Managers
 {
-    [DependencyService(typeof(DeviceManager), DependencyInjectionStrategy.PerApplication)]
-    [DependencyService(typeof(WindowsDeviceManager), DependencyInjectionStrategy.PerApplication)]
+    [DependencyService(typeof(DeviceManager))]
+    [DependencyService(typeof(WindowsDeviceManager))]
     public class WindowsDeviceManager : DeviceManager
     {
         /// <summary>

@@ -6,8 +6,8 @@ using System.Net;
 
 namespace Daldevel.Launcher.Managers
 {
-    [DependencyService(typeof(DiagnosticsManager), DependencyInjectionStrategy.PerApplication)]
-    [DependencyService(typeof(WindowsDiagnosticsManager), DependencyInjectionStrategy.PerApplication)]
+    [DependencyService(typeof(DiagnosticsManager), 1)]
+    [DependencyService(typeof(WindowsDiagnosticsManager))]
     public class WindowsDiagnosticsManager : DiagnosticsManager
     {
         private readonly LogManager logManager;

@@ -5,8 +5,8 @@ using System.Security;
 
 namespace Daldevel.Launcher.Managers
 {
-    [DependencyService(typeof(LogManager), DependencyInjectionStrategy.PerApplication)]
-    [DependencyService(typeof(WindowsLogManager), DependencyInjectionStrategy.PerApplication)]
+    [DependencyService(typeof(LogManager))]
+    [DependencyService(typeof(WindowsLogManager))]
     internal class WindowsLogManager : LogManager
     {
         /// <summary>

@@ -13,7 +13,7 @@ namespace Daldevel.Launcher.Managers
     /// executable, unless a mode is already recorded. Read failures are logged and become null,
     /// false or default; write failures are logged and swallowed.
     /// </summary>
-    [DependencyService(typeof(WindowsRegistryManager), DependencyInjectionStrategy.PerApplication)]
+    [DependencyService(typeof(WindowsRegistryManager))]
     public class WindowsRegistryManager : Manager
     {
         /// <summary>

@@ -7,7 +7,7 @@ namespace Daldevel.Launcher.Managers
     /// Keeps a single running instance over .NET Remoting. The proxy is created at construction but
     /// only started by StartProxy.
     /// </summary>
-    [DependencyService(typeof(WindowsSingleInstanceManager), DependencyInjectionStrategy.PerApplication)]
+    [DependencyService(typeof(WindowsSingleInstanceManager))]
     public class WindowsSingleInstanceManager : Manager
     {
         private readonly RemotingProxy proxy;

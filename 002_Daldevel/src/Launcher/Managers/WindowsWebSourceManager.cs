@@ -7,6 +7,9 @@ namespace Daldevel.Launcher.Managers
     /// </summary>
     public class WindowsWebSourceManager : WebSourceManager
     {
-
+        internal WindowsWebSourceManager(UIManager uiManager, SessionManager sessionManager, LogManager logManager, ApplicationSettingsManager applicationSettingsManager)
+            : base(uiManager, sessionManager, logManager, applicationSettingsManager)
+        {
+        }
     }
 }

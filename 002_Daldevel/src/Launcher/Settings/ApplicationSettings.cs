@@ -42,6 +42,18 @@ namespace Daldevel.Launcher.Settings
 
         public String SkipUpdateVersion { get; set; }
 
+        /// <summary>
+        /// Where the update check reads the published versions ("key=value" lines).
+        /// </summary>
+        public String UpdateUrl { get; set; } = "http://127.0.0.1:5000/products.htm";
+
+        public String ReleaseNoteUrl { get; set; } = "http://127.0.0.1:5000/data/launcherchangehistoryupdate.htm";
+
+        /// <summary>
+        /// Where error reports are posted, as JSON.
+        /// </summary>
+        public String ErrorReportUrl { get; set; } = "http://127.0.0.1:5000/api/error-report";
+
         public List<DeferredSessionClosedLog> DeferredSessionClosedLog
         {
             // Created on first read, so the getter never returns null.

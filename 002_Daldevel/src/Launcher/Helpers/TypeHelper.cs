@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace Daldevel.Launcher.Helpers
+{
+    public static class TypeHelper
+    {
+        /// <summary>
+        /// Gets the concrete types deriving from T, in the assemblies loaded now, that match the
+        /// predicate. Types that cannot be loaded are skipped.
+        /// </summary>
+        public static IEnumerable<Type> GetTypes<T>(Func<Type, bool> predicate)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(GetLoadableTypes)
+                .Where(t => !t.IsAbstract && typeof(T).IsAssignableFrom(t) && predicate(t))
+                .ToArray();
+        }
+
+        /// <summary>
+        /// Builds the type with the constructor, public or not, that takes the arguments. Returns
+        /// false when no such constructor exists or it throws.
+        /// </summary>
+        public static bool TryCreateInstance(Type type, out object instance, params object[] args)
+        {
+            try
+            {
+                instance = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
+            }
+            catch
+            {
+                instance = null;
+            }
+
+            return instance != null;
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null);
+            }
+            catch
+            {
+                return Enumerable.Empty<Type>();
+            }
+        }
+    }
+}

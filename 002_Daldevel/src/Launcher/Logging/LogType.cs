@@ -1,0 +1,11 @@
+namespace Daldevel.Launcher.Logging
+{
+    public enum LogType
+    {
+        Debug,
+        Message,
+        Warning,
+        Error,
+        Exception
+    }
+}

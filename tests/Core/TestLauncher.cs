@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using Daldevel.Launcher;
+using Daldevel.Launcher.DependencyServices;
+using Daldevel.Launcher.Managers;
+using Daldevel.Launcher.Misc;
+using Daldevel.Launcher.Settings;
+using Xunit;
+
+namespace Daldevel.Tests.Core
+{
+    /// <summary>
+    /// The tests that set LauncherApp.Current, a static, run one after another.
+    /// </summary>
+    [CollectionDefinition(Name)]
+    public class LauncherCollection
+    {
+        public const string Name = "LauncherApp.Current";
+    }
+
+    /// <summary>
+    /// A launcher over a dependency service of the test's own, with a folder of its own.
+    /// </summary>
+    public class TestLauncher : LauncherApp, IDisposable
+    {
+        public TestLauncher() : this(new DependencyService())
+        {
+        }
+
+        private TestLauncher(DependencyService dependencyService) : base(dependencyService)
+        {
+            Services = dependencyService;
+            Directory = Path.Combine(Path.GetTempPath(), "launcher-tests-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(Directory);
+        }
+
+        public DependencyService Services { get; }
+
+        public string Directory { get; }
+
+        public void Dispose()
+        {
+            System.IO.Directory.Delete(Directory, true);
+        }
+    }
+
+    /// <summary>
+    /// Settings kept in memory, for the managers that only read them.
+    /// </summary>
+    public class MemorySettingsManager : ApplicationSettingsManager
+    {
+        public MemorySettingsManager()
+        {
+            Settings = new MemorySettings();
+        }
+
+        public override bool LoadSettings() => true;
+
+        public override bool SaveSettings() => true;
+
+        protected override OpenSourceLicense[] CreateOpenSourceItemList() => new OpenSourceLicense[0];
+
+        protected override ApplicationSettings CreateSettings() => new MemorySettings();
+
+        private class MemorySettings : ApplicationSettings
+        {
+        }
+    }
+}

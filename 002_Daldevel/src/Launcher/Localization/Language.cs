@@ -15,10 +15,5 @@ namespace Daldevel.Launcher.Localization
 
         public string Name { get; }
         public CultureInfo CultureInfo { get; }
-
-        public override string ToString()
-        {
-            return CultureInfo.NativeName;
-        }
     }
 }

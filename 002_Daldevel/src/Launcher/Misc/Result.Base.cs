@@ -32,16 +32,5 @@ namespace Daldevel.Launcher.Misc
                 Code = code
             };
         }
-
-        public static Result FromException(Exception ex, string message = null, string details = null, int code = 0)
-        {
-            return new Result
-            {
-                Message = message ?? ex.Message,
-                Details = details ?? ex.StackTrace,
-                Exception = ex,
-                Code = code
-            };
-        }
     }
 }

@@ -27,7 +27,6 @@ namespace Daldevel.Launcher.Native
 
         public enum CRED_PERSIST : uint
         {
-            CRED_PERSIST_SESSION = 1,
             CRED_PERSIST_LOCAL_MACHINE = 2
         }
 

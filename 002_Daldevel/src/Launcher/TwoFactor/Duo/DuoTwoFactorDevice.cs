@@ -15,10 +15,5 @@ namespace Daldevel.Launcher.TwoFactor.Duo
         public DuoTwoFactorCapability Capabilities { get; }
         public string Device { get; }
         public string DisplayName { get; }
-
-        public override string ToString()
-        {
-            return DisplayName;
-        }
     }
 }

@@ -12,7 +12,7 @@ namespace Daldevel.Protocols
     /// Static helpers used around calls into the native protocol library: text marshalling, public
     /// key file parsing, proxy type mapping and error message text.
     /// </summary>
-    public class DaldevelProtocolsHelper
+    public static class DaldevelProtocolsHelper
     {
         /// <summary>
         /// Releases a buffer from NativeUtf8FromString; it must only receive pointers allocated
@@ -141,7 +141,7 @@ namespace Daldevel.Protocols
         /// <summary>
         /// Unlisted tunnel types fall back to HTTP, the same as HTTPS.
         /// </summary>
-        public static ProxyType ConvertProxyType(ProxyTunnelType proxyTunnelType)
+        public static ProxyType ConvertProxyType(this ProxyTunnelType proxyTunnelType)
         {
             switch (proxyTunnelType)
             {
@@ -158,7 +158,7 @@ namespace Daldevel.Protocols
             }
         }
 
-        public static string CompletionCodeToErrorMessage(CompletionCode completionCode, string sessionName)
+        public static string CompletionCodeToErrorMessage(this CompletionCode completionCode, string sessionName)
         {
             switch (completionCode)
             {

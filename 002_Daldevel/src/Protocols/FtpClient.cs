@@ -752,7 +752,7 @@ namespace Daldevel.Protocols
                 if (context != IntPtr.Zero && state != ConnectionState.Disconnecting &&
                     idTransferMap.TryGetValue(transferId, out transfer))
                 {
-                    byte transferItemType = FtpNativeAPI.GetTransferItemType(transfer) == 6 ? (byte)0 : (byte)1;
+                    byte transferItemType = TransferNativeAPI.GetTransferItemType(transfer) == 6 ? (byte)0 : (byte)1;
                     foreach (string overwritePath in overwritePaths)
                     {
                         IntPtr pathUtf8 = DaldevelProtocolsHelper.NativeUtf8FromString(overwritePath);
@@ -1000,7 +1000,7 @@ namespace Daldevel.Protocols
             if (transfer != IntPtr.Zero)
             {
                 inProgressTransfers.Add(transfer, new TransferProgress());
-                IntPtr convertedId = FtpNativeAPI.GetTransferTag(transfer);
+                IntPtr convertedId = TransferNativeAPI.GetTransferTag(transfer);
                 try
                 {
                     idTransferMap.Add(convertedId, transfer);
@@ -1292,7 +1292,7 @@ namespace Daldevel.Protocols
             }
             if (Progress != null)
             {
-                Progress(this, FtpNativeAPI.GetTransferTag(transfer), progress, size);
+                Progress(this, TransferNativeAPI.GetTransferTag(transfer), progress, size);
             }
         }
 
@@ -1372,8 +1372,8 @@ namespace Daldevel.Protocols
                 {
                     // Progress and size may not be reported when they finish
                     progress.Completed = true;
-                    progress.Size = FtpNativeAPI.GetTransferSize(transfer);
-                    progress.Progress = FtpNativeAPI.GetTransferProgress(transfer);
+                    progress.Size = TransferNativeAPI.GetTransferSize(transfer);
+                    progress.Progress = TransferNativeAPI.GetTransferProgress(transfer);
                 }
 
                 // Free buffer used for GetToMem() and PutFromMem()

@@ -92,26 +92,8 @@ namespace Daldevel.Protocols
 		[DllImport("DaldevelProtocols", EntryPoint = "FtpGetToMem", CallingConvention = CallingConvention.Cdecl)]
 		public static extern IntPtr GetToMem(IntPtr context, IntPtr buffer, [In] UInt32 bufferSize, [In] IntPtr sourcePath);
 
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetProgress", CallingConvention = CallingConvention.Cdecl)]
-		public static extern Int64 GetTransferProgress(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetResult", CallingConvention = CallingConvention.Cdecl)]
-		public static extern Int16 GetTransferResult(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetSize", CallingConvention = CallingConvention.Cdecl)]
-		public static extern Int64 GetTransferSize(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetTag", CallingConvention = CallingConvention.Cdecl)]
-		public static extern IntPtr GetTransferTag(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetType", CallingConvention = CallingConvention.Cdecl)]
-		public static extern Int16 GetTransferType(IntPtr transfer);
-
 		[DllImport("DaldevelProtocols", EntryPoint = "FtpIsConnected", CallingConvention = CallingConvention.Cdecl)]
 		public static extern IntPtr IsConnected(IntPtr context, IntPtr item);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextIsResumable", CallingConvention = CallingConvention.Cdecl)]
-		public static extern Byte IsTransferResumable(IntPtr transfer);
 
 		[DllImport("DaldevelProtocols", EntryPoint = "FtpMove", CallingConvention = CallingConvention.Cdecl)]
 		public static extern IntPtr Move(IntPtr context, IntPtr destinationDir, [In] Byte mode);
@@ -131,13 +113,6 @@ namespace Daldevel.Protocols
 		[DllImport("DaldevelProtocols", EntryPoint = "FtpRelease", CallingConvention = CallingConvention.Cdecl)]
 		public static extern void Release(IntPtr context);
 
-		/// <summary>
-		/// Frees a transfer handle. FtpResult calls this itself for non-resumable transfers, so
-		/// those handles must not be used afterwards.
-		/// </summary>
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextRelease", CallingConvention = CallingConvention.Cdecl)]
-		public static extern void ReleaseTransfer(IntPtr transfer);
-
 		[DllImport("DaldevelProtocols", EntryPoint = "FtpRename", CallingConvention = CallingConvention.Cdecl)]
 		public static extern IntPtr Rename(IntPtr context, IntPtr remotePath, IntPtr newItemName, [In] Byte mode);
 
@@ -153,35 +128,7 @@ namespace Daldevel.Protocols
 		[DllImport("DaldevelProtocols", EntryPoint = "FtpSetTransferBufferSize", CallingConvention = CallingConvention.Cdecl)]
 		public static extern void SetTransferBufferSize(IntPtr context, [In] UInt32 size);
 
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetBuffer", CallingConvention = CallingConvention.Cdecl)]
-		public static extern IntPtr GetTransferBuffer(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetItemCount", CallingConvention = CallingConvention.Cdecl)]
-		public static extern UInt32 GetTransferItemCount(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetItemPath", CallingConvention = CallingConvention.Cdecl)]
-		public static extern IntPtr GetTransferItemPath(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetItemResult", CallingConvention = CallingConvention.Cdecl)]
-		public static extern Int16 GetTransferItemResult(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextGetItemType", CallingConvention = CallingConvention.Cdecl)]
-		public static extern Int16 GetTransferItemType(IntPtr transfer);
-
 		[DllImport("DaldevelProtocols", EntryPoint = "FtpResume", CallingConvention = CallingConvention.Cdecl)]
 		public static extern IntPtr Resume(IntPtr context, IntPtr transfer, [In] Byte isOverwrite);
-
-		/// <summary>
-		/// Item accessors read from an internal cursor on the transfer, so this must be called
-		/// before the first GetTransferItemPath, GetTransferItemResult or GetTransferItemType call.
-		/// </summary>
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextSeekFirstItem", CallingConvention = CallingConvention.Cdecl)]
-		public static extern void SeekFirstTransferItem(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextSeekNextItem", CallingConvention = CallingConvention.Cdecl)]
-		public static extern void SeekNextTransferItem(IntPtr transfer);
-
-		[DllImport("DaldevelProtocols", EntryPoint = "TransferContextAbort", CallingConvention = CallingConvention.Cdecl)]
-		public static extern void TerminateTransfer(IntPtr transfer);
 	}
 }

@@ -144,10 +144,10 @@ namespace Daldevel.Protocols
 			}
 			// These values are read before the release at the end, because the handle is invalid
 			// afterwards.
-			this.result = (CompletionCode)FtpNativeAPI.GetTransferResult(transfer);
-			this.commandType = (ResultType)FtpNativeAPI.GetTransferType(transfer);
-			this.isResumable = (FtpNativeAPI.IsTransferResumable(transfer) == 0) ? false : true;
-			this.transferId = FtpNativeAPI.GetTransferTag(transfer);
+			this.result = (CompletionCode)TransferNativeAPI.GetTransferResult(transfer);
+			this.commandType = (ResultType)TransferNativeAPI.GetTransferType(transfer);
+			this.isResumable = (TransferNativeAPI.IsTransferResumable(transfer) == 0) ? false : true;
+			this.transferId = TransferNativeAPI.GetTransferTag(transfer);
 
 			switch(this.commandType)
 			{
@@ -170,9 +170,9 @@ namespace Daldevel.Protocols
 					// the item result.
 					this.transferItems = new TransferItem[1];
 					TransferItem item = new TransferItem();
-					IntPtr itemPath = FtpNativeAPI.GetTransferItemPath(this.transfer);
+					IntPtr itemPath = TransferNativeAPI.GetTransferItemPath(this.transfer);
 					item.Name = DaldevelProtocolsHelper.StringFromNativeUtf8(itemPath);
-					item.Result = (CompletionCode)FtpNativeAPI.GetTransferResult(this.transfer);
+					item.Result = (CompletionCode)TransferNativeAPI.GetTransferResult(this.transfer);
 					// Always true here, since the item is a directory path whatever the command.
 					item.IsDirectory = true;
 					this.transferItems[0] = item;
@@ -184,21 +184,21 @@ namespace Daldevel.Protocols
 				case ResultType.Upload:
 				case ResultType.Move:
 				{
-					this.buffer = FtpNativeAPI.GetTransferBuffer(this.transfer);
-					uint count = FtpNativeAPI.GetTransferItemCount(this.transfer);
+					this.buffer = TransferNativeAPI.GetTransferBuffer(this.transfer);
+					uint count = TransferNativeAPI.GetTransferItemCount(this.transfer);
 					this.transferItems = new TransferItem[count];
 					// Resets the native cursor. The loop then reads the current item and advances,
 					// so item i matches the i-th native item.
-					FtpNativeAPI.SeekFirstTransferItem(this.transfer);
+					TransferNativeAPI.SeekFirstTransferItem(this.transfer);
 					for(uint i = 0; i < count; i++)
 					{
 						TransferItem item = new TransferItem();
-						IntPtr itemPath = FtpNativeAPI.GetTransferItemPath(this.transfer);
+						IntPtr itemPath = TransferNativeAPI.GetTransferItemPath(this.transfer);
 						item.Name = DaldevelProtocolsHelper.StringFromNativeUtf8(itemPath);
-						item.Result = (CompletionCode)FtpNativeAPI.GetTransferItemResult(this.transfer);
-						item.IsDirectory = (FtpNativeAPI.GetTransferItemType(this.transfer) == 0) ? false : true;
+						item.Result = (CompletionCode)TransferNativeAPI.GetTransferItemResult(this.transfer);
+						item.IsDirectory = (TransferNativeAPI.GetTransferItemType(this.transfer) == 0) ? false : true;
 						this.transferItems[i] = item;
-						FtpNativeAPI.SeekNextTransferItem(this.transfer);
+						TransferNativeAPI.SeekNextTransferItem(this.transfer);
 					}
 					break;
 				}
@@ -215,7 +215,7 @@ namespace Daldevel.Protocols
 			// later, and releasing them is left to whoever does that.
 			if(!this.isResumable)
 			{
-				FtpNativeAPI.ReleaseTransfer(transfer);
+				TransferNativeAPI.ReleaseTransfer(transfer);
 			}
 		}
 

@@ -902,7 +902,7 @@ namespace Daldevel.Protocols {
 				if (!inProgressTransfers.ContainsKey(transfer)) {
 					inProgressTransfers.Add(transfer, new TransferProgress());
 				}
-				IntPtr transferId = GoogleCloudNativeAPI.GetTransferTag(transfer);
+				IntPtr transferId = TransferNativeAPI.GetTransferTag(transfer);
 				try {
 					idTransferMap.Add(transferId, transfer);
 				} catch (ArgumentException) {
@@ -1050,7 +1050,7 @@ namespace Daldevel.Protocols {
 			}
 
 			if (Progress != null) {
-				Progress(this, GoogleCloudNativeAPI.GetTransferTag(transfer), progress, size);
+				Progress(this, TransferNativeAPI.GetTransferTag(transfer), progress, size);
 			}
 		}
 
@@ -1062,13 +1062,13 @@ namespace Daldevel.Protocols {
 			lock (this) {
 				string fingerPrint = DaldevelProtocolsHelper.StringFromNativeUtf8(utf8FingerPrint);
 				// Once a fingerprint has been accepted on this client, a matching key is accepted
-				// without asking and updates the known hosts. A different key aborts. The
+				// one time without asking. A different key aborts. The
 				// fingerprint is remembered whatever the handler answered.
 				if (this.sshFingerPrint != null) {
 					if (String.Compare(fingerPrint, sshFingerPrint) == 0) {
-						return (Int16)SshServerAuthenticationResponse.SSH_SERVER_UPDATE_KNOWNHOSTS;
+						return (Int16)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME;
 					} else {
-						return (Int16)SshServerAuthenticationResponse.SSH_SERVER_ABORT;
+						return (Int16)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
 					}
 				} else if (SshServerAuthentication != null) {
 					SshServerAuthenticationResponse response = SshServerAuthentication(this, (SshServerAuthenticationCode)code, fingerPrint);
@@ -1076,7 +1076,7 @@ namespace Daldevel.Protocols {
 					return (Int16)response;
 				}
 			}
-			return (Int16)SshServerAuthenticationResponse.SSH_SERVER_ABORT;
+			return (Int16)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
 		}
 
 		private Int16 OnSslCertificateVerify(UInt16 reason, IntPtr certificateDer, Int32 certificateSize) {
@@ -1121,8 +1121,8 @@ namespace Daldevel.Protocols {
 					// The final size and progress are read from the native transfer, so the last
 					// values are exact even if no progress callback came at the end.
 					transferProgress.Completed = true;
-					transferProgress.Size = GoogleCloudNativeAPI.GetTransferSize(transfer);
-					transferProgress.Progress = GoogleCloudNativeAPI.GetTransferProgress(transfer);
+					transferProgress.Size = TransferNativeAPI.GetTransferSize(transfer);
+					transferProgress.Progress = TransferNativeAPI.GetTransferProgress(transfer);
 				}
 
 				// A memory transfer keeps its managed array pinned until this point. Unpinning

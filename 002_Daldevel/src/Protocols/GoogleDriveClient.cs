@@ -1455,7 +1455,7 @@ namespace Daldevel.Protocols
                         inProgressTransfers.Add(transfer, new TransferProgress());
                     }
 
-                    IntPtr transferId = GoogleDriveNativeAPI.GetTransferTag(transfer);
+                    IntPtr transferId = TransferNativeAPI.GetTransferTag(transfer);
 
                     try
                     {
@@ -1668,7 +1668,7 @@ namespace Daldevel.Protocols
 
                 if (Progress != null)
                 {
-                    Progress(this, GoogleDriveNativeAPI.GetTransferTag(transfer), progress, size);
+                    Progress(this, TransferNativeAPI.GetTransferTag(transfer), progress, size);
                 }
             }
 
@@ -1695,11 +1695,11 @@ namespace Daldevel.Protocols
                     {
                         if (String.Compare(fingerPrint, sshFingerPrint) != 0)
                         {
-                            return (short)SshServerAuthenticationResponse.SSH_SERVER_DENY_TEMPORARILY;
+                            return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
                         }
                         else
                         {
-                            return (short)SshServerAuthenticationResponse.SSH_SERVER_ONE_TIME;
+                            return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME;
                         }
                     }
                     else if (SshServerAuthentication != null)
@@ -1712,7 +1712,7 @@ namespace Daldevel.Protocols
                     }
                 }
 
-                return (short)SshServerAuthenticationResponse.SSH_SERVER_DENY_TEMPORARILY;
+                return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
             }
 
             /// <summary>
@@ -1738,7 +1738,7 @@ namespace Daldevel.Protocols
                         }
                         else
                         {
-                            return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_DENY_TEMPORARILY;
+                            return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_ABORT;
                         }
                     }
                     else if (SslCertificateVerify != null)
@@ -1753,7 +1753,7 @@ namespace Daldevel.Protocols
                     }
                 }
 
-                return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_DENY_TEMPORARILY;
+                return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_ABORT;
             }
 
             /// <summary>
@@ -1775,8 +1775,8 @@ namespace Daldevel.Protocols
                     if (inProgressTransfers.TryGetValue(transfer, out TransferProgress progress))
                     {
                         progress.Completed = true;
-                        progress.Size = GoogleDriveNativeAPI.GetTransferSize(transfer);
-                        progress.Progress = GoogleDriveNativeAPI.GetTransferProgress(transfer);
+                        progress.Size = TransferNativeAPI.GetTransferSize(transfer);
+                        progress.Progress = TransferNativeAPI.GetTransferProgress(transfer);
                     }
 
                     IntPtr buffer = result.Buffer;

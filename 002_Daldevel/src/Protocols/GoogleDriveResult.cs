@@ -35,10 +35,10 @@ namespace Daldevel.Protocols
                 return;
             }
 
-            result = (CompletionCode)GoogleDriveNativeAPI.GetTransferResult(transfer);
-            commandType = (ResultType)GoogleDriveNativeAPI.GetTransferType(transfer);
-            isResumable = (GoogleDriveNativeAPI.IsTransferResumable(transfer) != 0);
-            transferId = GoogleDriveNativeAPI.GetTransferTag(transfer);
+            result = (CompletionCode)TransferNativeAPI.GetTransferResult(transfer);
+            commandType = (ResultType)TransferNativeAPI.GetTransferType(transfer);
+            isResumable = (TransferNativeAPI.IsTransferResumable(transfer) != 0);
+            transferId = TransferNativeAPI.GetTransferTag(transfer);
 
             switch (commandType)
             {
@@ -64,9 +64,9 @@ namespace Daldevel.Protocols
                     // and result and always marked as a directory.
                     transferItems = new TransferItem[1];
                     TransferItem transferItem = new TransferItem();
-                    IntPtr itemPath = GoogleDriveNativeAPI.GetTransferItemPath(this.transfer);
+                    IntPtr itemPath = TransferNativeAPI.GetTransferItemPath(this.transfer);
                     transferItem.Name = DaldevelProtocolsHelper.StringFromNativeUtf8(itemPath);
-                    transferItem.Result = (CompletionCode)GoogleDriveNativeAPI.GetTransferResult(this.transfer);
+                    transferItem.Result = (CompletionCode)TransferNativeAPI.GetTransferResult(this.transfer);
                     transferItem.IsDirectory = true;
                     transferItems[0] = transferItem;
                     break;
@@ -80,23 +80,23 @@ namespace Daldevel.Protocols
                 {
                     // The buffer pointer is kept raw; it is only usable if the transfer is still
                     // alive, that is, when it is resumable.
-                    this.buffer = GoogleDriveNativeAPI.GetTransferBuffer(this.transfer);
+                    this.buffer = TransferNativeAPI.GetTransferBuffer(this.transfer);
 
-                    uint itemCount = GoogleDriveNativeAPI.GetTransferItemCount(this.transfer);
+                    uint itemCount = TransferNativeAPI.GetTransferItemCount(this.transfer);
                     transferItems = new TransferItem[itemCount];
                     // Items are read through a cursor, so a seek to the first item is required
                     // before the loop and an advance after each read.
-                    GoogleDriveNativeAPI.SeekFirstTransferItem(this.transfer);
+                    TransferNativeAPI.SeekFirstTransferItem(this.transfer);
 
                     for (int i = 0; i < itemCount; i++)
                     {
                         TransferItem transferItem = new TransferItem();
-                        IntPtr itemPath = GoogleDriveNativeAPI.GetTransferItemPath(this.transfer);
+                        IntPtr itemPath = TransferNativeAPI.GetTransferItemPath(this.transfer);
                         transferItem.Name = DaldevelProtocolsHelper.StringFromNativeUtf8(itemPath);
-                        transferItem.Result = (CompletionCode)GoogleDriveNativeAPI.GetTransferItemResult(this.transfer);
-                        transferItem.IsDirectory = (GoogleDriveNativeAPI.GetTransferItemType(this.transfer) != 0);
+                        transferItem.Result = (CompletionCode)TransferNativeAPI.GetTransferItemResult(this.transfer);
+                        transferItem.IsDirectory = (TransferNativeAPI.GetTransferItemType(this.transfer) != 0);
                         transferItems[i] = transferItem;
-                        GoogleDriveNativeAPI.SeekNextTransferItem(this.transfer);
+                        TransferNativeAPI.SeekNextTransferItem(this.transfer);
                     }
                     break;
                 }
@@ -111,7 +111,7 @@ namespace Daldevel.Protocols
             // freed here, after all data has been copied out.
             if (!isResumable)
             {
-                GoogleDriveNativeAPI.ReleaseTransfer(transfer);
+                TransferNativeAPI.ReleaseTransfer(transfer);
             }
         }
 

@@ -104,7 +104,6 @@ namespace Daldevel.Protocols
                         throw new System.IO.FileLoadException();
                     case CompletionCode.FAIL_PATH_DOES_NOT_EXIST:
                         throw new System.IO.FileNotFoundException();
-                    case CompletionCode.FAIL_PATH_OR_NAME_TOO_LONG:
                     case CompletionCode.FAIL_NAME_TOO_LONG:
                         throw new System.IO.PathTooLongException();
                     case CompletionCode.FAIL_PERMISSION_DENIED:

@@ -268,8 +268,7 @@ namespace Daldevel.Protocols
                     case MethodId.CALLBACK_SSH_SERVER_AUTHENTICATION:
                     {
                         CallbackArgsSshServerAuthentication args = (CallbackArgsSshServerAuthentication)Marshal.PtrToStructure((IntPtr)p, typeof(CallbackArgsSshServerAuthentication));
-                        tunnel.OnSshServerAuthentication(args.Code, args.FingerPrint);
-                        break;
+                        return tunnel.OnSshServerAuthentication(args.Code, args.FingerPrint);
                     }
                 }
             }
@@ -453,8 +452,8 @@ namespace Daldevel.Protocols
                 return ((UInt16)(SshServerAuthentication(this, (SshServerAuthenticationCode)code, fingerprint)));
             }
 
-            // With no handler attached, the decision is deferred.
-            return ((UInt16)SshServerAuthenticationCode.DEFER);
+            // With no handler attached, the server is rejected, as in the other clients.
+            return ((UInt16)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT);
         }
 
         private void RecordCallbackException(Exception e)

@@ -1005,8 +1005,8 @@ namespace Daldevel.Protocols
                 if (sshFingerPrint != null)
                 {
                     if (string.Compare(fingerPrint, sshFingerPrint) != 0)
-                        return (short) SshServerAuthenticationResponse.SSH_SERVER_AUTH_ABORT;
-                    return (short) SshServerAuthenticationResponse.SSH_SERVER_AUTH_ONE_TIME;
+                        return (short) SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
+                    return (short) SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME;
                 }
 
                 if (SshServerAuthentication != null)
@@ -1022,7 +1022,7 @@ namespace Daldevel.Protocols
             }
 
             // With no handler attached, the server is rejected.
-            return (short) SshServerAuthenticationResponse.SSH_SERVER_AUTH_ABORT;
+            return (short) SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Daldevel.Protocols
 			}
 		}
 
-		public static SecretString FromSecureString(SecureString secure)
+		public static SecretString FromSecureString(this SecureString secure)
 		{
 			return FromString(SecureStringHelper.ToString(secure));
 		}

@@ -918,7 +918,7 @@ namespace Daldevel.Protocols
 				return (ushort)tEvent(this, tFileName);
 			}
 			// With no handler, existing files are skipped.
-			return (ushort)FileExistsAnswer.SKIP;
+			return (ushort)FileExistsResponse.FILE_EXISTS_SKIP;
 		}
 
 		private void OnLog(ushort logType, IntPtr utf8Text)
@@ -1090,16 +1090,16 @@ namespace Daldevel.Protocols
 				{
 					if (String.Compare(tFingerPrint, sshFingerPrint) != 0)
 					{
-						return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_DENY;
+						return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
 					}
-					return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ALLOW;
+					return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME;
 				}
 				SshServerAuthenticationHandler tEvent = SshServerAuthentication;
 				if (tEvent != null)
 				{
 					SshServerAuthenticationResponse tResponse = tEvent(this, (SshServerAuthenticationCode)code, tFingerPrint);
-					// Any response other than DENY pins the fingerprint for later checks.
-					if (tResponse != SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_DENY)
+					// Any response other than ABORT pins the fingerprint for later checks.
+					if (tResponse != SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT)
 					{
 						sshFingerPrint = tFingerPrint;
 					}
@@ -1107,7 +1107,7 @@ namespace Daldevel.Protocols
 				}
 			}
 			// With no handler, the host key is denied.
-			return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_DENY;
+			return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
 		}
 
 		private long OnSslCertificateVerify(ushort reason, IntPtr certificateDer, int certificateSize)
@@ -1121,9 +1121,9 @@ namespace Daldevel.Protocols
 				{
 					if (String.Compare(tCertificate.GetCertHashString(), sslCertificateHash) == 0)
 					{
-						return (long)SslCertificateVerifyResponse.SSL_CERTIFICATE_ALLOW;
+						return (long)SslCertificateVerifyResponse.SSL_CERTIFICATE_ONE_TIME;
 					}
-					return (long)SslCertificateVerifyResponse.SSL_CERTIFICATE_DENY;
+					return (long)SslCertificateVerifyResponse.SSL_CERTIFICATE_ABORT;
 				}
 				SslCertificateVerifyHandler tEvent = SslCertificateVerify;
 				if (tEvent != null)
@@ -1140,7 +1140,7 @@ namespace Daldevel.Protocols
 					return (short)tResponse;
 				}
 			}
-			return (long)SslCertificateVerifyResponse.SSL_CERTIFICATE_DENY;
+			return (long)SslCertificateVerifyResponse.SSL_CERTIFICATE_ABORT;
 		}
 
 		private void OnTransferCompleted(IntPtr transfer)

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Daldevel.Hub.Interoperability;
-using Daldevel.Utils.Xml;
 
 namespace Daldevel.Protocols
 {
@@ -531,7 +530,7 @@ namespace Daldevel.Protocols
 
                 case ValueId.ID_VALUE_TERMINAL_LOCAL_ECHO:
                     // Returns 1 only when LocalEcho has its default enum value.
-                    return LocalEcho == default(PredictedFeature) ? 1 : 0;
+                    return LocalEcho == default(TriState) ? 1 : 0;
 
                 case ValueId.ID_VALUE_TERMINAL_VIRTUAL_LINE_END:
                     return 1;

@@ -625,7 +625,7 @@ namespace Daldevel.Protocols
             if (transfer != IntPtr.Zero)
             {
                 this.inProgressTransfers.Add(transfer, new TransferProgress());
-                var tag = TftpNativeAPI.GetTransferTag(transfer);
+                var tag = TransferNativeAPI.GetTransferTag(transfer);
 
                 try
                 {
@@ -744,7 +744,7 @@ namespace Daldevel.Protocols
             if (this.Progress != null)
             {
                 // The event reports the public tag, not the native pointer.
-                this.Progress(this, TftpNativeAPI.GetTransferTag(transfer), progress, size);
+                this.Progress(this, TransferNativeAPI.GetTransferTag(transfer), progress, size);
             }
         }
 
@@ -770,8 +770,8 @@ namespace Daldevel.Protocols
                     progressData.Completed = true;
                     // Final size and progress are read from native code, not from the last
                     // progress callback.
-                    progressData.Size = TftpNativeAPI.GetTransferSize(transfer);
-                    progressData.Progress = TftpNativeAPI.GetTransferProgress(transfer);
+                    progressData.Size = TransferNativeAPI.GetTransferSize(transfer);
+                    progressData.Progress = TransferNativeAPI.GetTransferProgress(transfer);
                 }
 
                 IntPtr buffer = result.Buffer;

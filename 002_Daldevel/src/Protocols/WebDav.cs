@@ -89,27 +89,9 @@ namespace Daldevel.Protocols
         [DllImport("DaldevelProtocols", EntryPoint="WebDavGetListItemCount", CallingConvention=CallingConvention.Cdecl)]
         public static extern uint GetListItemCount(IntPtr transfer);
 
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetProgress", CallingConvention=CallingConvention.Cdecl)]
-        public static extern long GetTransferProgress(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetResult", CallingConvention=CallingConvention.Cdecl)]
-        public static extern short GetTransferResult(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetSize", CallingConvention=CallingConvention.Cdecl)]
-        public static extern long GetTransferSize(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetTag", CallingConvention=CallingConvention.Cdecl)]
-        public static extern IntPtr GetTransferTag(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetType", CallingConvention=CallingConvention.Cdecl)]
-        public static extern short GetTransferType(IntPtr transfer);
-
         [DllImport("DaldevelProtocols", EntryPoint="WebDavIsConnected", CallingConvention=CallingConvention.Cdecl)]
         public static extern IntPtr IsConnected(IntPtr context,
             IntPtr item);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextIsResumable", CallingConvention=CallingConvention.Cdecl)]
-        public static extern byte IsTransferResumable(IntPtr transfer);
 
         [DllImport("DaldevelProtocols", EntryPoint="WebDavMove", CallingConvention=CallingConvention.Cdecl)]
         public static extern IntPtr Move(IntPtr context,
@@ -138,9 +120,6 @@ namespace Daldevel.Protocols
         [DllImport("DaldevelProtocols", EntryPoint="WebDavRelease", CallingConvention=CallingConvention.Cdecl)]
         public static extern void Release(IntPtr context);
 
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextRelease", CallingConvention=CallingConvention.Cdecl)]
-        public static extern void ReleaseTransfer(IntPtr transfer);
-
         [DllImport("DaldevelProtocols", EntryPoint="WebDavRename", CallingConvention=CallingConvention.Cdecl)]
         public static extern IntPtr Rename(IntPtr context,
             IntPtr remotePath,
@@ -149,21 +128,6 @@ namespace Daldevel.Protocols
 
         [DllImport("DaldevelProtocols", EntryPoint="WebDavSetTransferBufferSize", CallingConvention= CallingConvention.Cdecl)]
         public static extern void SetTransferBufferSize(IntPtr context, uint size);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetBuffer", CallingConvention=CallingConvention.Cdecl)]
-        public static extern IntPtr GetTransferBuffer(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetItemCount", CallingConvention=CallingConvention.Cdecl)]
-        public static extern uint GetTransferItemCount(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetItemPath", CallingConvention=CallingConvention.Cdecl)]
-        public static extern IntPtr GetTransferItemPath(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetItemResult", CallingConvention=CallingConvention.Cdecl)]
-        public static extern short GetTransferItemResult(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextGetItemType", CallingConvention=CallingConvention.Cdecl)]
-        public static extern short GetTransferItemType(IntPtr transfer);
 
         [DllImport("DaldevelProtocols", EntryPoint="WebDavResume", CallingConvention=CallingConvention.Cdecl)]
         public static extern IntPtr Resume(IntPtr context,
@@ -177,15 +141,6 @@ namespace Daldevel.Protocols
         [DllImport("DaldevelProtocols", EntryPoint="WebDavUnpauseTransfer", CallingConvention=CallingConvention.Cdecl)]
         public static extern IntPtr UnpauseTransfer(IntPtr context,
             IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextSeekFirstItem", CallingConvention=CallingConvention.Cdecl)]
-        public static extern void SeekFirstTransferItem(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextSeekNextItem", CallingConvention=CallingConvention.Cdecl)]
-        public static extern void SeekNextTransferItem(IntPtr transfer);
-
-        [DllImport("DaldevelProtocols", EntryPoint="TransferContextAbort", CallingConvention=CallingConvention.Cdecl)]
-        public static extern void TerminateTransfer(IntPtr transfer);
     }
 
     public class WebDavResult : IDaldevelProtocolsResult
@@ -228,13 +183,13 @@ namespace Daldevel.Protocols
             }
             else
             {
-                result = (CompletionCode)WebDavNativeAPI.GetTransferResult(transfer);
+                result = (CompletionCode)TransferNativeAPI.GetTransferResult(transfer);
 
-                commandType = (ResultType)WebDavNativeAPI.GetTransferType(transfer);
+                commandType = (ResultType)TransferNativeAPI.GetTransferType(transfer);
 
-                isResumable = WebDavNativeAPI.IsTransferResumable(transfer) != 0;
+                isResumable = TransferNativeAPI.IsTransferResumable(transfer) != 0;
 
-                transferId = WebDavNativeAPI.GetTransferTag(transfer);
+                transferId = TransferNativeAPI.GetTransferTag(transfer);
 
                 switch (commandType)
                 {
@@ -268,11 +223,11 @@ namespace Daldevel.Protocols
 
                         var item = new WebDavResult.TransferItem();
 
-                        IntPtr itemName = WebDavNativeAPI.GetTransferItemPath(this.transfer);
+                        IntPtr itemName = TransferNativeAPI.GetTransferItemPath(this.transfer);
 
                         item.Name = DaldevelProtocolsHelper.StringFromNativeUtf8(itemName);
 
-                        item.Result = (CompletionCode)WebDavNativeAPI.GetTransferResult(this.transfer);
+                        item.Result = (CompletionCode)TransferNativeAPI.GetTransferResult(this.transfer);
 
                         // Reported as a directory for both NewDir and IsConnected, whatever the
                         // path points to.
@@ -292,32 +247,32 @@ namespace Daldevel.Protocols
                     {
                         // The buffer pointer is kept as-is; it is not copied, so it is only valid
                         // while the native transfer is alive.
-                        this.buffer = WebDavNativeAPI.GetTransferBuffer(this.transfer);
+                        this.buffer = TransferNativeAPI.GetTransferBuffer(this.transfer);
 
-                        uint transferItemCount = WebDavNativeAPI.GetTransferItemCount(this.transfer);
+                        uint transferItemCount = TransferNativeAPI.GetTransferItemCount(this.transfer);
 
                         transferItems = new WebDavResult.TransferItem[(int)transferItemCount];
 
                         // The native side keeps an item cursor; it must be reset before the loop,
                         // and each path, result and type call reads the item under the cursor.
-                        WebDavNativeAPI.SeekFirstTransferItem(this.transfer);
+                        TransferNativeAPI.SeekFirstTransferItem(this.transfer);
 
                         for (int i = 0; i < (int)transferItemCount; i++)
                         {
                             var item = new WebDavResult.TransferItem();
 
-                            IntPtr itemPath = WebDavNativeAPI.GetTransferItemPath(this.transfer);
+                            IntPtr itemPath = TransferNativeAPI.GetTransferItemPath(this.transfer);
                             item.Name = DaldevelProtocolsHelper.StringFromNativeUtf8(itemPath);
 
-                            item.Result = (CompletionCode) WebDavNativeAPI.GetTransferItemResult(this.transfer);
-                            item.IsDirectory = WebDavNativeAPI.GetTransferItemType(this.transfer) != 0;
+                            item.Result = (CompletionCode) TransferNativeAPI.GetTransferItemResult(this.transfer);
+                            item.IsDirectory = TransferNativeAPI.GetTransferItemType(this.transfer) != 0;
 
                             transferItems[i] = item;
 
                             // Advances only after all three fields of the current item are read;
                             // moving this earlier would pair one item's path with the next item's
                             // result.
-                            WebDavNativeAPI.SeekNextTransferItem(this.transfer);
+                            TransferNativeAPI.SeekNextTransferItem(this.transfer);
                         }
                         break;
                     }
@@ -336,7 +291,7 @@ namespace Daldevel.Protocols
                 // life of Buffer.
                 if (!isResumable)
                 {
-                    WebDavNativeAPI.ReleaseTransfer(transfer);
+                    TransferNativeAPI.ReleaseTransfer(transfer);
                 }
             }
         }

@@ -684,7 +684,7 @@ namespace Daldevel.Protocols
 						// The AddItem flag is 0 when the native item type is 6 and 1 otherwise.
 						// These are the same two values used by Upload (0) and by the remote
 						// operations (1).
-						byte transferItemType = WebDavNativeAPI.GetTransferItemType(transfer) == 6 ? (byte)0 : (byte)1;
+						byte transferItemType = TransferNativeAPI.GetTransferItemType(transfer) == 6 ? (byte)0 : (byte)1;
 
 						foreach (String remotePath in overwritePaths)
 						{
@@ -943,7 +943,7 @@ namespace Daldevel.Protocols
 			if (transfer != IntPtr.Zero)
 			{
 				inProgressTransfers.Add(transfer, new TransferProgress());
-				IntPtr transferId = WebDavNativeAPI.GetTransferTag(transfer);
+				IntPtr transferId = TransferNativeAPI.GetTransferTag(transfer);
 				try
 				{
 					idTransferMap.Add(transferId, transfer);
@@ -1155,7 +1155,7 @@ namespace Daldevel.Protocols
 				}
 			}
 
-			Progress?.Invoke(this, WebDavNativeAPI.GetTransferTag(transfer), progress, size);
+			Progress?.Invoke(this, TransferNativeAPI.GetTransferTag(transfer), progress, size);
 		}
 		private void OnReleaseString(IntPtr str)
 		{
@@ -1176,10 +1176,10 @@ namespace Daldevel.Protocols
                 {
 					if (string.Compare(fingerPrint, sshFingerPrint) != 0)
 					{
-						return (short)SshServerAuthenticationResponse.SSH_SERVER_DENY;
+						return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
 					}
 
-					return (short)SshServerAuthenticationResponse.SSH_SERVER_UPDATE_ONE_TIME;
+					return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME;
 				}
 
 				if (SshServerAuthentication != null)
@@ -1190,7 +1190,7 @@ namespace Daldevel.Protocols
                 }
 			}
 
-			return (short)SshServerAuthenticationResponse.SSH_SERVER_DENY;
+			return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
 		}
 		/// <summary>
 		/// A certificate hash is remembered only when the handler chooses a one-time acceptance.
@@ -1210,11 +1210,11 @@ namespace Daldevel.Protocols
                 {
 					if (string.Compare(certificate.GetCertHashString(), sslCertificateHash) == 0)
 					{
-						return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_UPDATE_ONE_TIME;
+						return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_ONE_TIME;
 					}
 					else
                     {
-						return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_DENY;
+						return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_ABORT;
                     }
                 }
 
@@ -1230,7 +1230,7 @@ namespace Daldevel.Protocols
 				}
 			}
 
-			return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_DENY;
+			return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_ABORT;
 		}
 		/// <summary>
 		/// Queues the result and records final figures read from native code, then unpins any
@@ -1246,8 +1246,8 @@ namespace Daldevel.Protocols
 				if (inProgressTransfers.TryGetValue(transfer, out TransferProgress progress))
                 {
 					progress.Completed = true;
-					progress.Size = WebDavNativeAPI.GetTransferSize(transfer);
-					progress.Progress = WebDavNativeAPI.GetTransferProgress(transfer);
+					progress.Size = TransferNativeAPI.GetTransferSize(transfer);
+					progress.Progress = TransferNativeAPI.GetTransferProgress(transfer);
 				}
 
 				IntPtr pointer = result.Buffer;

@@ -75,7 +75,7 @@ namespace Daldevel.Launcher.Sessions
         {
             this.State = SessionState.Connecting;
             Result r = this.ConnectCore();
-            this.State = r.Succeeded ? SessionState.Connected : SessionState.ConnectFailed;
+            this.State = r.Succeeded ? SessionState.Connected : SessionState.ConnectionFailed;
             return r;
         }
         
@@ -88,7 +88,7 @@ namespace Daldevel.Launcher.Sessions
         {
             this.State = SessionState.Disconnecting;
             Result r = this.DisconnectCore();
-            this.State = r.Succeeded ? SessionState.Disconnected : SessionState.DisconnectFailed;
+            this.State = r.Succeeded ? SessionState.Disconnected : SessionState.DisconnectionFailed;
             return r;
         }
 
@@ -101,7 +101,7 @@ namespace Daldevel.Launcher.Sessions
         {
             this.State = SessionState.Initializing;
             Result r = this.InitializeCore();
-            this.State = r.Succeeded ? SessionState.Initialized : SessionState.InitializeFailed;
+            this.State = r.Succeeded ? SessionState.Initialized : SessionState.InitializationFailed;
             return r;
         }
 
@@ -159,7 +159,7 @@ namespace Daldevel.Launcher.Sessions
         {
             this.State = SessionState.Uninitializing;
             Result r = this.UninitializeCore();
-            this.State = r.Succeeded ? SessionState.Uninitialized : SessionState.UninitializeFailed;
+            this.State = r.Succeeded ? SessionState.Uninitialized : SessionState.UninitializationFailed;
             return r;
         }
 

@@ -1,5 +1,4 @@
 using Daldevel.Launcher.TwoFactor.Duo;
-using Daldevel.Hub.Framework.ApplicationDomain.Enums;
 using System.Security;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Daldevel.Launcher.DependencyServices;
@@ -36,11 +35,6 @@ namespace Daldevel.Launcher
             await Task.WhenAll(managers.Select(m => m.PreInitializeAsync()));
             await Task.WhenAll(managers.Select(m => m.InitializeAsync()));
             await Task.WhenAll(managers.Select(m => m.PostInitializeAsync()));
-
-            // The protocols library keeps the trusted host keys and certificates in the option folder.
-            var optionDirectory = Get<FileManager>().OptionDirectory;
-            Daldevel.Protocols.DaldevelProtocols.SshKnownHostsPath = Path.Combine(optionDirectory, "known_hosts");
-            Daldevel.Protocols.DaldevelProtocols.SslCertificateKnownHostsPath = Path.Combine(optionDirectory, "ssl_known_hosts");
 
             this.logManager.LogMessage($"Launcher {Get<UpdateManager>().CurrentVersion} started");
 

@@ -15,6 +15,10 @@ namespace Daldevel.Launcher.Managers
         public WindowsFileManager()
         {
             Directory.CreateDirectory(OptionDirectory);
+
+            // The protocols library keeps the trusted host keys and certificates in the option folder.
+            Daldevel.Protocols.DaldevelProtocols.SshKnownHostsPath = Path.Combine(OptionDirectory, "known_hosts");
+            Daldevel.Protocols.DaldevelProtocols.SslCertificateKnownHostsPath = Path.Combine(OptionDirectory, "ssl_known_hosts");
         }
 
         public override string ApplicationDirectory => AppDomain.CurrentDomain.BaseDirectory;

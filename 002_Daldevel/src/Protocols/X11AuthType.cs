@@ -8,5 +8,6 @@ namespace Daldevel.Protocols
         None = 0,
         Mit = 1,
         Xdm = 2,
+        Xauth = 3,
     }
 }

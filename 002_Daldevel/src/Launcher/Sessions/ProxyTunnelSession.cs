@@ -1,3 +1,5 @@
+using System;
+using System.Threading;
 using Daldevel.Launcher.Api;
 using Daldevel.Launcher.Managers;
 using Daldevel.Launcher.Misc;
@@ -21,9 +23,41 @@ namespace Daldevel.Launcher.Sessions
 
         public ProxyTunnelSettings Settings { get; }
 
+        /// <summary>
+        /// Blocks until the tunnel reports the result of the connect (Completed), or drops first.
+        /// </summary>
         protected override Result ConnectCore()
         {
-            ProxyTunnel.Connect();
+            var code = CompletionCode.FAIL;
+            var mre = new ManualResetEvent(false);
+
+            void onCompleted(object sender, CompletionCode completionCode)
+            {
+                code = completionCode;
+                mre.Set();
+            }
+
+            void onDisconnected(object sender, EventArgs e) => mre.Set();
+
+            ProxyTunnel.Completed += onCompleted;
+            ProxyTunnel.Disconnected += onDisconnected;
+
+            // A Connect that fails at once returns its code and raises no event.
+            var result = ProxyTunnel.Connect();
+            if (result == CompletionCode.SUCCESS)
+            {
+                mre.WaitOne();
+                result = code;
+            }
+
+            ProxyTunnel.Completed -= onCompleted;
+            ProxyTunnel.Disconnected -= onDisconnected;
+
+            if (result != CompletionCode.SUCCESS)
+            {
+                return Result.FromError(MsgResources.ConnectionFailed, result.CompletionCodeToErrorMessage(DisplayName));
+            }
+
             return base.ConnectCore();
         }
 

@@ -93,10 +93,13 @@ namespace Daldevel.Launcher.Sessions
             
             LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() =>
             {
-                (this.control as ITerminalControl).Connect();
+                // A Connect that fails at once returns false and raises no Disconnected.
+                if (!(this.control as ITerminalControl).Connect())
+                    mre.Set();
             });
 
-            // There is no timeout. This returns only once one of the two handlers has signalled.
+            // There is no timeout. This returns only once one of the two handlers, or a Connect
+            // that failed at once, has signalled.
             mre.WaitOne();
 
             if (this.control is ITerminalControl t)

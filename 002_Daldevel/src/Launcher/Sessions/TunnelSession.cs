@@ -26,7 +26,8 @@ namespace Daldevel.Launcher.Sessions
 
         ~TunnelSession()
         {
-            terminal.Dispose();
+            // Null when the constructor failed to create the terminal.
+            terminal?.Dispose();
             terminal = null;
         }
 
@@ -46,7 +47,11 @@ namespace Daldevel.Launcher.Sessions
             terminal.SshServerAuthentication += TerminalControl_SshServerAuthentication;
             terminal.NeedKeyPassword += TerminalOnNeedKeyPassword;
 
-            LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() => terminal.Connect());
+            // A Connect that fails at once returns false and raises no Disconnected.
+            if (!LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() => terminal.Connect()))
+            {
+                mre.Set();
+            }
 
             mre.WaitOne();
 
@@ -78,7 +83,8 @@ namespace Daldevel.Launcher.Sessions
             terminal.Disconnected += onDisconnected;
             terminal.Disconnect();
 
-            if (isConnected)
+            // A tunnel the server has already dropped raises no second Disconnected.
+            if (isConnected && terminal.State != ConnectionState.Disconnected)
             {
                 mre.WaitOne();
             }
@@ -110,9 +116,9 @@ namespace Daldevel.Launcher.Sessions
                 terminal.PublicKeyData = SecureStringHelper.ToString(Settings.PrivateKeyData);
             }
 
-            terminal.DynamicTunnels = Settings.PortForwards.Where(pf => pf.Mode == PortForwardMode.Dynamic).Select(pf => new Tunnel(pf.Source, pf.SourcePort)).ToArray();
-            terminal.LocalTunnels = Settings.PortForwards.Where(pf => pf.Mode == PortForwardMode.Local).Select(pf => new Tunnel(pf.Source, pf.SourcePort, pf.Destination, pf.DestinationPort)).ToArray();
-            terminal.RemoteTunnels = Settings.PortForwards.Where(pf => pf.Mode == PortForwardMode.Remote).Select(pf => new Tunnel(pf.Source, pf.SourcePort, pf.Destination, pf.DestinationPort)).ToArray();
+            terminal.DynamicTunnels = Settings.PortForwards?.Where(pf => pf.Mode == PortForwardMode.Dynamic).Select(pf => new Tunnel(pf.Source, pf.SourcePort)).ToArray();
+            terminal.LocalTunnels = Settings.PortForwards?.Where(pf => pf.Mode == PortForwardMode.Local).Select(pf => new Tunnel(pf.Source, pf.SourcePort, pf.Destination, pf.DestinationPort)).ToArray();
+            terminal.RemoteTunnels = Settings.PortForwards?.Where(pf => pf.Mode == PortForwardMode.Remote).Select(pf => new Tunnel(pf.Source, pf.SourcePort, pf.Destination, pf.DestinationPort)).ToArray();
 
             terminal.InitializeVT100TerminalLauncher();
 

@@ -46,6 +46,8 @@ namespace Daldevel.Launcher.Sessions
             terminal.NeedUser += TerminalControl_NeedUser;
             terminal.SshServerAuthentication += TerminalControl_SshServerAuthentication;
             terminal.NeedKeyPassword += TerminalOnNeedKeyPassword;
+            terminal.NeedJumpHostPassword += TerminalOnNeedJumpHostPassword;
+            terminal.NeedJumpHostKeyPassword += TerminalOnNeedKeyPassword;
 
             // A Connect that fails at once returns false and raises no Disconnected.
             if (!LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() => terminal.Connect()))
@@ -116,6 +118,21 @@ namespace Daldevel.Launcher.Sessions
                 terminal.PublicKeyData = SecureStringHelper.ToString(Settings.PrivateKeyData);
             }
 
+            // The tunnel goes through the SSH gateway of the settings, as the terminal session does.
+            if (Settings.UseOverSsh)
+            {
+                terminal.JumpHostName = Settings.HostOverSsh;
+                terminal.JumpHostPort = Settings.PortOverSsh;
+                terminal.JumpHostUser = Settings.UsernameOverSsh;
+                terminal.JumpHostPassword = SecretStringUtils.FromSecureString(Settings.PasswordOverSsh);
+
+                if (Settings.PrivateKeyTypeOverSsh != PrivateKeyType.None)
+                {
+                    terminal.JumpHostPublicKeyPassword = SecretStringUtils.FromSecureString(Settings.PrivateKeyPassphraseOverSsh);
+                    terminal.JumpHostPublicKeyData = SecureStringHelper.ToString(Settings.PrivateKeyDataOverSsh);
+                }
+            }
+
             terminal.DynamicTunnels = Settings.PortForwards?.Where(pf => pf.Mode == PortForwardMode.Dynamic).Select(pf => new Tunnel(pf.Source, pf.SourcePort)).ToArray();
             terminal.LocalTunnels = Settings.PortForwards?.Where(pf => pf.Mode == PortForwardMode.Local).Select(pf => new Tunnel(pf.Source, pf.SourcePort, pf.Destination, pf.DestinationPort)).ToArray();
             terminal.RemoteTunnels = Settings.PortForwards?.Where(pf => pf.Mode == PortForwardMode.Remote).Select(pf => new Tunnel(pf.Source, pf.SourcePort, pf.Destination, pf.DestinationPort)).ToArray();
@@ -147,6 +164,16 @@ namespace Daldevel.Launcher.Sessions
             var passwordResult = LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(async () =>
             {   
                 return SecretStringUtils.FromSecureString(await LauncherApp.Current.Get<UIManager>().GetCustomPasswordAsync(UIResources.FrmPrivateKeyPassphrase_WizardTitle));
+            });
+
+            return passwordResult.Result;
+        }
+
+        private SecretString TerminalOnNeedJumpHostPassword(object o)
+        {
+            var passwordResult = LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(async () =>
+            {
+                return SecretStringUtils.FromSecureString(await LauncherApp.Current.Get<UIManager>().GetCustomPasswordAsync(UIResources.FrmSSHGatewayPassword_WizardTitle));
             });
 
             return passwordResult.Result;

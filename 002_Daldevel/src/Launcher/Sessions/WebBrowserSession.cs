@@ -43,7 +43,7 @@ namespace Daldevel.Launcher.Sessions
             if (Control == null)
                 return Result.FromError(MsgResources.InitializationFailed, string.Format(MsgResources.UnableToExecuteTheWebBrowserX, this.Settings.WebBrowserApplication));
 
-            if (!this.Settings.Url.StartsWith("http"))
+            if (this.Settings.Url?.StartsWith("http") != true)
                 this.Settings.Url = "http://" + this.Settings.Url;
 
             // Home is set before credentials are inserted, so it never contains them. Only

@@ -462,7 +462,7 @@ namespace Daldevel.Launcher.Sessions.WebBrowser
                 isScriptExecuted = true;
                 // The result is stored as HasJavascript. It is true when a username or password
                 // was filled, or when the [ENTER] token applies.
-                HasJavascript = FillAutoLogin(settings, settings.AutoSubmit);
+                HasJavascript = FillAutoLogin(settings, settings?.AutoSubmit == true);
             }
 
             // EndLoading fires both here and after navigation, so listeners may receive it twice
@@ -472,9 +472,8 @@ namespace Daldevel.Launcher.Sessions.WebBrowser
 
         private async void ControlOnNavigated(object sender, EventArgs eventArgs)
         {
-            // control.Url is read after the await without a null check. The favicon is looked up
-            // by host only.
-            var favorIconLink = await WindowsWebBrowserUtility.GetFaviconAsync(control.Url.Host);
+            // The favicon is looked up by host only; a page without a host has none.
+            var favorIconLink = await WindowsWebBrowserUtility.GetFaviconAsync(control.Url?.Host);
             FaviconUrlChanged?.Invoke(this, favorIconLink);
             EndLoading?.Invoke(null, EventArgs.Empty);
         }

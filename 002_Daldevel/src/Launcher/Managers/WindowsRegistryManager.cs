@@ -39,7 +39,7 @@ namespace Daldevel.Launcher.Managers
 
         /// <summary>
         /// Only the file name of the entry executable is used as the value name, never its path. A
-        /// missing value, an unknown number, or 11001 (no matching case) all map to Default.
+        /// missing value or an unknown number maps to Default.
         /// </summary>
         private IEBrowserEmulationMode GetIEBrowserEmulationMode()
         {
@@ -64,6 +64,9 @@ namespace Daldevel.Launcher.Managers
 
                     case (int)IEBrowserEmulationMode.IE11:
                         return IEBrowserEmulationMode.IE11;
+
+                    case (int)IEBrowserEmulationMode.Edge:
+                        return IEBrowserEmulationMode.Edge;
 
                     default:
                         return IEBrowserEmulationMode.Default;

@@ -49,7 +49,8 @@ namespace Daldevel.Launcher.Sessions
             // Home is set before credentials are inserted, so it never contains them. Only
             // Settings.Url, which StartCore navigates to, carries them.
             Control.Home = this.Settings.Url;
-            Control.SetSettings(this.Settings);
+            // The settings reach the browser control, a WinForms control, on the main thread.
+            LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() => Control.SetSettings(this.Settings));
 
             if (this.Settings.AuthenticationMode == WebBrowserAuthenticationMode.Basic)
                 Settings.Url = InsertBasicAuthentication(Settings.Url, Settings.Username, Settings.Domain, Settings.Password, Settings.UrlEncoreCredential);

@@ -43,13 +43,14 @@ namespace Daldevel.Launcher.Sessions
             if (Control == null)
                 return Result.FromError(MsgResources.InitializationFailed, string.Format(MsgResources.UnableToExecuteTheWebBrowserX, this.Settings.WebBrowserApplication));
 
-            if (!this.Settings.Url.StartsWith("http"))
+            if (this.Settings.Url?.StartsWith("http") != true)
                 this.Settings.Url = "http://" + this.Settings.Url;
 
             // Home is set before credentials are inserted, so it never contains them. Only
             // Settings.Url, which StartCore navigates to, carries them.
             Control.Home = this.Settings.Url;
-            Control.SetSettings(this.Settings);
+            // The settings reach the browser control, a WinForms control, on the main thread.
+            LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() => Control.SetSettings(this.Settings));
 
             if (this.Settings.AuthenticationMode == WebBrowserAuthenticationMode.Basic)
                 Settings.Url = InsertBasicAuthentication(Settings.Url, Settings.Username, Settings.Domain, Settings.Password, Settings.UrlEncoreCredential);

@@ -103,4 +103,23 @@ namespace DvlsStandIn
         public DateTime? Closed { get; set; }
         public int? ActiveSeconds { get; set; }
     }
+
+    /// <summary>
+    /// An error report the launcher posted, with its attached files.
+    /// </summary>
+    public class ErrorReport
+    {
+        public DateTime Time { get; set; }
+        public string Email { get; set; }
+        public string Company { get; set; }
+        public string Message { get; set; }
+        public string Diagnostic { get; set; }
+        public List<ErrorReportAttachment> Attachments { get; set; } = new List<ErrorReportAttachment>();
+    }
+
+    public class ErrorReportAttachment
+    {
+        public string Name { get; set; }
+        public byte[] Bytes { get; set; }
+    }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the DVLS server: HttpListener on 127.0.0.1 answering the routes the launcher's
-// DvlsWebClient calls, in the envelope RestClient reads ({"Result":..,"Data":..,"ErrorMessage":..}).
+// DvlsWebClient calls (and the ReportManager's error report), in the envelope RestClient reads ({"Result":..,"Data":..,"ErrorMessage":..}).
 // Users, entries and the token lifetime come from the data file; tokens, codes sent to the outbox,
-// Duo approvals and session logs are kept in memory. Routes under /standin/ are the stand-in's own:
+// Duo approvals, session logs and the launcher's error reports are kept in memory. Routes under /standin/ are the stand-in's own:
 // they stand for the user's phone and mailbox and let a test look at what the server recorded.
 using System;
 using System.Collections.Generic;
@@ -83,6 +83,7 @@ namespace DvlsStandIn
         private readonly Dictionary<Guid, Approval> approvals = new Dictionary<Guid, Approval>();
         private readonly List<OutboxMessage> outbox = new List<OutboxMessage>();
         private readonly List<SessionLog> logs = new List<SessionLog>();
+        private readonly List<ErrorReport> errorReports = new List<ErrorReport>();
         private HttpListener listener;
 
         public DvlsServer(DvlsData data)
@@ -101,15 +102,17 @@ namespace DvlsStandIn
             AddRoute("GET", "api/launcher/logopened/(?<id>[^/]+)", Access.LoggedIn, LogOpened);
             AddRoute("POST", "api/launcher/logclosed/(?<id>[^/]+)", Access.LoggedIn, LogClosed);
             AddRoute("GET", "api/launcher/(?<id>[^/]+)", Access.LoggedIn, GetEntry);
+            AddRoute("POST", "api/error-report", Access.Anyone, ReceiveErrorReport);
             AddRoute("GET", "standin/outbox", Access.Anyone, c => Json(200, Outbox));
             AddRoute("GET", "standin/logs", Access.Anyone, c => Json(200, Logs));
+            AddRoute("GET", "standin/error-reports", Access.Anyone, c => Json(200, ErrorReports));
             AddRoute("POST", "standin/duo/(?<id>[^/]+)/(?<answer>approve|deny)", Access.Anyone, AnswerDuo);
         }
 
         /// <summary>
-        /// dvls-data.json beside this program.
+        /// dvls-data.json beside this program (where it was loaded from, when a test runner shadow-copies it).
         /// </summary>
-        public static string DefaultDataFile => Path.Combine(Path.GetDirectoryName(typeof(DvlsServer).Assembly.Location), "dvls-data.json");
+        public static string DefaultDataFile => Path.Combine(Path.GetDirectoryName(new Uri(typeof(DvlsServer).Assembly.CodeBase).LocalPath), "dvls-data.json");
 
         public string BaseAddress { get; private set; }
 
@@ -136,6 +139,11 @@ namespace DvlsStandIn
         public IList<SessionLog> Logs
         {
             get { lock (sync) return logs.ToList(); }
+        }
+
+        public IList<ErrorReport> ErrorReports
+        {
+            get { lock (sync) return errorReports.ToList(); }
         }
 
         /// <summary>
@@ -517,6 +525,32 @@ namespace DvlsStandIn
 
                 log.Closed = Clock();
                 log.ActiveSeconds = seconds;
+            }
+
+            return Json(200, Envelope(Success, null, null));
+        }
+
+        /// <summary>
+        /// The launcher's error report: {"email","company","message","diagnostic","attachments":[{"name","bytes":base64}]}.
+        /// </summary>
+        private Answer ReceiveErrorReport(Call call)
+        {
+            var report = JsonConvert.DeserializeObject<ErrorReport>(call.Body);
+            if (report == null)
+            {
+                return Json(400, Envelope(InvalidData, null, "Expected a JSON error report."));
+            }
+
+            report.Time = Clock();
+            lock (sync)
+            {
+                errorReports.Add(report);
+            }
+
+            Log.WriteLine($"ERROR REPORT from {report.Email} ({report.Company}): {report.Message}{Environment.NewLine}{report.Diagnostic}");
+            foreach (var attachment in report.Attachments ?? new List<ErrorReportAttachment>())
+            {
+                Log.WriteLine($"  attachment {attachment.Name}, {attachment.Bytes?.Length ?? 0} bytes");
             }
 
             return Json(200, Envelope(Success, null, null));

@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading.Tasks;
+using System.Web;
 using Daldevel.Launcher.DependencyServices;
 using Daldevel.Launcher.Managers;
+using Daldevel.Launcher.Sources;
 
 namespace Daldevel.Launcher
 {
@@ -46,16 +49,61 @@ namespace Daldevel.Launcher
         }
 
         /// <summary>
-        /// Opens the session that a quick-launch argument names, for example
-        /// "launcher://open/dvls?id=&lt;guid&gt;". Also called with the arguments that a second start
-        /// hands to this instance.
+        /// Opens the session that a quick-launch argument names, "launcher://open/dvls?id=&lt;guid&gt;"
+        /// or "launcher://open/hub?id=&lt;guid&gt;[&amp;vaultId=&lt;guid&gt;]", from the current web
+        /// source, which must be of that kind. Also called with the arguments that a second start
+        /// hands to this instance, and by quick launch. Errors are shown to the user.
         /// </summary>
-        public Task OpenSessionAsync(string[] arguments)
+        public async Task OpenSessionAsync(string[] arguments)
         {
-            // The web sources resolve the entry and the session manager opens it: that path
-            // belongs to the web sources and is not written yet.
-            Get<LogManager>().LogMessage("Open session requested: " + string.Join(" ", arguments));
-            return Task.CompletedTask;
+            var uiManager = Get<UIManager>();
+            try
+            {
+                var argument = arguments.FirstOrDefault(a => a.StartsWith("launcher://", StringComparison.OrdinalIgnoreCase));
+                if (argument == null)
+                {
+                    Get<LogManager>().LogMessage("No session to open in the arguments: " + string.Join(" ", arguments));
+                    return;
+                }
+
+                var uri = new Uri(argument);
+                var query = HttpUtility.ParseQueryString(uri.Query);
+                var id = Guid.Parse(query["id"]);
+                Guid.TryParse(query["vaultId"], out var vaultId);
+
+                // The argument's kind is the current source's when the source builds the same
+                // scheme, host and path for this id.
+                var webSource = Get<WebSourceManager>().CurrentWebSource;
+                if (!(webSource is IQuickLaunchWebSource quickLaunch) || new Uri(quickLaunch.CreateQuickLaunchArgument(id)).GetLeftPart(UriPartial.Path) != uri.GetLeftPart(UriPartial.Path))
+                {
+                    await uiManager.ShowMessageAsync(uri.AbsolutePath.Trim('/') == "hub" ? MsgResources.NotConnectedToHub : MsgResources.NotConnectedToDVLS, MsgResources.ErrorOpeningSession);
+                    return;
+                }
+
+                var result = await webSource.GetSettingsAsync(id, vaultId);
+                if (!result.Succeeded)
+                {
+                    await uiManager.ShowMessageAsync(result.Details, result.Message);
+                    return;
+                }
+
+                var sessionManager = Get<SessionManager>();
+                var session = sessionManager.CreateSession(result.Data);
+                if (session == null)
+                {
+                    await uiManager.ShowMessageAsync($"{MsgResources.ErrorOpeningSession}: {result.Data.SessionType}", UIResources.lblError);
+                    return;
+                }
+
+                session.AddComponent(new WebSourceEntryComponent(id));
+                // OpenSession waits for dialogs on the main thread: it must not run there.
+                await Task.Run(() => sessionManager.OpenSession(session));
+            }
+            catch (Exception ex)
+            {
+                Get<LogManager>().LogException(ex, true);
+                await uiManager.ShowErrorWindowAsync(ex);
+            }
         }
     }
 }

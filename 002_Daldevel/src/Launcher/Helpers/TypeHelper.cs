@@ -15,8 +15,24 @@ namespace Daldevel.Launcher.Helpers
         {
             return AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(GetLoadableTypes)
-                .Where(t => !t.IsAbstract && typeof(T).IsAssignableFrom(t) && predicate(t))
+                .Where(t => IsConcrete<T>(t) && predicate(t))
                 .ToArray();
+        }
+
+        /// <summary>
+        /// A type whose fields name a type that cannot be loaded (WPF under Mono) fails here
+        /// rather than in GetTypes.
+        /// </summary>
+        private static bool IsConcrete<T>(Type type)
+        {
+            try
+            {
+                return !type.IsAbstract && typeof(T).IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
 
         /// <summary>

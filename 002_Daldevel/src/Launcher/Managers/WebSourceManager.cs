@@ -6,6 +6,7 @@ using Daldevel.Launcher.DependencyServices;
 using Daldevel.Launcher.Extensions;
 using Daldevel.Launcher.Helpers;
 using Daldevel.Launcher.Misc;
+using Daldevel.Launcher.Sessions;
 using Daldevel.Launcher.Sources;
 using Daldevel.Launcher.Sources.Authentication;
 
@@ -26,6 +27,10 @@ namespace Daldevel.Launcher.Managers
         private readonly SessionManager sessionManager;
         private readonly LogManager logManager;
         private readonly ApplicationSettingsManager applicationSettingsManager;
+        /// <summary>
+        /// The opening log of each open session, by session ID; null when none was made.
+        /// </summary>
+        private readonly Dictionary<Guid, Task<DeferredSessionClosedLog>> sessionLogs = new Dictionary<Guid, Task<DeferredSessionClosedLog>>();
 
         internal WebSourceManager(UIManager uiManager, SessionManager sessionManager, LogManager logManager, ApplicationSettingsManager applicationSettingsManager)
         {
@@ -33,6 +38,8 @@ namespace Daldevel.Launcher.Managers
             this.sessionManager = sessionManager;
             this.logManager = logManager;
             this.applicationSettingsManager = applicationSettingsManager;
+            sessionManager.OnSessionOpened += SessionManager_OnSessionOpened;
+            sessionManager.OnSessionClosed += SessionManager_OnSessionClosed;
         }
 
         public WebSource CurrentWebSource
@@ -139,6 +146,75 @@ namespace Daldevel.Launcher.Managers
                     applicationSettingsManager.SaveSettings();
                 }
             }
+        }
+
+        /// <summary>
+        /// A session opened from an entry of the current source is logged to it, when it keeps
+        /// session logs.
+        /// </summary>
+        private void SessionManager_OnSessionOpened(Session session)
+        {
+            var entry = session.GetComponent<WebSourceEntryComponent>();
+            if (entry != null && CurrentWebSource is ILogSessionStateWebSource webSource)
+            {
+                lock (sessionLogs)
+                    sessionLogs[session.ID] = LogSessionOpenedAsync(webSource, CurrentWebSource.LoginInfo, session.ID, entry.EntryId);
+            }
+        }
+
+        private async Task<DeferredSessionClosedLog> LogSessionOpenedAsync(ILogSessionStateWebSource webSource, WebSourceLoginInfo loginInfo, Guid sessionID, Guid entryID)
+        {
+            try
+            {
+                return new DeferredSessionClosedLog
+                {
+                    WebSourceUsername = loginInfo.Username,
+                    WebSourceUrl = loginInfo.Url,
+                    SessionID = sessionID,
+                    StartTime = DateTime.Now,
+                    LogID = await webSource.LogSessionOpenedAsync(entryID)
+                };
+            }
+            catch (Exception ex)
+            {
+                logManager.LogException(ex, true);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The close goes to the source the opening was logged to while it is current; else, or
+        /// when it cannot be sent, it is kept in the settings until that login comes back.
+        /// </summary>
+        private async void SessionManager_OnSessionClosed(Session session)
+        {
+            Task<DeferredSessionClosedLog> openingLog;
+            lock (sessionLogs)
+            {
+                if (!sessionLogs.TryGetValue(session.ID, out openingLog))
+                    return;
+                sessionLogs.Remove(session.ID);
+            }
+
+            var log = await openingLog;
+            if (log == null)
+                return;
+
+            try
+            {
+                if (CurrentWebSource is ILogSessionStateWebSource webSource && CurrentWebSource.LoginInfo?.Username == log.WebSourceUsername && CurrentWebSource.LoginInfo?.Url == log.WebSourceUrl)
+                {
+                    await webSource.LogSessionClosedAsync(log.LogID, (int)(DateTime.Now - log.StartTime).TotalSeconds);
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                logManager.LogException(ex, true);
+            }
+
+            applicationSettingsManager.Settings.DeferredSessionClosedLog.Add(log);
+            applicationSettingsManager.SaveSettings();
         }
 
         public async Task LogoutAsync()

@@ -15,8 +15,24 @@ namespace Daldevel.Launcher.Helpers
         {
             return AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(GetLoadableTypes)
-                .Where(t => !t.IsAbstract && typeof(T).IsAssignableFrom(t) && predicate(t))
+                .Where(t => Matches<T>(t, predicate))
                 .ToArray();
+        }
+
+        /// <summary>
+        /// A type whose base or fields cannot be loaded (for example WPF types where WPF is
+        /// missing) fails only when it is tested here, and then does not match.
+        /// </summary>
+        private static bool Matches<T>(Type type, Func<Type, bool> predicate)
+        {
+            try
+            {
+                return !type.IsAbstract && typeof(T).IsAssignableFrom(type) && predicate(type);
+            }
+            catch
+            {
+                return false;
+            }
         }
 
         /// <summary>

@@ -36,6 +36,7 @@ namespace Daldevel.Launcher.Sessions
             catch (Exception e)
             {
                 LauncherApp.Current.Get<LogManager>().LogException(e);
+                return Result.FromError(MsgResources.ConnectionFailed, string.Format(MsgResources.UnableToConnectToHostX, settings.Hostname));
             }
             
             proxy = new VMRCProxy(service.host, service.ticket);
@@ -66,7 +67,7 @@ namespace Daldevel.Launcher.Sessions
 
         protected override Result CloseCore()
         {
-            proxy.Dispose();
+            proxy?.Dispose();
 
             return base.CloseCore();
         }

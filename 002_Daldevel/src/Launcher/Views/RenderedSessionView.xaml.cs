@@ -416,7 +416,9 @@ namespace Daldevel.Launcher.Views
 
         private void OnResize(SessionRenderer renderer, int width, int height)
         {
-            // The size the renderer reports is applied as given, without ScaleX or ScaleY.
+            // The size the renderer reports is applied as given, without ScaleX or ScaleY. Each
+            // resize brings a new bitmap, which the image then shows.
+            this.imgRender.Source = renderer.Bitmap;
             this.SessionViewModel.ImageRendererWidth = width;
             this.SessionViewModel.ImageRendererHeight = height;
         }

@@ -47,6 +47,24 @@ namespace Daldevel.Launcher.Native.FreeVnc
     }
 
     /// <summary>
+    /// One display of a FreeVncDisplayInfo2: its id, its place on the desktop, its size in pixels
+    /// and its scale.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct FreeVncDisplay2
+    {
+        public UInt32 DisplayID;
+        public Int32 DisplayLeft;
+        public Int32 DisplayTop;
+        public Int32 Width;
+        public Int32 Height;
+        public double DisplayScaleFactor;
+
+        [MarshalAs(UnmanagedType.U1)]
+        public bool IsPrimary;
+    }
+
+    /// <summary>
     /// Values are the encoding numbers sent on the wire.
     /// </summary>
     public enum FreeVncEncoding

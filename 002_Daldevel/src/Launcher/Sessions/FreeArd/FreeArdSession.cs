@@ -285,10 +285,9 @@ namespace Daldevel.Launcher.Sessions.FreeArd
         }
 
         /// <summary>
-        /// Input is accepted only while the state is after Started and up to and including
-        /// Stopping.
+        /// Input is accepted only while the state is after Connecting and before Closing.
         /// </summary>
-        private bool Running() => State > SessionState.Started && State <= SessionState.Stopping;
+        private bool Running() => State > SessionState.Connecting && State < SessionState.Closing;
 
         private bool SendMouseEvent(byte mask, int x, int y)
         {
@@ -357,7 +356,8 @@ namespace Daldevel.Launcher.Sessions.FreeArd
                             // Handlers decide through CloseSession whether the session also
                             // closes. The loop exits either way.
                             if (!args.CloseSession) break;
-                            Close();
+                            // On another task: teardown waits for this thread to end.
+                            System.Threading.Tasks.Task.Run(() => Close());
                             break;
                         }
                     }

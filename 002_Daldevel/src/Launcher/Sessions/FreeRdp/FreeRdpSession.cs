@@ -8,7 +8,6 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
     using Misc;
     using Native.FreeRdp;
     using Rendering;
-    using Resources;
     using System;
     using System.Collections.Generic;
     using System.Globalization;
@@ -495,12 +494,12 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
             NativeFreeRdp.SetPerformanceFlags(
                 context,
                 Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.DisableWallpaper),
-                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.DisableMenuAnimations),
-                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.DisableThemes),
+                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.EnableFontSmoothing),
+                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.EnableDesktopComposition),
+                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.EnablePersistentBitmapCaching),
                 Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.DisableFullWindowDrag),
-                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.DisableCursorShadow),
-                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.DisableCursorSettings),
-                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.EnableFontSmoothing)
+                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.DisableMenuAnimations),
+                Settings.PerformanceFlags.HasFlag(RdpPerformanceFlags.DisableThemes)
             );
 
             if (!string.IsNullOrEmpty(Settings.PreConnectionBlob))
@@ -619,12 +618,12 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
         private const int DELETE = 0x2E;
 
         /// <summary>
-        /// A session counts as running only when its state is strictly after Initialized and up to
-        /// Connecting inclusive. Input is dropped outside this range.
+        /// A session counts as running only when its state is strictly after Initialized and
+        /// before Closing. Input is dropped outside this range.
         /// </summary>
         private bool Running()
         {
-            return State > SessionState.Initialized && State <= SessionState.Connecting;
+            return State > SessionState.Initialized && State < SessionState.Closing;
         }
 
         private IntPtr context;

@@ -34,7 +34,7 @@ namespace Daldevel.Launcher.Sessions.FreeVnc
         private SessionDisplay[] displays;
         private int selectedDisplayIndex;
         private Thread updateThread;
-        private bool connectionFailed = false;
+        private bool connectionFailed = true;
         
         public event RenderedSessionDisconnectionEventHandler OnRenderedSessionDisconnection;
         public event ClipboardTextUpdateEventHandler OnClipboardTextUpdate;
@@ -315,7 +315,8 @@ namespace Daldevel.Launcher.Sessions.FreeVnc
 
                         if (!e.CloseSession)
                             break;
-                        Close();
+                        // On another task: teardown waits for this thread to end.
+                        System.Threading.Tasks.Task.Run(() => Close());
                         break;
                     }
                 }

@@ -64,10 +64,10 @@ namespace Daldevel.Launcher.Sessions.Wayk
         }
 
         /// <summary>
-        /// Relies on the order of SessionState values: anything after Connecting up to and
-        /// including Connected counts as connected.
+        /// Relies on the order of SessionState values: anything after Connecting and before
+        /// Closing counts as connected.
         /// </summary>
-        private bool IsConnected => State > SessionState.Connecting && State <= SessionState.Connected;
+        private bool IsConnected => State > SessionState.Connecting && State < SessionState.Closing;
 
         public bool CanSendCtrlAltDelete
         {
@@ -214,6 +214,7 @@ namespace Daldevel.Launcher.Sessions.Wayk
                 // On failure the sharee is disposed here, and the graphics handler below is never
                 // attached.
                 Sharee.Dispose();
+                Sharee = null;
                 return Result.FromError(MsgResources.ConnectionFailed, string.Format(MsgResources.UnableToConnectToHostX, Settings.Hostname), 0);
             }
 
@@ -299,8 +300,8 @@ namespace Daldevel.Launcher.Sessions.Wayk
         
         protected override Result UninitializeCore()
         {
-            // Disposes only while connected. A failed connect has already disposed the sharee.
-            if (IsConnected)
+            // A failed connect has already disposed and cleared the sharee.
+            if (Sharee != null)
             {
                 Sharee.Dispose();
             }

@@ -15,21 +15,21 @@ namespace Daldevel.Launcher.Helpers
         {
             return AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(GetLoadableTypes)
-                .Where(t => IsConcrete<T>(t) && predicate(t))
+                .Where(t => Matches<T>(t, predicate))
                 .ToArray();
         }
 
         /// <summary>
-        /// A type whose fields name a type that cannot be loaded (WPF under Mono) fails here
-        /// rather than in GetTypes.
+        /// A type whose base or fields cannot be loaded (for example WPF types where WPF is
+        /// missing) fails only when it is tested here, and then does not match.
         /// </summary>
-        private static bool IsConcrete<T>(Type type)
+        private static bool Matches<T>(Type type, Func<Type, bool> predicate)
         {
             try
             {
-                return !type.IsAbstract && typeof(T).IsAssignableFrom(type);
+                return !type.IsAbstract && typeof(T).IsAssignableFrom(type) && predicate(type);
             }
-            catch (TypeLoadException)
+            catch
             {
                 return false;
             }

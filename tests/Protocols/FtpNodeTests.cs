@@ -45,6 +45,34 @@ namespace Daldevel.Tests.Protocols
         }
 
         [Fact]
+        public void ANodeThatMovesInTheSortedListingIsMovedNotListedTwice()
+        {
+            var root = new FtpNode("/", "/", null, true);
+            root.RefreshChildren(new[] { Folder("/x", root), File("/a.txt", root) });
+            FtpNode x = root.Children[0];
+
+            root.RefreshChildren(new[] { File("/x", root), File("/a.txt", root) });
+
+            Assert.Equal(new[] { "/a.txt", "/x" }, root.Children.Select(node => node.Path));
+            Assert.Same(x, root.Children[1]);
+            Assert.True(x.Leaf);
+        }
+
+        [Fact]
+        public void TheRootsNewFoldersAreListedAheadAndDeeperFoldersAreNot()
+        {
+            var listed = new List<string>();
+            EventHandler onRefresh = (sender, e) => listed.Add(((FtpNode)sender).Path);
+            var root = new FtpNode("/home/me", "/home/me", onRefresh, true);
+            var docs = new FtpNode("docs", "/home/me/docs", "", root, onRefresh, null, true);
+
+            root.RefreshChildren(new[] { docs, File("/home/me/a.txt", root) });
+            docs.RefreshChildren(new[] { new FtpNode("old", "/home/me/docs/old", "", docs, onRefresh, null, true) });
+
+            Assert.Equal(new[] { "/home/me/docs" }, listed);
+        }
+
+        [Fact]
         public void ARenameGoesThroughTheHandlerOnlyWithANewNameAndBelowTheRoot()
         {
             var asked = new List<string>();

@@ -752,7 +752,7 @@ namespace Daldevel.Protocols
                 if (context != IntPtr.Zero && state != ConnectionState.Disconnecting &&
                     idTransferMap.TryGetValue(transferId, out transfer))
                 {
-                    byte transferItemType = TransferNativeAPI.GetTransferItemType(transfer) == 6 ? (byte)0 : (byte)1;
+                    byte transferItemType = TransferNativeAPI.GetTransferType(transfer) == (short)ResultType.Upload ? (byte)0 : (byte)1;
                     foreach (string overwritePath in overwritePaths)
                     {
                         IntPtr pathUtf8 = DaldevelProtocolsHelper.NativeUtf8FromString(overwritePath);
@@ -1364,9 +1364,6 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
-                FtpResult result = new FtpResult(transfer);
-                completedTransfers.Add(result);
-
                 TransferProgress progress;
                 if (inProgressTransfers.TryGetValue(transfer, out progress))
                 {
@@ -1375,6 +1372,10 @@ namespace Daldevel.Protocols
                     progress.Size = TransferNativeAPI.GetTransferSize(transfer);
                     progress.Progress = TransferNativeAPI.GetTransferProgress(transfer);
                 }
+
+                // The result releases a transfer that cannot be resumed, so it is built last.
+                FtpResult result = new FtpResult(transfer);
+                completedTransfers.Add(result);
 
                 // Free buffer used for GetToMem() and PutFromMem()
                 IntPtr bufferPointer = result.Buffer;

@@ -231,11 +231,13 @@ namespace Daldevel.Protocols
 			for (int i = 0; i < sortedNodes.Length; i++)
 			{
 				FtpNode node = sortedNodes[i];
-				// Matching is by position: a surviving child is updated only if it sits at the
-				// same index as the sorted listing, otherwise the new node is inserted there.
-				FtpNode child = Children.Count > 0 && Children.Count > i ? Children[i] : null;
-				if (child is not null && string.Equals(node.Path, child.Path))
+				// Matching is by path: a surviving child is moved to the index of the sorted
+				// listing and updated, otherwise the new node is inserted there.
+				FtpNode child = Children.FirstOrDefault(existing => string.Equals(node.Path, existing.Path));
+				if (child is not null)
 				{
+					Children.Remove(child);
+					Children.Insert(i, child);
 					// SetName is called without rename, so the rename handler does not fire on
 					// refresh.
 					child.SetName(node.Name, false);
@@ -245,7 +247,7 @@ namespace Daldevel.Protocols
 				}
 				else
 				{
-					if (!node.Leaf && System.IO.Path.GetDirectoryName(node.FullPath) == FormattedFolderPath)
+					if (!node.Leaf && IsRoot)
 					{
 						// if it's a folder, make sure child nodes are also updated
 						// the root folder is always expanded by default, so it won't

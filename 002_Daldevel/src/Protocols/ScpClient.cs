@@ -623,10 +623,10 @@ namespace Daldevel.Protocols
             {
                 if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out var handle))
                 {
-                    // The item type is chosen from the transfer's item type. Type 6 queues the
+                    // The item flag is chosen from the transfer's type. An upload queues the
                     // paths with flag 0, which is the flag the upload methods use. Every other
                     // type uses flag 1, the flag the remote-path operations use.
-                    var type = (byte) (TransferNativeAPI.GetTransferItemType(handle) == 6
+                    var type = (byte) (TransferNativeAPI.GetTransferType(handle) == (short)ResultType.Upload
                         ? 0
                         : 1);
                     foreach (var overwritePath in overwritePaths)
@@ -1070,15 +1070,16 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
-                var result = new ScpResult(transfer, native);
-                completedTransfers.Add(result);
-
                 if (inProgressTransfers.TryGetValue(transfer, out var transferProgress))
                 {
                     transferProgress.Completed = true;
                     transferProgress.Size = TransferNativeAPI.GetTransferSize(transfer);
                     transferProgress.Progress = TransferNativeAPI.GetTransferProgress(transfer);
                 }
+
+                // Built last: the result releases a transfer that cannot be resumed.
+                var result = new ScpResult(transfer, native);
+                completedTransfers.Add(result);
             }
 
             if (Completed != null) Completed(this, null);

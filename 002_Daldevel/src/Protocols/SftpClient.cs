@@ -622,10 +622,10 @@ namespace Daldevel.Protocols
 			{
 				if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out IntPtr tTransferId))
 				{
-					// Overwrite paths are queued as local items when the transfer's item type is 6
-					// and as remote items otherwise, then passed to native Resume with a flag of
-					// 0, which overwrites only the queued paths.
-					byte tItemType = (byte)(TransferNativeAPI.GetTransferItemType(tTransferId) == 6 ? 0 : 1);
+					// Overwrite paths are queued as local items when the transfer is an upload and
+					// as remote items otherwise, then passed to native Resume with a flag of 0,
+					// which overwrites only the queued paths.
+					byte tItemType = (byte)(TransferNativeAPI.GetTransferType(tTransferId) == (short)ResultType.Upload ? 0 : 1);
 					foreach (string tOverwritePath in overwritePaths)
 					{
 						IntPtr tRemotePath = DaldevelProtocolsHelper.NativeUtf8FromString(tOverwritePath);
@@ -1147,11 +1147,9 @@ namespace Daldevel.Protocols
 		{
 			lock (this)
 			{
-				// The result is queued before the progress entry is marked complete, and both
-				// happen under the lock, so readers never see a completed entry without its
-				// result.
-				SftpResult tResult = new SftpResult(transfer, native);
-				completedTransfers.Add(tResult);
+				// The progress entry is marked complete before the result is built, because the
+				// result releases a transfer that cannot be resumed; both happen under the lock,
+				// so readers never see a completed entry without its result.
 				if (inProgressTransfers.TryGetValue(transfer, out TransferProgress tTransfer))
 				{
 					tTransfer.Completed = true;
@@ -1160,6 +1158,8 @@ namespace Daldevel.Protocols
 					tTransfer.Size = TransferNativeAPI.GetTransferSize(transfer);
 					tTransfer.Progress = TransferNativeAPI.GetTransferProgress(transfer);
 				}
+				SftpResult tResult = new SftpResult(transfer, native);
+				completedTransfers.Add(tResult);
 				IntPtr tBuffer = tResult.Buffer;
 				if (tBuffer != IntPtr.Zero)
 				{

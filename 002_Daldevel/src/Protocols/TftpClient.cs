@@ -759,12 +759,6 @@ namespace Daldevel.Protocols
 
             lock (this)
             {
-                TftpResult result = new TftpResult(transfer);
-
-                // The count is taken before the add, so 0 means the queue was empty.
-                length = this.completedTransfers.Count;
-                this.completedTransfers.Add(result);
-
                 if (this.inProgressTransfers.TryGetValue(transfer, out TransferProgress progressData))
                 {
                     progressData.Completed = true;
@@ -773,6 +767,13 @@ namespace Daldevel.Protocols
                     progressData.Size = TransferNativeAPI.GetTransferSize(transfer);
                     progressData.Progress = TransferNativeAPI.GetTransferProgress(transfer);
                 }
+
+                // Built after them: the result releases a transfer that cannot be resumed.
+                TftpResult result = new TftpResult(transfer);
+
+                // The count is taken before the add, so 0 means the queue was empty.
+                length = this.completedTransfers.Count;
+                this.completedTransfers.Add(result);
 
                 IntPtr buffer = result.Buffer;
 

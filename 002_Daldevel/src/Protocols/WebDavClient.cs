@@ -681,10 +681,10 @@ namespace Daldevel.Protocols
 				{
 					if (idTransferMap.TryGetValue(transferId, out IntPtr transfer))
 					{
-						// The AddItem flag is 0 when the native item type is 6 and 1 otherwise.
+						// The AddItem flag is 0 when the transfer is an upload and 1 otherwise.
 						// These are the same two values used by Upload (0) and by the remote
 						// operations (1).
-						byte transferItemType = TransferNativeAPI.GetTransferItemType(transfer) == 6 ? (byte)0 : (byte)1;
+						byte transferItemType = TransferNativeAPI.GetTransferType(transfer) == (short)ResultType.Upload ? (byte)0 : (byte)1;
 
 						foreach (String remotePath in overwritePaths)
 						{
@@ -1240,15 +1240,16 @@ namespace Daldevel.Protocols
 		{
 			lock (this)
 			{
-				WebDavResult result = new WebDavResult(transfer);
-				completedTransfers.Add(result);
-
 				if (inProgressTransfers.TryGetValue(transfer, out TransferProgress progress))
                 {
 					progress.Completed = true;
 					progress.Size = TransferNativeAPI.GetTransferSize(transfer);
 					progress.Progress = TransferNativeAPI.GetTransferProgress(transfer);
 				}
+
+				// Built last: the result releases a transfer that cannot be resumed.
+				WebDavResult result = new WebDavResult(transfer);
+				completedTransfers.Add(result);
 
 				IntPtr pointer = result.Buffer;
 				// Only buffers pinned by Upload or Download to memory are in the map. Any other

@@ -181,7 +181,7 @@ namespace Daldevel.Launcher.DaldevelProtocols.Factory
             {
                 TransferBufferSize = 20000,
                 VerboseLevel = (short)scpSettings.VerboseLevel,
-                Host = scpSettings.Host,
+                Host = scpSettings.Hostname,
                 Port = scpSettings.Port,
                 User = scpSettings.Username,
                 UseAgent = scpSettings.UseSshAuthenticationAgent,

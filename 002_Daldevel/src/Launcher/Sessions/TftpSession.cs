@@ -45,16 +45,21 @@ namespace Daldevel.Launcher.Sessions
             tftpClient.Connected += onConnected;
             tftpClient.Disconnected += onDisconnected;
 
-            LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() => tftpClient.Connect());
+            // A connect refused at once raises no event, so there is nothing to wait for.
+            CompletionCode code = CompletionCode.SUCCESS;
+            LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(() => code = tftpClient.Connect());
 
-            mre.WaitOne();
+            if (code == CompletionCode.SUCCESS)
+            {
+                mre.WaitOne();
+            }
 
             tftpClient.Connected -= onConnected;
             tftpClient.Disconnected -= onDisconnected;
 
             if (!isConnected)
             {
-                return Result.FromError(MsgResources.ConnectionFailed, tftpClient.DisconnectionReason.CompletionCodeToErrorMessage(DisplayName));
+                return Result.FromError(MsgResources.ConnectionFailed, (code == CompletionCode.SUCCESS ? tftpClient.DisconnectionReason : code).CompletionCodeToErrorMessage(DisplayName));
             }
 
             return Result.Success;
@@ -62,6 +67,12 @@ namespace Daldevel.Launcher.Sessions
         
         protected override Result DisconnectCore()
         {
+            // A client that never connected, or was already dropped, raises no Disconnected.
+            if (tftpClient.State == ConnectionState.Disconnected)
+            {
+                return base.DisconnectCore();
+            }
+
             ManualResetEvent mre = new ManualResetEvent(false);
 
             void onDisconnected(object sender, System.EventArgs e) => mre.Set();

@@ -6,7 +6,6 @@ using DevExpress.Data.TreeList;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
-using Daldevel.Launcher.Common;
 using Daldevel.Launcher.Helpers;
 using Daldevel.Launcher.ViewModels;
 using Daldevel.Protocols;

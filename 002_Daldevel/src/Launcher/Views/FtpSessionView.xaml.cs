@@ -43,6 +43,9 @@ namespace Daldevel.Launcher.Views
             shellTreeView.Control.BeforeShellDrop += ControlOnBeforeShellDrop;
             shellListView.Control.BeforeShellDrop += ControlOnBeforeShellDrop;
 
+            // The view menu sets its check marks as it opens.
+            viewMenu.SubmenuOpened += (sender, args) => BarPopupBase_OnOpening(sender, new CancelEventArgs());
+
             // Keeps the newest log text in view.
             txtLogs.TextChanged += (sender, args) =>
             {

@@ -24,6 +24,7 @@ namespace Daldevel.Launcher.Windows
         private AuthenticationWindowViewModel viewModel;
         private readonly ApplicationSettingsManager applicationSettingsManager;
         private CancellationTokenSource cancellationTokenSource;
+        private bool ended;
 
         public AuthenticationWindow(ApplicationSettingsManager applicationSettingsManager)
         {
@@ -67,17 +68,34 @@ namespace Daldevel.Launcher.Windows
 
         public Task EndAsync(WebSource webSource)
         {
+            ended = true;
             return LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThreadAsync(Close);
+        }
+
+        /// <summary>
+        /// Closing the window while the login still waits for the user cancels it, as Cancel does.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+
+            if (!ended)
+            {
+                cancellationTokenSource?.Cancel();
+            }
         }
 
         private void ShowDialogWindow()
         {
-            if (IsVisible)
+            // Queued, never run in place: ShowDialog returns only once the window closes, and the
+            // caller goes on to wait for the user's answer in it.
+            Dispatcher.BeginInvoke(new Action(() =>
             {
-                return;
-            }
-
-            LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThreadAsync(() => { ShowDialog(); });
+                if (!IsVisible)
+                {
+                    ShowDialog();
+                }
+            }));
         }
 
         public Task ShowErrorAsync(string message)
@@ -250,7 +268,10 @@ namespace Daldevel.Launcher.Windows
 
             viewModel.OnAction += actionEventHandler;
 
-            await tcs.Task;
+            using (CancellationToken.Register(() => tcs.TrySetCanceled()))
+            {
+                await tcs.Task;
+            }
 
             if (tcs.Task.Status == TaskStatus.Canceled)
             {
@@ -265,6 +286,17 @@ namespace Daldevel.Launcher.Windows
         public DaldevelLoginCredentials GetDaldevelLoginCredentials(DaldevelLoginAuthenticationParameters parameters)
         {
             return DaldevelLoginAuthenticationHandler.Login(parameters);
+        }
+
+        // A password box cannot be bound: what the user types goes to the view model by hand.
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            viewModel.SecurePassword = ((PasswordBox)sender).SecurePassword;
+        }
+
+        private void MasterKeyBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            viewModel.SecureMasterKey = ((PasswordBox)sender).SecurePassword;
         }
     }
 }

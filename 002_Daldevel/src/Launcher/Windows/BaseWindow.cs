@@ -8,7 +8,13 @@ namespace Daldevel.Launcher.Windows
     {
         public BaseWindow()
         {
-            Owner = App.Current.ActiveWindow;
+            // Only a shown window can own another; the first window of the application is itself
+            // the application's main window and gets no owner.
+            var owner = App.Current.ActiveWindow;
+            if (owner != this && owner?.IsVisible == true)
+            {
+                Owner = owner;
+            }
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
         }
 

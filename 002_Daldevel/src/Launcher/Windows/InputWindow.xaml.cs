@@ -2,6 +2,7 @@ using Daldevel.Launcher.Api;
 using Daldevel.Launcher.ViewModels;
 using System.Security;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace Daldevel.Launcher.Windows
 {
@@ -32,5 +33,13 @@ namespace Daldevel.Launcher.Windows
         /// instance.
         /// </summary>
         public SecureString Result => viewModel.Input.FromString();
+
+        /// <summary>
+        /// A password box cannot be bound: what the user types goes to the input by hand.
+        /// </summary>
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            viewModel.Input = ((PasswordBox)sender).Password;
+        }
     }
 }

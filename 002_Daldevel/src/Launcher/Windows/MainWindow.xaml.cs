@@ -57,7 +57,8 @@ namespace Daldevel.Launcher.Windows
             }
 
             applicationCanBeClosed = true;
-            Close();
+            // Queued: a window cannot be closed again while it is closing.
+            Dispatcher.BeginInvoke(new Action(Close));
         }
 
         protected override void OnClosed(EventArgs e)

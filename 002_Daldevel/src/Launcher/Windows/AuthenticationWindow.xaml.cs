@@ -88,10 +88,10 @@ namespace Daldevel.Launcher.Windows
         private void ShowDialogWindow()
         {
             // Queued, never run in place: ShowDialog returns only once the window closes, and the
-            // caller goes on to wait for the user's answer in it.
+            // caller goes on to wait for the user's answer in it. A login already over shows nothing.
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                if (!IsVisible)
+                if (!IsVisible && !ended)
                 {
                     ShowDialog();
                 }

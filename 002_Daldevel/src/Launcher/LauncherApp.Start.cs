@@ -77,7 +77,8 @@ namespace Daldevel.Launcher
             var type = TypeHelper.GetTypes<WebSource>(t => t.Name == webSourceTypeName).FirstOrDefault();
             if (type != null && this.dependencyService.CreateInstance(type) is WebSource webSource)
             {
-                await this.webSourceManager.TryLoginAsync(true, webSource);
+                // Off the UI thread: a request that needs a new sign-in waits for it synchronously.
+                await Task.Run(() => this.webSourceManager.TryLoginAsync(true, webSource));
             }
         }
 

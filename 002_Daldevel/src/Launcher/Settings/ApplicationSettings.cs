@@ -54,6 +54,12 @@ namespace Daldevel.Launcher.Settings
         /// </summary>
         public String ErrorReportUrl { get; set; } = "http://127.0.0.1:5000/api/error-report";
 
+        /// <summary>
+        /// The Hub sign-in authority (OpenID Connect issuer) the device login uses. Empty: the
+        /// launcher's own sign-in hosts.
+        /// </summary>
+        public String HubAuthority { get; set; } = "http://127.0.0.1:5001";
+
         public List<DeferredSessionClosedLog> DeferredSessionClosedLog
         {
             // Created on first read, so the getter never returns null.

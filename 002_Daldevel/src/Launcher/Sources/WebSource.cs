@@ -55,6 +55,13 @@ namespace Daldevel.Launcher.Sources
                     await handler.EndAsync(this);
                 }
 
+                // A source that ends its login without login info has failed; it has shown why.
+                if (LoginInfo == null)
+                {
+                    State = WebSourceState.LoginFailed;
+                    return Result<WebSourceLoginInfo>.FromError();
+                }
+
                 State = WebSourceState.LoggedIn;
                 return Result<WebSourceLoginInfo>.FromSuccess(LoginInfo);
             }

@@ -14,15 +14,22 @@ namespace Daldevel.Launcher.Sources.Authentication
     /// Device-code sign-in. The static flags are shared between the polling task and the UI, so
     /// only one login can run at a time.
     /// </summary>
-    public static class DaldevelLoginAuthenticationHandler
+    public static partial class DaldevelLoginAuthenticationHandler
     {
         public static bool AuthenticationComplete;
         public static bool AuthenticationCancelled;
         public static bool DeviceTimeoutHit;
 
-        public static DaldevelLoginCredentials Login(DaldevelLoginAuthenticationParameters authParams)
+        /// <summary>
+        /// The code the user confirms in the browser, for the loading window to show.
+        /// </summary>
+        public static string UserCode;
+
+        /// <summary>
+        /// Asks the device endpoint for a device code and the code the user confirms.
+        /// </summary>
+        internal static DeviceAuthenticationResult RequestDeviceCode(HttpClient httpClient, DaldevelLoginAuthenticationParameters authParams)
         {
-            HttpClient httpClient = new HttpClient();
             HttpRequestMessage requestMessage = GetRequestMessage(authParams);
             // Blocks on the async calls; the caller waits for the device request to finish.
             HttpResponseMessage response = httpClient.SendAsync(requestMessage).Result;
@@ -40,19 +47,20 @@ namespace Daldevel.Launcher.Sources.Authentication
             AuthenticationComplete = false;
             AuthenticationCancelled = false;
             DeviceTimeoutHit = false;
+            UserCode = content.UserCode;
 
+            return content;
+        }
+
+        /// <summary>
+        /// Polls the token endpoint until the user has approved the device code; the task gives
+        /// the signed-in user's credentials, or null.
+        /// </summary>
+        internal static Task<DaldevelLoginCredentials> PollTokenAsync(HttpClient httpClient, DaldevelLoginAuthenticationParameters authParams, DeviceAuthenticationResult content)
+        {
             DaldevelLoginCredentials tempUserStore = null;
 
-            // Only absolute http/https URIs are handed to the shell, so the server cannot make
-            // Process.Start launch some other kind of target.
-            if (Uri.TryCreate(content.VerificationURI, UriKind.Absolute, out Uri verificationUri)
-                && (verificationUri.Scheme == Uri.UriSchemeHttps || verificationUri.Scheme == Uri.UriSchemeHttp))
-            {
-                Process.Start(verificationUri.AbsoluteUri);
-            }
-
-            // Polls in the background while the loading window blocks this thread.
-            Task.Run(async () =>
+            return Task.Run(async () =>
             {
                 try
                 {
@@ -111,22 +119,9 @@ namespace Daldevel.Launcher.Sources.Authentication
                 {
                     LauncherApp.Current.Get<LogManager>().LogException(ex);
                 }
-            });
 
-            bool? dialogResult = LauncherApp.Current.Get<WindowsUIManager>().ShowAuthenticationLoadingWindow();
-
-            // Credentials are returned only when the window reports true; anything else cancels
-            // the polling loop.
-            if (dialogResult == true)
-            {
                 return tempUserStore;
-            }
-            else
-            {
-                AuthenticationCancelled = true;
-            }
-
-            return null;
+            });
         }
 
         private static HttpRequestMessage GetRequestMessage(DaldevelLoginAuthenticationParameters authParams)

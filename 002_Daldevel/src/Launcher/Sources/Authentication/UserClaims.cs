@@ -7,6 +7,8 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Security.Claims;
 using System.Security.Cryptography;
+using JsonWebKey = IdentityModel.Jwk.JsonWebKey;
+using JsonWebKeySet = IdentityModel.Jwk.JsonWebKeySet;
 
 namespace Daldevel.Launcher.Sources.Authentication
 {

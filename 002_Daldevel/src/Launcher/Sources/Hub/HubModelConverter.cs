@@ -989,7 +989,7 @@ namespace Daldevel.Launcher.Sources.Hub
                 LogToFile = connection.WebDav.LogToFile,
                 ProxyBypassOnLocal = connection.WebDav.ProxyBypassOnLocal,
                 ProxyDomain = connection.WebDav.ProxyDomain,
-                ProxyPasswordItem = await this.DecryptSensitive(connection, vaultId, connection.Ftp.SafeProxyPassword),
+                ProxyPasswordItem = await this.DecryptSensitive(connection, vaultId, connection.WebDav.SafeProxyPassword),
                 ProxyPort = connection.WebDav.ProxyPort,
                 ProxyUrl = connection.WebDav.ProxyHost,
                 ProxyUserName = connection.WebDav.ProxyUserName,

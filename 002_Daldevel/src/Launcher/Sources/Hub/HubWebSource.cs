@@ -56,8 +56,9 @@ namespace Daldevel.Launcher.Sources.Hub
 	        {
 		        url = value;
 		        // Setting Url blocks on fetching the login parameters, and that includes a network
-		        // discovery call. Those parameters must be in place before DaldevelLogin runs.
-		        daldevelLoginParameters = GetDaldevelLoginParameters(Url).Result;
+		        // discovery call (on the thread pool, so that a UI thread waiting here is not needed to
+		        // finish it). Those parameters must be in place before DaldevelLogin runs.
+		        daldevelLoginParameters = Task.Run(() => GetDaldevelLoginParameters(Url)).Result;
 	        }
         }
         #endregion
@@ -321,7 +322,7 @@ namespace Daldevel.Launcher.Sources.Hub
 	        }
 			
 	        // Hosts ending in ".xyz" use the staging login. All other hosts use production.
-	        if (result.Authority.EndsWith(".xyz"))
+	        if (result.Host.EndsWith(".xyz"))
 	        {
 		        return await CreateDaldevelLoginStagingParameters();
 	        }
@@ -334,7 +335,7 @@ namespace Daldevel.Launcher.Sources.Hub
 	        var httpClient = new HttpClient();
 	        var discoveryRequest = new DiscoveryDocumentRequest
 	        {
-		        Address = "https://login-staging.vendor.example",
+		        Address = GetAuthority("https://login-staging.vendor.example"),
 		        Policy = new DiscoveryPolicy()
 	        };
 
@@ -342,7 +343,7 @@ namespace Daldevel.Launcher.Sources.Hub
 	        
 	        return new DaldevelLoginAuthenticationParameters
 	        {
-		        Authority = "https://login-staging.vendor.example",
+		        Authority = GetAuthority("https://login-staging.vendor.example"),
 		        DeviceEndpoint = discoveryDocument.DeviceAuthorizationEndpoint,
 		        TokenEndpoint = discoveryDocument.TokenEndpoint,
 		        ClientID = "<staging-client-id>",
@@ -358,7 +359,7 @@ namespace Daldevel.Launcher.Sources.Hub
 	        var httpClient = new HttpClient();
 	        var discoveryRequest = new DiscoveryDocumentRequest
 	        {
-		        Address = "https://login.vendor.example",
+		        Address = GetAuthority("https://login.vendor.example"),
 		        Policy = new DiscoveryPolicy()
 	        };
 
@@ -366,7 +367,7 @@ namespace Daldevel.Launcher.Sources.Hub
 	        
 	        return new DaldevelLoginAuthenticationParameters
 	        {
-		        Authority = "https://login.vendor.example",
+		        Authority = GetAuthority("https://login.vendor.example"),
 		        DeviceEndpoint = discoveryDocument.DeviceAuthorizationEndpoint,
 		        TokenEndpoint = discoveryDocument.TokenEndpoint,
 		        ClientID = "<client-id>",

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Daldevel.Launcher;
 using Daldevel.Launcher.DependencyServices;
 using Daldevel.Launcher.Managers;
@@ -65,5 +66,17 @@ namespace Daldevel.Tests.Core
         private class MemorySettings : ApplicationSettings
         {
         }
+    }
+
+    /// <summary>
+    /// Runs "main thread" work on the calling thread, for managers used without WPF.
+    /// </summary>
+    public class InlineThreadManager : ThreadManager
+    {
+        public override bool IsMainThread => true;
+        protected override void InvokeOnMainThreadCore(Action action) => action();
+        protected override T InvokeOnMainThreadCore<T>(Func<T> action) => action();
+        protected override Task InvokeOnMainThreadCoreAsync(Action action) => Task.Run(action);
+        protected override Task<T> InvokeOnMainThreadCoreAsync<T>(Func<T> action) => Task.Run(action);
     }
 }

@@ -209,15 +209,6 @@ namespace Daldevel.Tests.Dvls
             public override SessionSettings SessionSettings { get; }
         }
 
-        private class InlineThreadManager : ThreadManager
-        {
-            public override bool IsMainThread => true;
-            protected override void InvokeOnMainThreadCore(Action action) => action();
-            protected override T InvokeOnMainThreadCore<T>(Func<T> action) => action();
-            protected override Task InvokeOnMainThreadCoreAsync(Action action) => Task.Run(action);
-            protected override Task<T> InvokeOnMainThreadCoreAsync<T>(Func<T> action) => Task.Run(action);
-        }
-
         private class MemoryCredentialManager : CredentialManager
         {
             public Dictionary<string, string> Passwords { get; } = new Dictionary<string, string>();

@@ -10,6 +10,7 @@ namespace Daldevel.Launcher.Windows {
 
 		public AuthenticationLoadingWindow() {
 			this.InitializeComponent();
+			this.userCode.Text = DaldevelLoginAuthenticationHandler.UserCode;
 			// Polls the static handler flags once a second on the UI thread, so the window closes
 			// up to a second after sign-in finishes or times out.
 			this.timer = new DispatcherTimer();

@@ -4,8 +4,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using Daldevel.Launcher.DependencyServices;
 using Daldevel.Launcher.Misc;
+using Daldevel.Launcher.Sources;
 using Daldevel.Launcher.Sources.Authentication;
-using Daldevel.Launcher.Sources.Dps;
 using Daldevel.Launcher.Windows;
 using Daldevel.Protocols;
 using Microsoft.Win32;
@@ -116,12 +116,24 @@ namespace Daldevel.Launcher.Managers
         }
 
         /// <summary>
-        /// The first connection is a sign-in to a DVLS server; true once signed in. It runs off the
-        /// UI thread: the web source's requests wait on their answers.
+        /// The first connection: the user chooses a DVLS server or a Hub, then signs in to it; true
+        /// once signed in. The sign-in runs off the UI thread: the web source's requests wait on
+        /// their answers.
         /// </summary>
-        public override Task<bool> ShowInitialConnectionWindowAsync()
+        public override async Task<bool> ShowInitialConnectionWindowAsync()
         {
-            return Task.Run(() => LauncherApp.Current.Get<WebSourceManager>().TryLoginAsync(false, LauncherApp.Current.CreateInstance<DvlsWebSource>()));
+            var webSourceType = await threadManager.InvokeOnMainThreadAsync(() =>
+            {
+                var window = new InitialConnectionWindow();
+                return window.ShowDialog() == true ? window.WebSourceType : null;
+            });
+            if (webSourceType == null)
+            {
+                return false;
+            }
+
+            var webSource = (WebSource)LauncherApp.Current.Get<IDependencyService>().CreateInstance(webSourceType);
+            return await Task.Run(() => LauncherApp.Current.Get<WebSourceManager>().TryLoginAsync(false, webSource));
         }
 
         public override Task<string> GetFilename()

@@ -7,7 +7,8 @@ namespace Daldevel.Launcher.Views
     using Daldevel.Launcher.Sessions;
 
     /// <summary>
-    /// The sessions open in the main window, one tab each; a tab goes when its session closes.
+    /// The sessions open in the main window, one tab each; a tab and its view go when its session
+    /// closes.
     /// </summary>
     public class SessionsView : UserControl
     {
@@ -34,7 +35,12 @@ namespace Daldevel.Launcher.Views
                 {
                     if (state == SessionState.Closed)
                     {
-                        LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThreadAsync(() => tabControl.Items.Remove(tab));
+                        LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThreadAsync(() =>
+                        {
+                            tabControl.Items.Remove(tab);
+                            // The session's view lets go of its hooks and controls with the session.
+                            ((tab.Content as SessionView)?.Content as System.IDisposable)?.Dispose();
+                        });
                     }
                 };
 

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using Newtonsoft.Json;
 using Daldevel.Hub.Interoperability.Common;
-using Daldevel.Launcher.Hub.Extensions;
 using Daldevel.Launcher.Api;
 
 namespace Daldevel.Launcher.Hub.Models

@@ -3,6 +3,7 @@ using Daldevel.Hub.Interoperability.Common;
 using Daldevel.Launcher.Api;
 using Daldevel.Launcher.Hub.Attributes;
 using System.Text.RegularExpressions;
+using KeyboardHook = Daldevel.Hub.KeyboardHook;
 
 namespace Daldevel.Launcher.Hub.Models.RDP
 {

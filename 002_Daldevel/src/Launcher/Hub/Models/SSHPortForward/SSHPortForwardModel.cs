@@ -4,6 +4,7 @@ using Daldevel.Hub;
 using Daldevel.Hub.Interoperability.Common;
 using System;
 using System.Linq;
+using PrivateKeyType = Daldevel.Hub.PrivateKeyType;
 
 namespace Daldevel.Launcher.Hub.Models.SSHPortForward
 {
@@ -256,7 +257,7 @@ namespace Daldevel.Launcher.Hub.Models.SSHPortForward
             get => portForwards;
             // The setter passes the array without a property type, unlike the other setters, and
             // does not update the field behind the getter.
-            set { SetProperty(portForwardsKey, value); }
+            set { SetProperty(portForwardsKey, value, null); }
         }
 
         public string PrivateKeyConnectionID

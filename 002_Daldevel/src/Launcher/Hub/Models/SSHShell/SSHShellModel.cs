@@ -3,6 +3,8 @@ using Daldevel.Hub;
 using Daldevel.Hub.Interoperability.Common;
 using Daldevel.Launcher.Api;
 using Daldevel.Launcher.Hub.Attributes;
+using PrivateKeyType = Daldevel.Hub.PrivateKeyType;
+using X11AuthenticationProtocol = Daldevel.Hub.X11AuthenticationProtocol;
 
 namespace Daldevel.Launcher.Hub.Models.SSHShell
 {

@@ -261,7 +261,7 @@ namespace Daldevel.Launcher.Hub.Models.SSHTunnel
             // entry.
             set
             {
-                SetProperty(portForwardKey, value);
+                SetProperty(portForwardKey, value, null);
             }
         }
 

@@ -108,7 +108,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
                     return 23;
                 }
 
-                return property.IntegerValues[0];
+                return (int)property.IntegerValues[0];
             }
             set
             {
@@ -235,7 +235,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
                     return 0;
                 }
 
-                return property.IntegerValues[0];
+                return (int)property.IntegerValues[0];
             }
             set
             {

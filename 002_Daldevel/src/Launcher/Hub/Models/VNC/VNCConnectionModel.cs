@@ -5,6 +5,7 @@ using Daldevel.Launcher.Api;
 using Daldevel.Launcher.Hub.Attributes;
 using Daldevel.Hub.Interoperability.Common;
 using Daldevel.Hub;
+using KeyboardHook = Daldevel.Hub.KeyboardHook;
 
 namespace Daldevel.Launcher.Hub.Models.VNC
 {
@@ -108,7 +109,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
                     return 0;
                 }
 
-                return property.IntegerValues[0];
+                return (int)property.IntegerValues[0];
             }
             set
             {
@@ -200,7 +201,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
                     return 0;
                 }
 
-                return property.IntegerValues[0];
+                return (int)property.IntegerValues[0];
             }
             set
             {
@@ -237,7 +238,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
                     return 5900;
                 }
 
-                return property.IntegerValues[0];
+                return (int)property.IntegerValues[0];
             }
             set
             {

@@ -1,6 +1,5 @@
 using Daldevel.Hub.Interoperability.Common;
 using Daldevel.Launcher.Hub.Attributes;
-using Daldevel.Launcher.Hub.Extensions;
 using Newtonsoft.Json;
 using Daldevel.Hub.Interoperability.Common;
 using Daldevel.Hub;

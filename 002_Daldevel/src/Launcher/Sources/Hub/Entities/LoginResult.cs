@@ -1,4 +1,3 @@
-using Daldevel.Hub.Framework.WebApi;
 
 namespace Daldevel.Launcher.Sources.Hub.Entities
 {

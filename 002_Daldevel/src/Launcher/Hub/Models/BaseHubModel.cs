@@ -117,7 +117,11 @@ namespace Daldevel.Launcher.Hub.Models
 
             if (propertyType == null)
             {
-                property.Entries = new AssetEmbeddedOrReferencedEntry[] { new AssetEmbeddedOrReferencedEntry() { EmbeddedEntry = value as AssetEmbeddedEntry } };
+                property.Entries = new AssetEmbeddedOrReferencedEntry[] { new AssetEmbeddedOrReferencedEntry() { EmbeddedEntry = (value as BaseHubModel)?.EmbeddedEntry ?? value as AssetEmbeddedEntry } };
+            }
+            else
+            {
+                property.IntegerValues = new long[] { Convert.ToInt64(value) };
             }
         }
 
@@ -127,7 +131,7 @@ namespace Daldevel.Launcher.Hub.Models
 
             if (propertyType == null)
             {
-                property.Entries = value.Select(x => new AssetEmbeddedOrReferencedEntry() { EmbeddedEntry = x as AssetEmbeddedEntry }).ToArray();
+                property.Entries = value.Select(x => new AssetEmbeddedOrReferencedEntry() { EmbeddedEntry = (x as BaseHubModel)?.EmbeddedEntry ?? x as AssetEmbeddedEntry }).ToArray();
             }
             
         }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Security;
+using Daldevel.Launcher.Api;
 using System.IO;
 using System.Threading.Tasks;
 using Daldevel.Launcher;
@@ -78,5 +81,27 @@ namespace Daldevel.Tests.Core
         protected override T InvokeOnMainThreadCore<T>(Func<T> action) => action();
         protected override Task InvokeOnMainThreadCoreAsync(Action action) => Task.Run(action);
         protected override Task<T> InvokeOnMainThreadCoreAsync<T>(Func<T> action) => Task.Run(action);
+    }
+
+    /// <summary>
+    /// The credential store, in memory (the Windows one calls advapi32).
+    /// </summary>
+    public class MemoryCredentialManager : CredentialManager
+    {
+        public Dictionary<string, string> Passwords { get; } = new Dictionary<string, string>();
+
+        public override bool TryGetPassword(string key, out SecureString password)
+        {
+            password = Passwords.TryGetValue(key, out var text) ? SecureStringHelper.FromString(text) : null;
+            return password != null;
+        }
+
+        public override bool TryStorePassword(string key, SecureString password)
+        {
+            Passwords[key] = SecureStringHelper.ToString(password);
+            return true;
+        }
+
+        public override bool TryDeletePassword(string key) => Passwords.Remove(key);
     }
 }

@@ -209,24 +209,6 @@ namespace Daldevel.Tests.Dvls
             public override SessionSettings SessionSettings { get; }
         }
 
-        private class MemoryCredentialManager : CredentialManager
-        {
-            public Dictionary<string, string> Passwords { get; } = new Dictionary<string, string>();
-
-            public override bool TryGetPassword(string key, out SecureString password)
-            {
-                password = Passwords.TryGetValue(key, out var text) ? text.FromString() : null;
-                return password != null;
-            }
-
-            public override bool TryStorePassword(string key, SecureString password)
-            {
-                Passwords[key] = SecureStringHelper.ToString(password);
-                return true;
-            }
-
-            public override bool TryDeletePassword(string key) => Passwords.Remove(key);
-        }
 
         private class ScriptedUIManager : UIManager
         {

@@ -209,26 +209,5 @@ namespace Daldevel.Tests.Hub
             public override Task ShowUpdateManagerWindow(Version currentVersion, Version newVersion, string downloadUrl) => throw new NotSupportedException();
         }
 
-        /// <summary>
-        /// The credential store, in memory (the Windows one calls advapi32).
-        /// </summary>
-        private class MemoryCredentialManager : CredentialManager
-        {
-            public Dictionary<string, string> Passwords { get; } = new Dictionary<string, string>();
-
-            public override bool TryGetPassword(string key, out SecureString password)
-            {
-                password = Passwords.TryGetValue(key, out var text) ? SecureStringHelper.FromString(text) : null;
-                return password != null;
-            }
-
-            public override bool TryStorePassword(string key, SecureString password)
-            {
-                Passwords[key] = SecureStringHelper.ToString(password);
-                return true;
-            }
-
-            public override bool TryDeletePassword(string key) => Passwords.Remove(key);
-        }
     }
 }

@@ -208,6 +208,5 @@ namespace Daldevel.Tests.Hub
             public override Task<string> GetFilename() => throw new NotSupportedException();
             public override Task ShowUpdateManagerWindow(Version currentVersion, Version newVersion, string downloadUrl) => throw new NotSupportedException();
         }
-
     }
 }

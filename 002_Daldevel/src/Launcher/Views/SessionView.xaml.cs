@@ -1,4 +1,5 @@
 using Daldevel.Launcher.Sessions;
+using Daldevel.Launcher.Sessions.FreeRdp;
 using Daldevel.Launcher.WebBrowser;
 using System.Windows;
 using System.Windows.Controls;
@@ -28,6 +29,16 @@ namespace Daldevel.Launcher.Views
                 // The session draws through the view's renderer, so it is handed over before the
                 // view is returned.
                 renderedSession.Renderer = view.Renderer;
+                // The session also takes the size of the tab that shows it; the tab is laid out
+                // when it is added, before the session initializes.
+                if (session is FreeRdpSession rdpSession)
+                {
+                    view.SizeChanged += (sender, e) =>
+                    {
+                        rdpSession.ContainerWidth = (int)e.NewSize.Width;
+                        rdpSession.ContainerHeight = (int)e.NewSize.Height;
+                    };
+                }
                 return view;
             }
 

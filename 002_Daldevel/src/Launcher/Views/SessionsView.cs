@@ -46,6 +46,8 @@ namespace Daldevel.Launcher.Views
 
                 tabControl.Items.Add(tab);
                 tabControl.SelectedItem = tab;
+                // Laid out now, so the session's view has its size before the session initializes.
+                tabControl.UpdateLayout();
             });
         }
     }

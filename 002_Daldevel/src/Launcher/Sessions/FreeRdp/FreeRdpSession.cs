@@ -440,10 +440,14 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
             // Every later native call and every callback lookup is keyed by this handle.
             context = NativeFreeRdp.CreateInstance();
 
-            Renderer.Resize(Settings.Width, Settings.Height);
+            // Settings without a screen size take the size of the tab the session is shown in.
+            var width = Settings.Width > 0 ? Settings.Width : ContainerWidth;
+            var height = Settings.Height > 0 ? Settings.Height : ContainerHeight;
+
+            Renderer.Resize(width, height);
 
             // The renderer is resized first so the buffer handed to native code already matches
-            // the configured width and height.
+            // the width and height of the connection.
             NativeFreeRdp.SetInitialBuffer(context, Renderer.Buffer);
 
             // Add context-session before doing more SetXY calls, since
@@ -457,8 +461,8 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
                 Settings.Username ?? string.Empty,
                 SecureStringHelper.ToString(Settings.Password) ?? string.Empty,
                 Settings.Domain ?? string.Empty,
-                (uint)Settings.Width,
-                (uint)Settings.Height,
+                (uint)width,
+                (uint)height,
                 (uint)Settings.ColorDepth,
                 (uint)Settings.Port,
                 (int)Settings.CodecLevel

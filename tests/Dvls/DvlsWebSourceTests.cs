@@ -109,6 +109,17 @@ namespace Daldevel.Tests.Dvls
         }
 
         [Fact]
+        public async Task ASearchRefusedForAnEndedTokenSignsInAgainAndReturnsItsEntries()
+        {
+            var webSource = await SignInAsync("alice", "alice-pw");
+            server.Clock = () => DateTime.UtcNow.AddHours(2);
+
+            var result = await webSource.MultiRepoSearch("gw");
+
+            Assert.Equal(new[] { "Database tunnel", "Gateway shell" }, result.Entries.Select(e => e.Name).OrderBy(n => n).ToArray());
+        }
+
+        [Fact]
         public async Task AQuickLaunchArgumentOpensTheEntryAndItsOpeningAndClosingAreLogged()
         {
             var webSource = await SignInAsync("alice", "alice-pw");

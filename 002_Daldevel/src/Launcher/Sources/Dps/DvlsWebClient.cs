@@ -77,6 +77,11 @@ namespace Daldevel.Launcher.Sources.Dps
                 // Let's retry by logging in again
                 if (LauncherApp.Current.Get<WebSourceManager>().TryLoginAsync(true, webSource).Result)
                 {
+                    // The sign-in made a new client for the source; the request is resent with its login.
+                    var client = ((DvlsWebSource)webSource).WebClient;
+                    TokenId = client.TokenId;
+                    SessionKey = client.SessionKey;
+                    BearerToken = client.BearerToken;
                     retry = true;
                 }
             }

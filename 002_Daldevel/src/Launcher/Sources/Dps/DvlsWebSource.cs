@@ -29,6 +29,8 @@ namespace Daldevel.Launcher.Sources.Dps
 
         public string Url { get; private set; }
 
+        internal DvlsWebClient WebClient => webClient;
+
         public DvlsWebSource(ApplicationSettingsManager applicationSettingsManager) : base(applicationSettingsManager)
         {
         }

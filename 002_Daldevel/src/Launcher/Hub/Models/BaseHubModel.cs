@@ -138,7 +138,7 @@ namespace Daldevel.Launcher.Hub.Models
 
         /// <summary>
         /// Finds or creates the property for the key. A null value on an existing property removes
-        /// it and returns null, so the typed overloads then dereference null.
+        /// it and returns a detached property, so the typed overloads' writes do not reach the entry.
         /// </summary>
         private AssetProperty SetPropertyGeneral<T>(string keyname, T value, AssetPropertyType? propertyType)
         {
@@ -148,7 +148,7 @@ namespace Daldevel.Launcher.Hub.Models
                 // Rebuilds the array without every property carrying this key, dropping duplicates
                 // as well.
                 this.Properties = Enumerable.ToArray(Properties.Where(x => x.PropertyDefinitionKey != keyname));
-                return null;
+                return new AssetProperty() { PropertyDefinitionKey = keyname, PropertyTypeID = propertyType };
             }
             else if (property == null)
             {

@@ -250,9 +250,9 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
                 AssetProperty property = GetProperty(proxyTypeKey);
                 if (property == null || property.IntegerValues.Length == 0)
                 {
-                    // When no proxy type is stored the default is Telnet, which Convert maps to
-                    // TerminalProxyType.Telnet rather than None.
-                    return TelnetTerminalProxyType.Telnet;
+                    // When no proxy type is stored the default is None, which Convert maps to
+                    // TerminalProxyType.None.
+                    return TelnetTerminalProxyType.None;
                 }
 
                 return (TelnetTerminalProxyType)property.IntegerValues[0];

@@ -305,9 +305,9 @@ namespace Daldevel.Launcher.Managers
                 {
                     if (sshSettings.PrivateKeyTypeOverSsh == PrivateKeyType.None)
                     {
-                        // Prompts when prompting is enabled or when a gateway password is already
-                        // stored, and the answer replaces that stored password.
-                        if (sshSettings.PromptForPasswordOverSsh || sshSettings.PasswordOverSsh?.Length > 0)
+                        // Prompts when prompting is enabled or when no gateway password is
+                        // stored, and the answer replaces any stored password.
+                        if (sshSettings.PromptForPasswordOverSsh || !(sshSettings.PasswordOverSsh?.Length > 0))
                             sshSettings.PasswordOverSsh = await uiManager.GetCustomPasswordAsync(UIResources.FrmSSHGatewayPassword_WizardTitle);
                     }
                     else

@@ -27,8 +27,8 @@ namespace Daldevel.Launcher.Native.FreeRdp
         /// The wheel values are whole flag words rather than single bits, so they are passed as
         /// they stand instead of being OR-ed with a button.
         /// </summary>
-        public const int MouseWheelDown = 0x0278;
-        public const int MouseWheelUp = 0x0388;
+        public const int MouseWheelDown = 0x0388;
+        public const int MouseWheelUp = 0x0278;
         public const int MouseLeft = 0x00001000;
         public const int MouseRight = 0x00002000;
         public const int MouseMiddle = 0x00004000;

@@ -35,12 +35,14 @@ namespace Daldevel.Launcher.Native.FreeVnc
 
 
         /// <summary>
-        /// This delegate and the one below have no UnmanagedFunctionPointer attribute, so they are
-        /// marshalled with the platform default calling convention rather than Cdecl.
+        /// This delegate and the one below carry the UnmanagedFunctionPointer attribute, so they are
+        /// marshalled with the Cdecl convention that the native library uses.
         /// </summary>
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate void RegionUpdatedCallback(IntPtr context, int x, int y, int width, int height);
 
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate void ServerClipboardCallback(IntPtr context, IntPtr ptr, int length);
 
 

@@ -51,11 +51,14 @@ namespace Daldevel.Launcher.Sessions.FreeArd
             get => selectedDisplayIndex;
             set
             {
-                // Clamps to the valid range. With an empty display array the upper bound is -1, so
-                // the index becomes -1 and the indexing on the next line throws.
-                selectedDisplayIndex = Math.Min(Math.Max(0, value), displays.Length - 1);
+                // Clamps to the valid range. With no displays the upper bound is -1, so the index
+                // becomes -1 and no display is selected on the native side.
+                selectedDisplayIndex = Math.Min(Math.Max(0, value), (displays?.Length ?? 0) - 1);
 
-                NativeFreeVnc.SetArdDisplay(context, displays[selectedDisplayIndex].DisplayId);
+                if (selectedDisplayIndex >= 0)
+                {
+                    NativeFreeVnc.SetArdDisplay(context, displays[selectedDisplayIndex].DisplayId);
+                }
                 OnDisplayChanged?.Invoke(this, selectedDisplayIndex < 0 ? null : displays[selectedDisplayIndex]);
             }
         }

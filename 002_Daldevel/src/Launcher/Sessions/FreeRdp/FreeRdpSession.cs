@@ -206,9 +206,61 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
                     LauncherApp.Current.Get<LogManager>().LogWarning($"Certificate validation failed for {hostname}:{port}");
                     return 0;
                 }
+
+                if (!CertificateMatchesHost(certificate, hostname))
+                {
+                    LauncherApp.Current.Get<LogManager>().LogWarning($"Certificate validation failed for {hostname}:{port}");
+                    return 0;
+                }
             }
 
             return 1;
+        }
+
+        private static bool CertificateMatchesHost(System.Security.Cryptography.X509Certificates.X509Certificate2 certificate, string hostname)
+        {
+            var names = new List<string> { certificate.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.DnsName, false) };
+
+            foreach (var extension in certificate.Extensions)
+            {
+                if (extension.Oid?.Value != "2.5.29.17")
+                {
+                    continue;
+                }
+
+                foreach (var entry in extension.Format(false).Split(new[] { ',', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var name = entry.Trim();
+
+                    foreach (var prefix in new[] { "DNS Name=", "DNS:", "IP Address=", "IP Address:" })
+                    {
+                        if (name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                        {
+                            names.Add(name.Substring(prefix.Length).Trim());
+                        }
+                    }
+                }
+            }
+
+            foreach (var name in names)
+            {
+                if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(hostname))
+                {
+                    continue;
+                }
+
+                if (string.Equals(name, hostname, StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+
+                if (name.StartsWith("*.", StringComparison.Ordinal) && hostname.IndexOf('.') > 0 && string.Equals(hostname.Substring(hostname.IndexOf('.')), name.Substring(1), StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private static void LogInvalidContext(IntPtr context, [System.Runtime.CompilerServices.CallerMemberName] string memberName = "", [System.Runtime.CompilerServices.CallerFilePath] string sourceFilePath = "", [System.Runtime.CompilerServices.CallerLineNumber] int sourceLineNumber = 0)
@@ -544,7 +596,7 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
             NativeFreeRdp.SetConsoleMode(context, Settings.ConsoleMode, Settings.RestrictedAdminMode);
             NativeFreeRdp.SetScaleFactor(context, Settings.ScaleFactor, Settings.ScaleFactor);
             NativeFreeRdp.SetSmartSizing(context, Settings.SmartSizing);
-            NativeFreeRdp.SetKeyboardLayout(context, CultureInfo.InvariantCulture.KeyboardLayoutId);
+            NativeFreeRdp.SetKeyboardLayout(context, CultureInfo.CurrentCulture.KeyboardLayoutId);
             NativeFreeRdp.SetRedirectClipboard(context, Settings.RedirectClipboard);
             NativeFreeRdp.SetRedirectHomeDrive(context, Settings.RedirectAllDrives);
             // These callbacks look up the session through contexts, so they only resolve because

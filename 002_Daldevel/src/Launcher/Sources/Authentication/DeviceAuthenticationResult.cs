@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using System;
 
 namespace Daldevel.Launcher.Sources.Authentication
@@ -13,12 +12,17 @@ namespace Daldevel.Launcher.Sources.Authentication
         public string DeviceCode { get; set; }
 
         /// <summary>
-        /// Read through UnixDateTimeConverter, so "expires_in" is taken as a Unix timestamp, not as
-        /// a duration in seconds.
+        /// Expiry time, computed on receipt from "expires_in", which is a duration in seconds.
         /// </summary>
-        [JsonProperty("expires_in")]
-        [JsonConverter(typeof(UnixDateTimeConverter))]
+        [JsonIgnore]
         public DateTimeOffset ExpiresIn { get; set; }
+
+        [JsonProperty("expires_in")]
+        private int ExpiresInSeconds
+        {
+            get { return (int)Math.Max(0, (ExpiresIn - DateTimeOffset.UtcNow).TotalSeconds); }
+            set { ExpiresIn = DateTimeOffset.UtcNow.AddSeconds(value); }
+        }
 
         /// <summary>
         /// Seconds to wait between token polls.

@@ -66,13 +66,13 @@ namespace Daldevel.Launcher.Sources.Dps.Models
         }
 
         /// <summary>
-        /// Combines all capabilities into one flags value by bitwise OR. Aggregate throws on an
-        /// empty sequence, so a device with no capabilities cannot be converted.
+        /// Combines all capabilities into one flags value by bitwise OR. A device with no
+        /// capabilities yields the default (zero) value.
         /// </summary>
         private DuoTwoFactorCapability GetDuoTwoFactorCapability()
         {
             return (DuoTwoFactorCapability)CapabilitiesType.Aggregate(
-                (a, b) => a | b);
+                DuoCapability.None, (a, b) => a | b);
         }
 
         /// <summary>

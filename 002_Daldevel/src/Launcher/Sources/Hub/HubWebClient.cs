@@ -137,6 +137,10 @@ namespace Daldevel.Launcher.Sources.Hub
         public async Task<InfoDataEntity<SessionSettings>> GetSessionSettingsAsync(Guid id)
         {
             var response = await GetInfoDataRequestAsync<string>($"/launcher/v1/entries/{id}");
+            if (response?.Result != SaveResult.Success || response.Data == null)
+            {
+                return new InfoDataEntity<SessionSettings>(SaveResult.Error);
+            }
             // The entry body comes back as a hex string. It is decrypted with the session key from
             // LoginAsync and then read as UTF-8 JSON, so LoginAsync must have run first.
             return new InfoDataEntity<SessionSettings>(LauncherSerializer.Deserialize<SessionSettings>(Encoding.UTF8.GetString(SessionDecrypt(StringHelper.HexStringToByteArray(response.Data)))));

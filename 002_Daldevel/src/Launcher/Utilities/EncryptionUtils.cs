@@ -99,7 +99,10 @@ namespace Daldevel.Launcher.Utilities
             {
                 return null;
             }
-            return GetEncryptorTransformTripleDES(key).TransformFinalBlock(bytes, 0, bytes.Length);
+            lock (encryptorTransforms)
+            {
+                return GetEncryptorTransformTripleDES(key).TransformFinalBlock(bytes, 0, bytes.Length);
+            }
         }
 
         private static readonly object decryptLock = new object();

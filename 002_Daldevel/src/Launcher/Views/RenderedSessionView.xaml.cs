@@ -242,7 +242,7 @@ namespace Daldevel.Launcher.Views
                 return specialKey;
             }
 
-            var keyState = new byte[255];
+            var keyState = new byte[256];
             var result = Win32.GetKeyboardState(keyState);
 
             if (!result) return 0;
@@ -464,7 +464,7 @@ namespace Daldevel.Launcher.Views
             { Keys.End, (uint) 0xFF57 },
             { Keys.Insert, (uint) 0xFF63 },
             { Keys.Delete, (uint) 0xFFFF },
-            { Keys.LWin, (uint) 0xFFE3 },
+            { Keys.LWin, (uint) 0xFFEB },
             { Keys.RWin, (uint) 0xFFEC },
             { Keys.Apps, (uint) 0xFFEE },
             { Keys.ShiftKey, (uint) 0xFFE1 },

@@ -270,7 +270,7 @@ namespace Daldevel.Launcher.Windows
 
             using (CancellationToken.Register(() => tcs.TrySetCanceled()))
             {
-                await tcs.Task;
+                await Task.WhenAny(tcs.Task);
             }
 
             if (tcs.Task.Status == TaskStatus.Canceled)

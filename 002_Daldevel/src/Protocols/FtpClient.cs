@@ -1321,7 +1321,10 @@ namespace Daldevel.Protocols
                 {
                     SshServerAuthenticationResponse response = SshServerAuthentication(this,
                         (SshServerAuthenticationCode)code, fingerPrint);
-                    sshFingerPrint = fingerPrint;
+                    if (response != SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT)
+                    {
+                        sshFingerPrint = fingerPrint;
+                    }
                     return (short)response;
                 }
                 return 4;

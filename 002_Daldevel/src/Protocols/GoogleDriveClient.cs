@@ -66,6 +66,7 @@ namespace Daldevel.Protocols
             /// before calling native code.
             /// </summary>
             private IntPtr context;
+            private int handle;
             /// <summary>
             /// Last code reported through CALLBACK_RESULT, exposed as DisconnectionReason.
             /// </summary>
@@ -284,23 +285,27 @@ namespace Daldevel.Protocols
             /// </summary>
             static public GoogleDriveClient InstanceFromContext(IntPtr context)
             {
+                object[] snapshot;
+
                 lock (instances)
                 {
-                    for (int idx = 0, count = instances.Count; idx < count; idx++)
+                    snapshot = instances.ToArray();
+                }
+
+                for (int idx = 0, count = snapshot.Length; idx < count; idx++)
+                {
+                    GoogleDriveClient instance = (GoogleDriveClient)snapshot[idx];
+
+                    if (instance == null)
                     {
-                        GoogleDriveClient instance = (GoogleDriveClient)instances[idx];
+                        continue;
+                    }
 
-                        if (instance == null)
+                    lock (instance)
+                    {
+                        if (instance.context == context)
                         {
-                            continue;
-                        }
-
-                        lock (instance)
-                        {
-                            if (instance.context == context)
-                            {
-                                return instance;
-                            }
+                            return instance;
                         }
                     }
                 }
@@ -400,6 +405,7 @@ namespace Daldevel.Protocols
                         // The slot is filled only after a successful start, so callbacks routed
                         // here find this instance.
                         instances[freeHandle] = this;
+                        handle = freeHandle;
 
                         // Reuses the lowest free slot; if none is free, appends a new empty slot,
                         // so freeHandle always names a null entry.
@@ -764,7 +770,12 @@ namespace Daldevel.Protocols
             {
                 lock (this)
                 {
-                    GoogleDriveNativeAPI.EmptyTrash(context);
+                    if (context != IntPtr.Zero && state != ConnectionState.Disconnecting)
+                    {
+                        IntPtr transfer = GoogleDriveNativeAPI.EmptyTrash(context);
+
+                        return AddProgressTransfer(transfer);
+                    }
                 }
 
                 return IntPtr.Zero;
@@ -779,12 +790,18 @@ namespace Daldevel.Protocols
                 GCHandle gcHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
                 IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
 
+                bool added = false;
                 if(!bufferHandles.ContainsKey(pData))
                 {
                     bufferHandles.Add(pData, gcHandle);
+                    added = true;
                 }
 
                 GoogleDriveNativeAPI.GenerateCodeVerifier(pData, (uint)data.Length);
+                if (added)
+                {
+                    bufferHandles.Remove(pData);
+                }
                 gcHandle.Free();
             }
 
@@ -1431,11 +1448,13 @@ namespace Daldevel.Protocols
             /// </summary>
             private void ReleaseContext(object info)
             {
-                GoogleDriveNativeAPI.Release((IntPtr)info);
+                Tuple<IntPtr, int> released = (Tuple<IntPtr, int>)info;
+
+                GoogleDriveNativeAPI.Release(released.Item1);
 
                 lock (instances)
                 {
-                    int handle = instances.IndexOf(this);
+                    int handle = released.Item2;
                     instances[handle] = null;
                     freeHandle = instances.IndexOf(null);
                 }
@@ -1490,7 +1509,7 @@ namespace Daldevel.Protocols
             {
                 lock (this)
                 {
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), context);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), Tuple.Create(context, handle));
 
                     context = IntPtr.Zero;
 
@@ -1681,8 +1700,8 @@ namespace Daldevel.Protocols
                 Marshal.FreeHGlobal(str);
             }
             /// <summary>
-            /// Only the first check asks the handler, and it records that fingerprint whatever the
-            /// answer. Later checks allow one time if the fingerprint matches and deny temporarily
+            /// Only the first check asks the handler, and it records that fingerprint unless the
+            /// answer is to abort. Later checks allow one time if the fingerprint matches and deny temporarily
             /// if not. With no handler, the answer is always to deny temporarily.
             /// </summary>
             private short OnSshServerAuthentication(ushort code, IntPtr utf8FingerPrint)
@@ -1706,7 +1725,10 @@ namespace Daldevel.Protocols
                     {
                         SshServerAuthenticationResponse response = SshServerAuthentication(this, (SshServerAuthenticationCode)code, fingerPrint);
 
-                        sshFingerPrint = fingerPrint;
+                        if (response != SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT)
+                        {
+                            sshFingerPrint = fingerPrint;
+                        }
 
                         return (short)response;
                     }

@@ -348,6 +348,10 @@ namespace Daldevel.Protocols
                 {
                     player = activeTerminals[handle];
                 }
+                if (player == null)
+                {
+                    return 0L;
+                }
             }
 
             try

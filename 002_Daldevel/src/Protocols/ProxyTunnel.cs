@@ -288,11 +288,12 @@ namespace Daldevel.Protocols
         /// </summary>
         private static void ReleaseContext(object info)
         {
-            ProxyTunnelNativeAPI.Release(((ProxyTunnel)info).context);
+            Tuple<ProxyTunnel, IntPtr> item = (Tuple<ProxyTunnel, IntPtr>)info;
+            ProxyTunnelNativeAPI.Release(item.Item2);
 
             lock (instances)
             {
-                int index = instances.IndexOf(info);
+                int index = instances.IndexOf(item.Item1);
                 // Frees the slot so its handle can be reused.
                 instances[index] = null;
                 freeHandle = instances.IndexOf(null);
@@ -301,9 +302,9 @@ namespace Daldevel.Protocols
 
         private void OnDisconnected()
         {
-            // The context field is cleared straight after queueing; ReleaseContext reads the
-            // context from the instance, so the order of these two steps matters.
-            ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), this);
+            // The context field is cleared straight after queueing; ReleaseContext receives the
+            // context value together with the instance, so clearing the field does not affect it.
+            ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), Tuple.Create(this, context));
             context = IntPtr.Zero;
             state = State.Idle;
             // A password obtained through the prompt lasts only for one connection.

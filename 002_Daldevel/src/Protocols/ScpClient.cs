@@ -665,14 +665,14 @@ namespace Daldevel.Protocols
         }
 
         /// <summary>
-        /// Unlike the other resume methods, this one does not check for a live context before
-        /// calling native code.
+        /// Like the other resume methods, this one checks for a live context before calling
+        /// native code.
         /// </summary>
         public IntPtr ResumeSkipAll(IntPtr transferId)
         {
             lock (this)
             {
-                if (idTransferMap.TryGetValue(transferId, out var handle))
+                if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out var handle))
                 {
                     handle = native.Resume(context, handle, 0);
                     transferId = AddProgressTransfer(handle);
@@ -844,10 +844,9 @@ namespace Daldevel.Protocols
                 var id = TransferNativeAPI.GetTransferTag(transfer);
                 try
                 {
-                    // The id map keeps the first handle registered for a tag, so a duplicate tag
-                    // does not replace it. A resumed transfer can therefore keep mapping to its
-                    // earlier handle even when resuming produces a new one.
-                    idTransferMap.Add(id, transfer);
+                    // The id map keeps the latest handle registered for a tag, so a resumed
+                    // transfer maps to the new handle that resuming produces.
+                    idTransferMap[id] = transfer;
                 }
                 catch (ArgumentException)
                 {
@@ -995,7 +994,7 @@ namespace Daldevel.Protocols
         /// <summary>
         /// After the first decision, the fingerprint is pinned for the life of this client. A later
         /// connection with the same fingerprint is accepted once without asking again, and any
-        /// other fingerprint aborts. The fingerprint is pinned whatever the handler answered.
+        /// other fingerprint aborts. The fingerprint is pinned only when the handler does not abort.
         /// </summary>
         private short OnSshServerAuthentication(UInt16 code, IntPtr utf8FingerPrint)
         {
@@ -1016,7 +1015,8 @@ namespace Daldevel.Protocols
                         (SshServerAuthenticationCode) code,
                         fingerPrint
                     );
-                    sshFingerPrint = fingerPrint;
+                    if (r != SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT)
+                        sshFingerPrint = fingerPrint;
                     return (short) r;
                 }
             }

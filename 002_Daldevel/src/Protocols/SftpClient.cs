@@ -201,23 +201,25 @@ namespace Daldevel.Protocols
 
 		public static SftpClient InstanceFromContext(IntPtr context)
 		{
-			// The instances lock is taken before the client lock, the same order Connect uses, so
-			// the two locks are never held in opposite order.
+			// The instances are copied under the instances lock, which is released before any
+			// client lock is taken, so the two locks are never held in opposite order.
+			object[] tInstances;
 			lock (instances)
 			{
-				for (int c = instances.Count, i = 0; i < c; i++)
+				tInstances = instances.ToArray();
+			}
+			for (int c = tInstances.Length, i = 0; i < c; i++)
+			{
+				SftpClient tInstance = (SftpClient)tInstances[i];
+				if (tInstance == null)
 				{
-					SftpClient tInstance = (SftpClient)instances[i];
-					if (tInstance == null)
+					continue;
+				}
+				lock (tInstance)
+				{
+					if (tInstance.context == context)
 					{
-						continue;
-					}
-					lock (tInstance)
-					{
-						if (tInstance.context == context)
-						{
-							return tInstance;
-						}
+						return tInstance;
 					}
 				}
 			}
@@ -244,11 +246,16 @@ namespace Daldevel.Protocols
 			lock (this)
 			{
 				// The state is set before aborting, so new memory transfers are refused while the
-				// connection winds down. A zero transfer pointer aborts every transfer.
+				// abort runs, and is restored afterwards. A zero transfer pointer aborts every transfer.
+				ConnectionState tState = state;
 				state = ConnectionState.Disconnecting;
 				if (context != IntPtr.Zero)
 				{
 					native.Abort(context, IntPtr.Zero);
+				}
+				if (state == ConnectionState.Disconnecting)
+				{
+					state = tState;
 				}
 			}
 		}
@@ -634,7 +641,7 @@ namespace Daldevel.Protocols
 					}
 					// Resume returns a new native transfer, which gets its own progress entry. Its
 					// tag may match an id that is still mapped, in which case AddProgressTransfer
-					// keeps the old mapping.
+					// maps that id to the new transfer.
 					tTransferId = native.Resume(context, tTransferId, 0);
 					transferId = AddProgressTransfer(tTransferId);
 					return transferId;
@@ -662,9 +669,9 @@ namespace Daldevel.Protocols
 		{
 			lock (this)
 			{
-				// Unlike the other resume methods, this does not check the context before calling
-				// native code.
-				if (idTransferMap.TryGetValue(transferId, out IntPtr tTransferId))
+				// Like the other resume methods, this checks the context before calling native
+				// code.
+				if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out IntPtr tTransferId))
 				{
 					tTransferId = native.Resume(context, tTransferId, 0);
 					transferId = AddProgressTransfer(tTransferId);
@@ -868,8 +875,8 @@ namespace Daldevel.Protocols
 				try
 				{
 					// A resumed transfer can keep the tag of an id that is still mapped, and then
-					// Add throws; the existing entry is kept.
-					idTransferMap.Add(tTransferId, transfer);
+					// the id is mapped to the new transfer.
+					idTransferMap[tTransferId] = transfer;
 				}
 				catch (ArgumentException) { }
 				return tTransferId;

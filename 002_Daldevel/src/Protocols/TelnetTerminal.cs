@@ -234,7 +234,8 @@ namespace Daldevel.Protocols
             {
                 lock (activeTerminals)
                 {
-                    telnet = activeTerminals[handle];
+                    if (activeTerminals[handle] != telnet)
+                        return 0;
                 }
             }
 

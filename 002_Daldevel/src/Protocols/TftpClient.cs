@@ -38,6 +38,7 @@ namespace Daldevel.Protocols
         private IntPtr context;
         private CompletionCode result;
         private ConnectionState state;
+        private int handle;
 
         public TftpClient()
         {
@@ -232,6 +233,7 @@ namespace Daldevel.Protocols
         /// </summary>
         public CompletionCode Connect()
         {
+            lock (TftpClient.instances)
             lock (this)
             {
                 if (this.context != IntPtr.Zero)
@@ -259,6 +261,7 @@ namespace Daldevel.Protocols
 
                     this.state = ConnectionState.Connecting;
                     TftpClient.instances[TftpClient.freeHandle] = this;
+                    this.handle = TftpClient.freeHandle;
 
                     // Picks the lowest empty slot for the next client, growing the table by one
                     // when none is left. For example, with slots [null, A, B] after A and B
@@ -605,11 +608,12 @@ namespace Daldevel.Protocols
         /// </summary>
         private void ReleaseContext(object info)
         {
-            TftpNativeAPI.Release((IntPtr)info);
+            Tuple<IntPtr, int> released = (Tuple<IntPtr, int>)info;
+            TftpNativeAPI.Release(released.Item1);
 
             lock (TftpClient.instances)
             {
-                int index = TftpClient.instances.IndexOf(this);
+                int index = released.Item2;
                 TftpClient.instances[index] = null;
                 // Takes the lowest empty slot, which can be lower than the one just freed.
                 TftpClient.freeHandle = TftpClient.instances.IndexOf(null);
@@ -661,7 +665,7 @@ namespace Daldevel.Protocols
             {
                 // The pointer is captured before the field is cleared, so the queued release still
                 // gets the old context after this instance has reset its state.
-                ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), this.context);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), Tuple.Create(this.context, this.handle));
                 this.context = IntPtr.Zero;
                 this.state = ConnectionState.Disconnected;
             }

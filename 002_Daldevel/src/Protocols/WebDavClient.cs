@@ -203,22 +203,25 @@ namespace Daldevel.Protocols
 		/// </summary>
 		public static WebDavClient InstanceFromContext(IntPtr context)
 		{
+			object[] snapshot;
 			lock (instances)
 			{
-				for (int count = instances.Count, index = 0; index < count; index++)
-				{
-					WebDavClient instance = (WebDavClient)instances[index];
-					if (instance == null)
-					{
-						continue;
-					}
+				snapshot = instances.ToArray();
+			}
 
-					lock (instance)
+			for (int count = snapshot.Length, index = 0; index < count; index++)
+			{
+				WebDavClient instance = (WebDavClient)snapshot[index];
+				if (instance == null)
+				{
+					continue;
+				}
+
+				lock (instance)
+				{
+					if (instance.context == context)
 					{
-						if (instance.context == context)
-						{
-							return instance;
-						}
+						return instance;
 					}
 				}
 			}
@@ -431,6 +434,11 @@ namespace Daldevel.Protocols
 					bufferHandles.Add(pointer, handle);
 
 					IntPtr transfer = WebDavNativeAPI.GetToMem(context, pointer, (uint)data.Length, pathPointer);
+					if (transfer == IntPtr.Zero)
+					{
+						handle.Free();
+						bufferHandles.Remove(pointer);
+					}
 					IntPtr transferId = AddProgressTransfer(transfer);
 
 					DaldevelProtocolsHelper.FreeNativeUtf8(pathPointer);
@@ -1162,7 +1170,7 @@ namespace Daldevel.Protocols
 			Marshal.FreeHGlobal(str);
 		}
 		/// <summary>
-		/// The first fingerprint shown to the handler is remembered, whatever the handler answers.
+		/// The first fingerprint shown to the handler is remembered unless the handler aborts.
 		/// After that, the same fingerprint gets a one-time update without asking, and a different
 		/// one is denied. With no handler, the key is denied.
 		/// </summary>
@@ -1185,7 +1193,10 @@ namespace Daldevel.Protocols
 				if (SshServerAuthentication != null)
 				{
 					SshServerAuthenticationResponse response = SshServerAuthentication(this, (SshServerAuthenticationCode)code, fingerPrint);
-					sshFingerPrint = fingerPrint;
+					if (response != SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT)
+					{
+						sshFingerPrint = fingerPrint;
+					}
 					return (short)response;
                 }
 			}

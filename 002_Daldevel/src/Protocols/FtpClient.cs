@@ -37,6 +37,7 @@ namespace Daldevel.Protocols
         private SecretString cachedSshKeyPassword;
         private Exception callbackException;
         private IntPtr context;
+        private int handle;
         private CompletionCode disconnectionReason;
         private string sshFingerPrint;
         private string sslCertificateHash;
@@ -395,6 +396,7 @@ namespace Daldevel.Protocols
                     }
                     state = ConnectionState.Connecting;
                     instances[freeHandle] = this;
+                    handle = freeHandle;
                     freeHandle = instances.IndexOf(null);
                     if (freeHandle < 0)
                     {
@@ -986,10 +988,11 @@ namespace Daldevel.Protocols
 
         private void ReleaseContext(object info)
         {
-            FtpNativeAPI.Release((IntPtr)info);
+            Tuple<IntPtr, int> released = (Tuple<IntPtr, int>)info;
+            FtpNativeAPI.Release(released.Item1);
             lock (instances)
             {
-                int n = instances.IndexOf(this);
+                int n = released.Item2;
                 instances[n] = null;
                 freeHandle = instances.IndexOf(null);
             }
@@ -1035,7 +1038,7 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
-                ThreadPool.QueueUserWorkItem(ReleaseContext, context);
+                ThreadPool.QueueUserWorkItem(ReleaseContext, Tuple.Create(context, handle));
                 context = IntPtr.Zero;
                 state = ConnectionState.Disconnected;
                 cachedPassword = null;

@@ -31,6 +31,7 @@ namespace Daldevel.Protocols {
 
 		private Exception callbackException = null;
 		private IntPtr context = IntPtr.Zero;
+		private int handle;
 		private CompletionCode result = CompletionCode.SUCCESS;
 		private string sshFingerPrint = null;
 		private string sslCertificateHash = null;
@@ -376,6 +377,7 @@ namespace Daldevel.Protocols {
 					// is empty, the list grows by one null slot. For example, with [null, A] the
 					// next free slot becomes index 2.
 					instances[freeHandle] = this;
+					handle = freeHandle;
 
 					freeHandle = instances.IndexOf(null);
 					if (freeHandle < 0) {
@@ -887,10 +889,10 @@ namespace Daldevel.Protocols {
 		/// empties this client's slot so that the handle can be reused.
 		/// </summary>
 		private static void ReleaseContext(Object info) {
-			GoogleCloudNativeAPI.Release(((GoogleCloudClient)info).context);
+			Tuple<IntPtr, int> released = (Tuple<IntPtr, int>)info;
+			GoogleCloudNativeAPI.Release(released.Item1);
 			lock (instances) {
-				int handle = instances.IndexOf(info);
-				instances[handle] = null;
+				instances[released.Item2] = null;
 				freeHandle = instances.IndexOf(null);
 			}
 		}
@@ -928,7 +930,7 @@ namespace Daldevel.Protocols {
 		/// </summary>
 		private void OnDisconnected() {
 			lock (this) {
-				ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), this);
+				ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), Tuple.Create(context, handle));
 				context = IntPtr.Zero;
 				state = ConnectionState.Disconnected;
 				cachedProxyPassword = null;

@@ -25,6 +25,7 @@ namespace Daldevel.Protocols
         private static ArrayList instances = new ArrayList();
         private int localPort;
         private IntPtr context = IntPtr.Zero;
+        private int handle;
         State state = State.Idle;
 
         static ProxyTunnel()
@@ -198,6 +199,7 @@ namespace Daldevel.Protocols
                 // The slot is registered only after a successful connect. The next free slot is
                 // then found, and the list grows when none is left.
                 instances[freeHandle] = this;
+                handle = freeHandle;
                 freeHandle = instances.IndexOf(null);
                 if (freeHandle < 0)
                 {
@@ -288,12 +290,12 @@ namespace Daldevel.Protocols
         /// </summary>
         private static void ReleaseContext(object info)
         {
-            Tuple<ProxyTunnel, IntPtr> item = (Tuple<ProxyTunnel, IntPtr>)info;
-            ProxyTunnelNativeAPI.Release(item.Item2);
+            Tuple<IntPtr, int> item = (Tuple<IntPtr, int>)info;
+            ProxyTunnelNativeAPI.Release(item.Item1);
 
             lock (instances)
             {
-                int index = instances.IndexOf(item.Item1);
+                int index = item.Item2;
                 // Frees the slot so its handle can be reused.
                 instances[index] = null;
                 freeHandle = instances.IndexOf(null);
@@ -303,8 +305,8 @@ namespace Daldevel.Protocols
         private void OnDisconnected()
         {
             // The context field is cleared straight after queueing; ReleaseContext receives the
-            // context value together with the instance, so clearing the field does not affect it.
-            ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), Tuple.Create(this, context));
+            // context value together with the slot, so clearing the field does not affect it.
+            ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), Tuple.Create(context, handle));
             context = IntPtr.Zero;
             state = State.Idle;
             // A password obtained through the prompt lasts only for one connection.

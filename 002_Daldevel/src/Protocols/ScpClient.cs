@@ -24,6 +24,7 @@ namespace Daldevel.Protocols
         private readonly Dictionary<IntPtr, IntPtr> idTransferMap;
         private Exception callbackException;
         private IntPtr context;
+        private int handle;
         private bool isShowingHiddenFiles;
         private string sshFingerPrint;
         private string sslCertificateHash;
@@ -268,6 +269,7 @@ namespace Daldevel.Protocols
                     // client takes slot 0, no null remains, so freeHandle becomes 2 and instances
                     // becomes [B, A, null].
                     instances[freeHandle] = this;
+                    handle = freeHandle;
                     freeHandle = instances.IndexOf(null);
                     if (freeHandle < 0)
                     {
@@ -822,10 +824,11 @@ namespace Daldevel.Protocols
         /// </summary>
         private void ReleaseContext(object info)
         {
-            native.Release((IntPtr) info);
+            var released = (Tuple<IntPtr, int>) info;
+            native.Release(released.Item1);
             lock (instances)
             {
-                var index = instances.IndexOf(this);
+                var index = released.Item2;
                 instances[index] = null;
                 freeHandle = instances.IndexOf(null);
             }
@@ -873,7 +876,7 @@ namespace Daldevel.Protocols
             {
                 // The context value is captured before the field is cleared. The native release
                 // then happens outside the callback that reported the disconnection.
-                ThreadPool.QueueUserWorkItem(ReleaseContext, context);
+                ThreadPool.QueueUserWorkItem(ReleaseContext, Tuple.Create(context, handle));
                 context = IntPtr.Zero;
                 state = ConnectionState.Disconnected;
             }

@@ -292,6 +292,7 @@ namespace Daldevel.Protocols
 						// grows by one when none is left. For example, with slots [A, null] this
 						// client takes slot 1 and then a third slot is added as free.
 						instances[freeHandle] = this;
+						handle = freeHandle;
 						freeHandle = instances.IndexOf(null);
 						if (freeHandle < 0)
 						{
@@ -852,10 +853,11 @@ namespace Daldevel.Protocols
 		/// </summary>
 		private void ReleaseContext(object info)
 		{
-			native.Release((IntPtr)info);
+			Tuple<IntPtr, int> tReleased = (Tuple<IntPtr, int>)info;
+			native.Release(tReleased.Item1);
 			lock (instances)
 			{
-				int tIndex = instances.IndexOf(this);
+				int tIndex = tReleased.Item2;
 				instances[tIndex] = null;
 				freeHandle = instances.IndexOf(null);
 			}
@@ -900,7 +902,7 @@ namespace Daldevel.Protocols
 			{
 				// The context pointer is passed as the queued state because the field is cleared
 				// on the next line.
-				ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), context);
+				ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), Tuple.Create(context, handle));
 				context = IntPtr.Zero;
 				state = ConnectionState.Disconnected;
 				// Prompted secrets are cached only for one connection and are dropped here, so the
@@ -1203,6 +1205,7 @@ namespace Daldevel.Protocols
 		private SecretString cachedSshKeyPassword;
 		private Exception callbackException;
 		private IntPtr context;
+		private int handle;
 		private bool isShowingHiddenFiles;
 		private CompletionCode disconnectionReason;
 		private string sshFingerPrint;

@@ -301,6 +301,7 @@ namespace Daldevel.Protocols
 					// Registers this client only after a successful connect, then moves freeHandle
 					// to the next empty slot. If no slot is empty, the list grows by one.
 					instances[freeHandle] = this;
+					handle = freeHandle;
 					freeHandle = instances.IndexOf(null);
 					if (freeHandle < 0)
 					{
@@ -929,11 +930,12 @@ namespace Daldevel.Protocols
 		/// </summary>
 		private void ReleaseContext(object info)
         {
-			WebDavNativeAPI.Release((IntPtr)info);
+			Tuple<IntPtr, int> released = (Tuple<IntPtr, int>)info;
+			WebDavNativeAPI.Release(released.Item1);
 
 			lock (instances)
 			{
-				int index = instances.IndexOf(this);
+				int index = released.Item2;
 				instances[index] = null;
 				// Points freeHandle at the lowest empty slot, so a freed handle is reused by the
 				// next client that connects.
@@ -979,7 +981,7 @@ namespace Daldevel.Protocols
 		{
 			lock (this)
             {
-				ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), context);
+				ThreadPool.QueueUserWorkItem(new WaitCallback(ReleaseContext), Tuple.Create(context, handle));
 
 				context = IntPtr.Zero;
 				state = ConnectionState.Disconnected;
@@ -1291,6 +1293,7 @@ namespace Daldevel.Protocols
 		private SecretString cachedSshKeyPassword;
 		private Exception callbackException;
 		private IntPtr context;
+		private int handle;
 		private CompletionCode completionCode;
 		private string sshFingerPrint;
 		private string sslCertificateHash;

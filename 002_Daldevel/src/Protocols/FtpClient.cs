@@ -308,22 +308,24 @@ namespace Daldevel.Protocols
 
         public static FtpClient InstanceFromContext(IntPtr context)
         {
+            object[] snapshot;
             lock (instances)
             {
-                int n = instances.Count;
-                for (int i = 0; i < n; i++)
+                snapshot = instances.ToArray();
+            }
+            int n = snapshot.Length;
+            for (int i = 0; i < n; i++)
+            {
+                FtpClient instance = (FtpClient)snapshot[i];
+                if (instance == null)
                 {
-                    FtpClient instance = (FtpClient)instances[i];
-                    if (instance == null)
+                    continue;
+                }
+                lock (instance)
+                {
+                    if (instance.context == context)
                     {
-                        continue;
-                    }
-                    lock (instance)
-                    {
-                        if (instance.context == context)
-                        {
-                            return instance;
-                        }
+                        return instance;
                     }
                 }
             }

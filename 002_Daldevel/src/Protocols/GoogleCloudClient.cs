@@ -302,14 +302,16 @@ namespace Daldevel.Protocols {
 		// Static methods
 
 		public static GoogleCloudClient InstanceFromContext(IntPtr context) {
+			object[] snapshot;
 			lock (instances) {
-				int count = instances.Count;
-				for (int i = 0; i < count; ++i) {
-					GoogleCloudClient client = (GoogleCloudClient)instances[i];
-					if (client != null) {
-						lock (client) {
-							if (client.context == context) return client;
-						}
+				snapshot = instances.ToArray();
+			}
+			int count = snapshot.Length;
+			for (int i = 0; i < count; ++i) {
+				GoogleCloudClient client = (GoogleCloudClient)snapshot[i];
+				if (client != null) {
+					lock (client) {
+						if (client.context == context) return client;
 					}
 				}
 			}

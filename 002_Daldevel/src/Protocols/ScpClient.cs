@@ -184,22 +184,25 @@ namespace Daldevel.Protocols
 
 
         /// <summary>
-        /// Linear search of the slot table. Both the table lock and the client lock are taken, in
-        /// that order, the same order Connect uses.
+        /// Linear search of a copy of the slot table. The table lock is released before a client
+        /// lock is taken, so the two are never held in the opposite order to Connect.
         /// </summary>
         public static ScpClient InstanceFromContext(IntPtr context)
         {
+            object[] snapshot;
             lock (instances)
             {
-                var count = instances.Count;
-                for (var i = 0; i < count; i++)
+                snapshot = instances.ToArray();
+            }
+
+            var count = snapshot.Length;
+            for (var i = 0; i < count; i++)
+            {
+                var client = (ScpClient) snapshot[i];
+                if (client == null) continue;
+                lock (client)
                 {
-                    var client = (ScpClient) instances[i];
-                    if (client == null) continue;
-                    lock (client)
-                    {
-                        if (client.context == context) return client;
-                    }
+                    if (client.context == context) return client;
                 }
             }
 

@@ -1008,7 +1008,7 @@ namespace Daldevel.Protocols
                 IntPtr convertedId = TransferNativeAPI.GetTransferTag(transfer);
                 try
                 {
-                    idTransferMap.Add(convertedId, transfer);
+                    idTransferMap[convertedId] = transfer;
                 }
                 catch (ArgumentException)
                 {

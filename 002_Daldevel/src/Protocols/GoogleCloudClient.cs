@@ -908,7 +908,7 @@ namespace Daldevel.Protocols {
 				}
 				IntPtr transferId = TransferNativeAPI.GetTransferTag(transfer);
 				try {
-					idTransferMap.Add(transferId, transfer);
+					idTransferMap[transferId] = transfer;
 				} catch (ArgumentException) {
 					
 				}

@@ -1462,8 +1462,8 @@ namespace Daldevel.Protocols
 
             /// <summary>
             /// Registers a new transfer and returns its tag as the caller-visible id, or
-            /// IntPtr.Zero if the native call started nothing. A tag already mapped keeps its first
-            /// handle, because the duplicate Add is ignored.
+            /// IntPtr.Zero if the native call started nothing. A tag already mapped, as after a
+            /// resume, is mapped to the new handle.
             /// </summary>
             private IntPtr AddProgressTransfer(IntPtr transfer)
             {
@@ -1478,7 +1478,7 @@ namespace Daldevel.Protocols
 
                     try
                     {
-                        idTransferMap.Add(transferId, transfer);
+                        idTransferMap[transferId] = transfer;
                     }
                     catch (ArgumentException) { }
 

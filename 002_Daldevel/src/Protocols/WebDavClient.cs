@@ -945,8 +945,7 @@ namespace Daldevel.Protocols
 
 		/// <summary>
 		/// The id handed to callers is the native transfer tag, not the transfer pointer. If the
-		/// tag is already mapped, as can happen after a resume, Add throws and the existing mapping
-		/// is kept. A zero transfer adds nothing and returns IntPtr.Zero.
+		/// tag is already mapped, as can happen after a resume, it is mapped to the new transfer. A zero transfer adds nothing and returns IntPtr.Zero.
 		/// </summary>
 		private IntPtr AddProgressTransfer(IntPtr transfer)
 		{
@@ -956,7 +955,7 @@ namespace Daldevel.Protocols
 				IntPtr transferId = TransferNativeAPI.GetTransferTag(transfer);
 				try
 				{
-					idTransferMap.Add(transferId, transfer);
+					idTransferMap[transferId] = transfer;
                 }
 				catch (ArgumentException)
 				{

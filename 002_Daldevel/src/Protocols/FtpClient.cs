@@ -359,10 +359,15 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
+                ConnectionState previousState = state;
                 state = ConnectionState.Disconnecting;
                 if (context != IntPtr.Zero)
                 {
                     FtpNativeAPI.Abort(context, IntPtr.Zero);
+                }
+                if (state == ConnectionState.Disconnecting)
+                {
+                    state = previousState;
                 }
             }
         }

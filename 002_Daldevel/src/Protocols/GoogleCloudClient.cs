@@ -333,10 +333,14 @@ namespace Daldevel.Protocols {
 		public void AbortAll() {
 			lock (this) {
 				// Setting Disconnecting first makes every method that starts a transfer refuse new
-				// work while the abort is running.
+				// work while the abort is running; the state is restored afterwards.
+				ConnectionState previousState = state;
 				state = ConnectionState.Disconnecting;
 				if (context != IntPtr.Zero) {
 					GoogleCloudNativeAPI.Abort(context, IntPtr.Zero);
+				}
+				if (state == ConnectionState.Disconnecting) {
+					state = previousState;
 				}
 			}
 		}

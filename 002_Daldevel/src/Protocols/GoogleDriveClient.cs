@@ -335,11 +335,17 @@ namespace Daldevel.Protocols
             {
                 lock (this)
                 {
+                    ConnectionState previousState = state;
                     state = ConnectionState.Disconnecting;
 
                     if (context != IntPtr.Zero)
                     {
                         GoogleDriveNativeAPI.Abort(context, IntPtr.Zero);
+                    }
+
+                    if (state == ConnectionState.Disconnecting)
+                    {
+                        state = previousState;
                     }
                 }
             }

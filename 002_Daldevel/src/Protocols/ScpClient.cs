@@ -227,8 +227,10 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
+                var previousState = state;
                 state = ConnectionState.Disconnecting;
                 if (context != IntPtr.Zero) native.Abort(context, IntPtr.Zero);
+                if (state == ConnectionState.Disconnecting) state = previousState;
             }
         }
 

@@ -252,11 +252,17 @@ namespace Daldevel.Protocols
 		{
 			lock (this)
 			{
+				ConnectionState previousState = state;
 				state = ConnectionState.Disconnecting;
 
 				if (context != IntPtr.Zero)
 				{
 					WebDavNativeAPI.Abort(context, IntPtr.Zero);
+				}
+
+				if (state == ConnectionState.Disconnecting)
+				{
+					state = previousState;
 				}
 			}
 		}

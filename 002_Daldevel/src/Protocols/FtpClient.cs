@@ -481,6 +481,11 @@ namespace Daldevel.Protocols
                     IntPtr dataPointer = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
                     bufferHandles.Add(dataPointer, pin);
                     IntPtr transfer = FtpNativeAPI.GetToMem(context, dataPointer, (uint)data.Length, remotePathUtf8);
+                    if (transfer == IntPtr.Zero)
+                    {
+                        pin.Free();
+                        bufferHandles.Remove(dataPointer);
+                    }
                     IntPtr transferId = AddProgressTransfer(transfer);
 
                     DaldevelProtocolsHelper.FreeNativeUtf8(remotePathUtf8);

@@ -513,6 +513,10 @@ namespace Daldevel.Protocols {
 					bufferHandles.Add(buffer, bufferHandle);
 
 					IntPtr transfer = GoogleCloudNativeAPI.MemGet(context, buffer, (uint)data.Length, utf8ItemPath);
+					if (transfer == IntPtr.Zero) {
+						bufferHandle.Free();
+						bufferHandles.Remove(buffer);
+					}
 					IntPtr transferId = AddProgressTransfer(transfer);
 
 					DaldevelProtocolsHelper.FreeNativeUtf8(utf8ItemPath);
@@ -569,11 +573,16 @@ namespace Daldevel.Protocols {
 		public void GenerateCodeVerifier(byte[] data) {
 			GCHandle bufferHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
 			IntPtr buffer = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+			bool added = false;
 			if (!bufferHandles.ContainsKey(buffer)) {
 				bufferHandles.Add(buffer, bufferHandle);
+				added = true;
 			}
 
 			GoogleCloudNativeAPI.GenerateCodeVerifier(buffer, (uint)data.Length);
+			if (added) {
+				bufferHandles.Remove(buffer);
+			}
 			bufferHandle.Free();
 		}
 

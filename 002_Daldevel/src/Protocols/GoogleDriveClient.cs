@@ -607,6 +607,11 @@ namespace Daldevel.Protocols
                         bufferHandles.Add(pData, gcHandle);
 
                         IntPtr transfer = GoogleDriveNativeAPI.GetToMem(context, pData, (uint)data.Length, itemIdUtf8);
+                        if (transfer == IntPtr.Zero)
+                        {
+                            gcHandle.Free();
+                            bufferHandles.Remove(pData);
+                        }
                         IntPtr transferId = AddProgressTransfer(transfer);
 
                         DaldevelProtocolsHelper.FreeNativeUtf8(itemIdUtf8);

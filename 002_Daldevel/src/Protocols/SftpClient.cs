@@ -417,6 +417,11 @@ namespace Daldevel.Protocols
 					IntPtr tDataPtr = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
 					bufferHandles.Add(tDataPtr, tDataHandle);
 					IntPtr tTransfer = native.GetToMem(context, tDataPtr, (uint)data.Length, tRemotePath);
+					if (tTransfer == IntPtr.Zero)
+					{
+						tDataHandle.Free();
+						bufferHandles.Remove(tDataPtr);
+					}
 					IntPtr tTransferId = AddProgressTransfer(tTransfer);
 					DaldevelProtocolsHelper.FreeNativeUtf8(tRemotePath);
 					return tTransferId;

@@ -1080,7 +1080,7 @@ namespace Daldevel.Protocols {
 				string fingerPrint = DaldevelProtocolsHelper.StringFromNativeUtf8(utf8FingerPrint);
 				// Once a fingerprint has been accepted on this client, a matching key is accepted
 				// one time without asking. A different key aborts. The
-				// fingerprint is remembered whatever the handler answered.
+				// fingerprint is remembered unless the handler aborted.
 				if (this.sshFingerPrint != null) {
 					if (String.Compare(fingerPrint, sshFingerPrint) == 0) {
 						return (Int16)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME;
@@ -1089,7 +1089,9 @@ namespace Daldevel.Protocols {
 					}
 				} else if (SshServerAuthentication != null) {
 					SshServerAuthenticationResponse response = SshServerAuthentication(this, (SshServerAuthenticationCode)code, fingerPrint);
-					sshFingerPrint = fingerPrint;
+					if (response != SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT) {
+						sshFingerPrint = fingerPrint;
+					}
 					return (Int16)response;
 				}
 			}

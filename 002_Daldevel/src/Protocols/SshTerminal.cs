@@ -294,6 +294,7 @@ namespace Daldevel.Protocols
                 {
                     ssh = activeTerminals[handle];
                 }
+                if (ssh == null) return 0;
             }
 
             try

@@ -64,9 +64,9 @@ namespace Daldevel.Launcher.Sessions.FreeVnc
             get => selectedDisplayIndex;
             set
             {
-                // Clamps the index into the display range. If displays is empty the result is -1
-                // and listeners get null, and if displays is null this throws.
-                selectedDisplayIndex = Math.Min(Math.Max(0, value), displays.Length - 1);
+                // Clamps the index into the display range. If there are no displays the result is
+                // -1 and listeners get null.
+                selectedDisplayIndex = Math.Min(Math.Max(0, value), (displays?.Length ?? 0) - 1);
                 OnDisplayChanged?.Invoke(this, selectedDisplayIndex < 0 ? null : displays[selectedDisplayIndex]);
             }
         }

@@ -325,7 +325,7 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
                 return false;
             }
 
-            NativeFreeRdp.SendCursorEvent(context, x, y, delta < 0 ? 0x0388 : 0x0278);
+            NativeFreeRdp.SendCursorEvent(context, x, y, delta < 0 ? NativeFreeRdp.MouseWheelDown : NativeFreeRdp.MouseWheelUp);
 
             return false;
         }

@@ -313,7 +313,7 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
                 return false;
             }
 
-            NativeFreeRdp.SendCursorEvent(context, x, y, 0x0800);
+            NativeFreeRdp.SendCursorEvent(context, x, y, NativeFreeRdp.MouseMove);
 
             return true;
         }
@@ -351,11 +351,11 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
 
             // Key-down and key-up use different base flags, and 0x100 is added for extended keys
             // in both.
-            var flags = 16384;
+            var flags = NativeFreeRdp.KeyDown;
 
             if (extended)
             {
-                flags |= 0x100;
+                flags |= NativeFreeRdp.KeyExtended;
             }
 
             NativeFreeRdp.SendScanCode(context, flags, scanCode);
@@ -370,11 +370,11 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
                 return false;
             }
 
-            var flags = 32768;
+            var flags = NativeFreeRdp.KeyUp;
 
             if (extended)
             {
-                flags |= 0x100;
+                flags |= NativeFreeRdp.KeyExtended;
             }
 
             NativeFreeRdp.SendScanCode(context, flags, scanCode);
@@ -482,7 +482,7 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
         {
             if (!string.IsNullOrEmpty(LauncherApp.Current.Get<ApplicationSettingsManager>().Settings.LogFilePath))
             {
-                var fileName = LauncherApp.Current.Get<FileManager>().GetLogFile(((SessionSettings)Settings).SessionType, ((SessionSettings)Settings).DisplayName);
+                var fileName = LauncherApp.Current.Get<FileManager>().GetLogFile(Settings.SessionType, Settings.DisplayName);
 
                 NativeFreeRdp.SetLogOutputFile(LauncherApp.Current.Get<FileManager>().GetLogPath, fileName);
 
@@ -695,17 +695,17 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
 
             if (button.HasFlag(MouseButtons.Left))
             {
-                flags |= 0x1000;
+                flags |= NativeFreeRdp.MouseLeft;
             }
 
             if (button.HasFlag(MouseButtons.Right))
             {
-                flags |= 0x2000;
+                flags |= NativeFreeRdp.MouseRight;
             }
 
             if (button.HasFlag(MouseButtons.Middle))
             {
-                flags |= 0x4000;
+                flags |= NativeFreeRdp.MouseMiddle;
             }
 
             return flags;
@@ -713,7 +713,7 @@ namespace Daldevel.Launcher.Sessions.FreeRdp
 
         private int GetMouseFlags(MouseButtons button, bool down)
         {
-            return (down ? 0x8000 : 0x0000) | GetMouseButtonFlags(button);
+            return (down ? NativeFreeRdp.MouseDown : 0) | GetMouseButtonFlags(button);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using Daldevel.Launcher.Windows;
+using Daldevel.Protocols;
 using Daldevel.Launcher.Wpf;
 using System.Windows;
 using DevDelegateCommand = DevExpress.Mvvm.DelegateCommand;
@@ -32,8 +33,8 @@ namespace Daldevel.Launcher.ViewModels
         /// 5 resumes once and 6 resumes and remembers; Cancel uses 4, and callers compare Result
         /// with these numbers.
         /// </summary>
-        public DevDelegateCommand ResumeCommand => new DevDelegateCommand(() => Request(5));
-        public DevDelegateCommand ResumeRememberCommand => new DevDelegateCommand(() => Request(6));
+        public DevDelegateCommand ResumeCommand => new DevDelegateCommand(() => Request((int)SshServerAuthenticationResponse.AuthorizeOneTime));
+        public DevDelegateCommand ResumeRememberCommand => new DevDelegateCommand(() => Request((int)SshServerAuthenticationResponse.AuthorizeAndRemember));
         public string ResumeText
         {
             get { return resumeText; }
@@ -74,7 +75,7 @@ namespace Daldevel.Launcher.ViewModels
         {
             // Result is only set when the base window is a CertificateResponseWindow, but the
             // window is closed either way; BaseWindow must be assigned first.
-            if (BaseWindow is CertificateResponseWindow window) window.Result = 4;
+            if (BaseWindow is CertificateResponseWindow window) window.Result = (int)SshServerAuthenticationResponse.CancelConnection;
             BaseWindow.Close();
         }
 

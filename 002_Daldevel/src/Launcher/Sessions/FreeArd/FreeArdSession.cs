@@ -150,7 +150,7 @@ namespace Daldevel.Launcher.Sessions.FreeArd
             NativeFreeVnc.SetQualityMode(context, (uint)Settings.Quality);
             NativeFreeVnc.SetPreferredEncoding(context, (uint)Settings.Encoding);
             NativeFreeVnc.SetSessionSelectRequestType(context, (uint)Settings.SessionRequestType);
-            NativeFreeVnc.SetConnectionMode(context, 2);
+            NativeFreeVnc.SetConnectionMode(context, (byte)FreeVncConnectionMode.Ard);
             NativeFreeVnc.SetOnDisplayInfo(context, displayInfo2Callback);
             NativeFreeVnc.SetOnRegionUpdated(context, regionUpdatedCallback);
             NativeFreeVnc.SetOnServerClipboard(context, serverClipboardCallback);
@@ -264,24 +264,24 @@ namespace Daldevel.Launcher.Sessions.FreeArd
 
             if (buttons.HasFlag(MouseButtons.Left))
             {
-                mask |= 0x1;
+                mask |= NativeFreeVnc.ArdMouseLeft;
             }
             if (buttons.HasFlag(MouseButtons.Right))
             {
-                mask |= 0x2;
+                mask |= NativeFreeVnc.ArdMouseRight;
             }
             if (buttons.HasFlag(MouseButtons.Middle))
             {
-                mask |= 0x4;
+                mask |= NativeFreeVnc.ArdMouseMiddle;
             }
 
             if (scroll > 0)
             {
-                mask |= 0x8;
+                mask |= NativeFreeVnc.MouseWheelUp;
             }
             else if (scroll < 0)
             {
-                mask |= 0x10;
+                mask |= NativeFreeVnc.MouseWheelDown;
             }
 
             return mask;

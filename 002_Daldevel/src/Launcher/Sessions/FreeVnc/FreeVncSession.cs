@@ -183,16 +183,16 @@ namespace Daldevel.Launcher.Sessions.FreeVnc
             byte mask = 0;
 
             if (buttons.HasFlag(MouseButtons.Left))
-                mask |= (1 << 0);
+                mask |= NativeFreeVnc.VncMouseLeft;
             if (buttons.HasFlag(MouseButtons.Right))
-                mask |= (1 << 2);
+                mask |= NativeFreeVnc.VncMouseRight;
             if (buttons.HasFlag(MouseButtons.Middle))
-                mask |= (1 << 1);
+                mask |= NativeFreeVnc.VncMouseMiddle;
 
             if (scroll > 0)
-                mask |= (1 << 3);
+                mask |= NativeFreeVnc.MouseWheelUp;
             else if (scroll < 0)
-                mask |= (1 << 4);
+                mask |= NativeFreeVnc.MouseWheelDown;
 
             return mask;
         }
@@ -230,7 +230,7 @@ namespace Daldevel.Launcher.Sessions.FreeVnc
             NativeFreeVnc.SetSecurityType(context, (uint) Settings.AuthenticationType);
             NativeFreeVnc.SetPreferredEncoding(context, (uint) Settings.Encoding);
             // Connection mode is fixed at 1 for every session.
-            NativeFreeVnc.SetConnectionMode(context, 1);
+            NativeFreeVnc.SetConnectionMode(context, (byte)FreeVncConnectionMode.Vnc);
             NativeFreeVnc.SetQualityMode(context, (uint) Settings.Quality);
 
             if (!string.IsNullOrEmpty(Settings.ProxyHost))

@@ -1070,7 +1070,7 @@ namespace Daldevel.Protocols
                 string fileName = DaldevelProtocolsHelper.StringFromNativeUtf8(utf8FileName);
                 return (ushort)FileExist(this, fileName);
             }
-            return 0;
+            return (ushort)FileExistsResponse.FILE_EXISTS_SKIP;
         }
 
         private void OnLog(ushort logType, IntPtr utf8Text)
@@ -1325,11 +1325,11 @@ namespace Daldevel.Protocols
                 {
                     if (string.Compare(fingerPrint, sshFingerPrint) != 0)
                     {
-                        return 4;
+                        return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
                     }
                     else
                     {
-                        return 5;
+                        return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ONE_TIME;
                     }
                 }
                 else if (SshServerAuthentication != null)
@@ -1342,7 +1342,7 @@ namespace Daldevel.Protocols
                     }
                     return (short)response;
                 }
-                return 4;
+                return (short)SshServerAuthenticationResponse.SSH_SERVER_AUTHENTICATION_ABORT;
             }
         }
 
@@ -1357,11 +1357,11 @@ namespace Daldevel.Protocols
                 {
                     if (string.Compare(certificate.GetCertHashString(), sslCertificateHash) == 0)
                     {
-                        return 5;
+                        return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_ONE_TIME;
                     }
                     else
                     {
-                        return 4;
+                        return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_ABORT;
                     }
                 }
                 else if (SslCertificateVerify != null)
@@ -1375,7 +1375,7 @@ namespace Daldevel.Protocols
                     return (short)response;
                 }
             }
-            return 4;
+            return (short)SslCertificateVerifyResponse.SSL_CERTIFICATE_ABORT;
         }
 
         private void OnTransferCompleted(IntPtr transfer)

@@ -961,8 +961,8 @@ namespace Daldevel.Protocols {
 				string fileName = DaldevelProtocolsHelper.StringFromNativeUtf8(utf8FileName);
 				return (UInt16)FileExist(this, fileName);
 			}
-			// With no handler attached, the callback answers 0.
-			return 0;
+			// With no handler attached, the callback answers skip.
+			return (UInt16)FileExistsResponse.FILE_EXISTS_SKIP;
 		}
 
 		private void OnLog(UInt16 logType, IntPtr utf8Text) {

@@ -1549,7 +1549,7 @@ namespace Daldevel.Protocols
                     return (ushort)FileExist(this, fileName);
                 }
 
-                return (ushort)0;
+                return (ushort)FileExistsResponse.FILE_EXISTS_SKIP;
             }
             private void OnLog(ushort logType, IntPtr utf8Text)
             {

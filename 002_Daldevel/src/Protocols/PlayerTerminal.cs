@@ -342,7 +342,7 @@ namespace Daldevel.Protocols
                 return 0L;
             }
 
-            if (method != 6)
+            if ((MethodId)method != MethodId.CALLBACK_NEW_DATA)
             {
                 lock (activeTerminals)
                 {
@@ -476,7 +476,7 @@ namespace Daldevel.Protocols
         IntPtr OnNeedString(ushort stringId)
         {
             // Only the playback path is supplied; every other string request gets a null pointer.
-            if (stringId == 49)
+            if ((StringId)stringId == StringId.ID_STRING_PLAYBACK_PATH)
             {
                 return DaldevelProtocolsHelper.NativeUtf8FromString(this.PlaybackPath);
             }

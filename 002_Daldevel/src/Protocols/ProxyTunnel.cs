@@ -424,7 +424,7 @@ namespace Daldevel.Protocols
             // as the termination code.
             if (state == State.Connecting)
             {
-                if (code == 0)
+                if ((CompletionCode)code == CompletionCode.SUCCESS)
                 {
                     state = State.Connected;
                     // Reads back the port that was actually bound, which may differ from the one

@@ -323,7 +323,7 @@ namespace Daldevel.Protocols
                         ssh.DisconnectionReason = (CompletionCode) p;
 
                         // SSH specific failure codes
-                        if ((int) ssh.DisconnectionReason >= -3002 && (int) ssh.DisconnectionReason <= -3000)
+                        if (ssh.DisconnectionReason >= CompletionCode.SSH_FAIL_OPERATION_NOT_SUPPORTED_BY_SERVER && ssh.DisconnectionReason <= CompletionCode.SSH_FAIL_CONNECTION)
                         {
                             ssh.TerminalError = TerminalError.Ssh;
                             return 0;

@@ -1036,7 +1036,7 @@ namespace Daldevel.Protocols
             LogEvent ((LogType)logType, text);
 
 			// Type 5 goes to the log file only and is not raised through Log.
-			if (logType == 5)
+			if ((LogType)logType == LogType.LOG_TYPE_PRINT)
             {
 				return;
 			}

@@ -1006,7 +1006,7 @@ namespace Daldevel.Protocols
 				return (ushort)FileExist(this, fileName);
 			}
 
-			return 0;
+			return (ushort)FileExistsResponse.FILE_EXISTS_SKIP;
 		}
 		private void OnLog(UInt16 logType, IntPtr utf8Text)
 		{

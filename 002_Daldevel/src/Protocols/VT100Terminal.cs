@@ -145,7 +145,7 @@ namespace Daldevel.Protocols
             set
 			{
 				TerminalColors[5] = value;
-                TerminalNativeRenderAPI.SetColor (paintContext, 5, (int)value.ToArgb());
+                TerminalNativeRenderAPI.SetColor (paintContext, 5, value.ToArgb());
 			}
 			
 			get
@@ -173,7 +173,7 @@ namespace Daldevel.Protocols
 			set
 			{
 				TerminalColors[4] = value;
-                TerminalNativeRenderAPI.SetColor (paintContext, 4, (int)value.ToArgb());
+                TerminalNativeRenderAPI.SetColor (paintContext, 4, value.ToArgb());
 			}
 			
 			get
@@ -201,7 +201,7 @@ namespace Daldevel.Protocols
 			set
 			{
 				TerminalColors[2] = value;
-                TerminalNativeRenderAPI.SetColor (paintContext, 2, (int)value.ToArgb());				
+                TerminalNativeRenderAPI.SetColor (paintContext, 2, value.ToArgb());				
 			}
 			
 			get
@@ -215,7 +215,7 @@ namespace Daldevel.Protocols
 			set
 			{
 				TerminalColors[0] = value;
-                TerminalNativeRenderAPI.SetColor (paintContext, 0, (int)value.ToArgb());
+                TerminalNativeRenderAPI.SetColor (paintContext, 0, value.ToArgb());
 			}
 			
 			get
@@ -759,7 +759,7 @@ namespace Daldevel.Protocols
         protected void ApplyColors()
         {
             for (int n = 0; n < TerminalColors.Length; n++) {
-                TerminalNativeRenderAPI.SetColor (paintContext, n, (int) TerminalColors[n].ToArgb ());
+                TerminalNativeRenderAPI.SetColor (paintContext, n, TerminalColors[n].ToArgb ());
             }
         }
 

@@ -208,7 +208,7 @@ namespace Daldevel.Protocols
                             // Each item struct holds pointers into native memory; they are turned
                             // into managed strings right away because ReleaseTransfer below may
                             // invalidate them.
-                            WebDavNativeAPI.Item item = (WebDavNativeAPI.Item)Marshal.PtrToStructure(WebDavNativeAPI.GetListItem(this.transfer, (uint)i), typeof(WebDavNativeAPI.Item));
+                            WebDavNativeAPI.Item item = (WebDavNativeAPI.Item)Marshal.PtrToStructure(WebDavNativeAPI.GetListItem(this.transfer, i), typeof(WebDavNativeAPI.Item));
                             listItems[(int)i] = new WebDavResult.ListItem(item);
                         }
                         break;

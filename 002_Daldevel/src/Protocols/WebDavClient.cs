@@ -1238,7 +1238,7 @@ namespace Daldevel.Protocols
 
 				if (SslCertificateVerify != null)
 				{
-					SslCertificateVerifyResponse response = (SslCertificateVerifyResponse)SslCertificateVerify(this, (SslCertificateVerifyCode)reason, certificate);
+					SslCertificateVerifyResponse response = SslCertificateVerify(this, (SslCertificateVerifyCode)reason, certificate);
 					if (response == SslCertificateVerifyResponse.SSL_CERTIFICATE_ONE_TIME)
                     {
 						sslCertificateHash = certificate.GetCertHashString();

@@ -240,7 +240,7 @@ namespace Daldevel.Launcher.Sessions
                     this.control = App.Current.MainWindow.CreateHosted<SshTerminal>();
                 }
 
-                this.ControlHost.Child = (System.Windows.Forms.Control)this.control;
+                this.ControlHost.Child = this.control;
                 this.control.Enabled = false;
             });
 

@@ -156,9 +156,7 @@ namespace Daldevel.Hub.Interoperability.Tool
                 flattenedJson.Add(pairs);
             }
 
-            var result =  JsonConvert.SerializeObject(flattenedJson);
-
-            return result;
+            return JsonConvert.SerializeObject(flattenedJson);
         }
     }
 }

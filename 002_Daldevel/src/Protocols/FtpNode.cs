@@ -318,11 +318,9 @@ namespace Daldevel.Protocols
 				}
 			}
 
-            var sortedSwitch = files.OrderBy(a => a.Name);
-			files = sortedSwitch.ToList();
+			files = files.OrderBy(a => a.Name).ToList();
 
-            var sortedSwitch1 = folders.OrderBy(a => a.Name);
-			folders = sortedSwitch1.ToList();
+			folders = folders.OrderBy(a => a.Name).ToList();
 
 			List<FtpNode> sorted = new List<FtpNode>();
 			sorted.AddRange(folders);

@@ -103,9 +103,7 @@ namespace Daldevel.Launcher.Sessions
         {
             var actionSheetResult = LauncherApp.Current.Get<ThreadManager>().InvokeOnMainThread(async () =>
             {
-                var action = await LauncherApp.Current.Get<WindowsUIManager>().ShowSshServerAuthActionSheetAsync(fingerprint);
-                
-                return action;
+                return await LauncherApp.Current.Get<WindowsUIManager>().ShowSshServerAuthActionSheetAsync(fingerprint);
             });
 
             return actionSheetResult.Result;

@@ -1465,8 +1465,7 @@ namespace Daldevel.Protocols
 
                 lock (instances)
                 {
-                    int handle = released.Item2;
-                    instances[handle] = null;
+                    instances[released.Item2] = null;
                     freeHandle = instances.IndexOf(null);
                 }
             }

@@ -84,7 +84,7 @@ namespace Daldevel.Protocols
                     {
                         var completedTransfer = (ScpResult) completedTransfers[i];
                         transfers[i] = completedTransfer;
-                        if (idTransferMap.TryGetValue(completedTransfer.Id, out var handle)) inProgressTransfers.Remove(handle);
+                        if (idTransferMap.TryGetValue(completedTransfer.Id, out var transfer)) inProgressTransfers.Remove(transfer);
                         if (!completedTransfer.IsResumable) idTransferMap.Remove(completedTransfer.Id);
                     }
 
@@ -213,9 +213,9 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
-                if (idTransferMap.TryGetValue(transferId, out var handle))
+                if (idTransferMap.TryGetValue(transferId, out var transfer))
                     if (context != IntPtr.Zero)
-                        native.Abort(context, handle);
+                        native.Abort(context, transfer);
             }
         }
 
@@ -332,8 +332,8 @@ namespace Daldevel.Protocols
                     }
 
                     var value = DaldevelProtocolsHelper.NativeUtf8FromString(remoteDestinationDirectoryPath);
-                    var handle = native.Copy(context, value, (byte)transferMode);
-                    var id = AddProgressTransfer(handle);
+                    var transfer = native.Copy(context, value, (byte)transferMode);
+                    var id = AddProgressTransfer(transfer);
                     DaldevelProtocolsHelper.FreeNativeUtf8(value);
                     return id;
                 }
@@ -593,8 +593,8 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
-                if (idTransferMap.TryGetValue(transferId, out var handle) &&
-                    inProgressTransfers.TryGetValue(handle, out var progress))
+                if (idTransferMap.TryGetValue(transferId, out var transfer) &&
+                    inProgressTransfers.TryGetValue(transfer, out var progress))
                     return progress;
             }
 
@@ -628,12 +628,12 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
-                if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out var handle))
+                if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out var transfer))
                 {
                     // The item flag is chosen from the transfer's type. An upload queues the
                     // paths with flag 0, which is the flag the upload methods use. Every other
                     // type uses flag 1, the flag the remote-path operations use.
-                    var type = (byte) (TransferNativeAPI.GetTransferType(handle) == (short)ResultType.Upload
+                    var type = (byte) (TransferNativeAPI.GetTransferType(transfer) == (short)ResultType.Upload
                         ? 0
                         : 1);
                     foreach (var overwritePath in overwritePaths)
@@ -645,8 +645,8 @@ namespace Daldevel.Protocols
 
                     // The last argument is the overwrite-all flag: 0 here, and 1 in
                     // ResumeOverwriteAll.
-                    handle = native.Resume(context, handle, 0);
-                    transferId = AddProgressTransfer(handle);
+                    transfer = native.Resume(context, transfer, 0);
+                    transferId = AddProgressTransfer(transfer);
 
                     return transferId;
                 }
@@ -659,10 +659,10 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
-                if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out var handle))
+                if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out var transfer))
                 {
-                    handle = native.Resume(context, handle, 1);
-                    transferId = AddProgressTransfer(handle);
+                    transfer = native.Resume(context, transfer, 1);
+                    transferId = AddProgressTransfer(transfer);
 
                     return transferId;
                 }
@@ -679,10 +679,10 @@ namespace Daldevel.Protocols
         {
             lock (this)
             {
-                if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out var handle))
+                if (context != IntPtr.Zero && idTransferMap.TryGetValue(transferId, out var transfer))
                 {
-                    handle = native.Resume(context, handle, 0);
-                    transferId = AddProgressTransfer(handle);
+                    transfer = native.Resume(context, transfer, 0);
+                    transferId = AddProgressTransfer(transfer);
 
                     return transferId;
                 }

@@ -782,9 +782,9 @@ namespace Daldevel.Protocols
                 IntPtr buffer = result.Buffer;
 
                 // Unpins the result buffer, if this client pinned it, once the transfer is done.
-                if (buffer != IntPtr.Zero && this.bufferHandles.TryGetValue(buffer, out GCHandle handle))
+                if (buffer != IntPtr.Zero && this.bufferHandles.TryGetValue(buffer, out GCHandle bufferHandle))
                 {
-                    handle.Free();
+                    bufferHandle.Free();
                     this.bufferHandles.Remove(buffer);
                 }
             }

@@ -436,14 +436,14 @@ namespace Daldevel.Protocols
 				{
 					IntPtr pathPointer = DaldevelProtocolsHelper.NativeUtf8FromString(remotePath);
 
-					GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+					GCHandle bufferHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
 					IntPtr pointer = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-					bufferHandles.Add(pointer, handle);
+					bufferHandles.Add(pointer, bufferHandle);
 
 					IntPtr transfer = WebDavNativeAPI.GetToMem(context, pointer, (uint)data.Length, pathPointer);
 					if (transfer == IntPtr.Zero)
 					{
-						handle.Free();
+						bufferHandle.Free();
 						bufferHandles.Remove(pointer);
 					}
 					IntPtr transferId = AddProgressTransfer(transfer);
@@ -781,9 +781,9 @@ namespace Daldevel.Protocols
 				{
 					IntPtr pathPointer = DaldevelProtocolsHelper.NativeUtf8FromString(remotePath);
 
-					GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+					GCHandle bufferHandle = GCHandle.Alloc(data, GCHandleType.Pinned);
 					IntPtr pointer = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-					bufferHandles.Add(pointer, handle);
+					bufferHandles.Add(pointer, bufferHandle);
 
 					IntPtr transfer = WebDavNativeAPI.PutFromMem(context, pathPointer, pointer, (uint)data.Length);
 					IntPtr transferId = AddProgressTransfer(transfer);
@@ -1272,9 +1272,9 @@ namespace Daldevel.Protocols
 				IntPtr pointer = result.Buffer;
 				// Only buffers pinned by Upload or Download to memory are in the map. Any other
 				// buffer address is ignored.
-				if (pointer != IntPtr.Zero && bufferHandles.TryGetValue(pointer, out GCHandle handle))
+				if (pointer != IntPtr.Zero && bufferHandles.TryGetValue(pointer, out GCHandle bufferHandle))
 				{
-					handle.Free();
+					bufferHandle.Free();
 					bufferHandles.Remove(pointer);
 				}
 			}

@@ -74,7 +74,7 @@ namespace Daldevel.Launcher.Managers
         public override bool TryDeletePassword(string key)
         {
             // 1 is the generic type used when storing. Deleting a missing entry returns false.
-            return Win32.CredDelete(GetCredentialKey(key), 1 /* CRED_TYPE_GENERIC */, 0);
+            return Win32.CredDelete(GetCredentialKey(key), (int)Win32.CRED_TYPE.CRED_TYPE_GENERIC, 0);
         }
 
         /// <summary>

@@ -158,23 +158,23 @@ namespace Daldevel.Launcher.Managers
             switch (iebrowserEmulationMode)
             {
                 case IEBrowserEmulationMode.IE7:
-                    iewinValue = 7000;
+                    iewinValue = (int)IEBrowserEmulationMode.IE7;
                     break;
 
                 case IEBrowserEmulationMode.IE8:
-                    iewinValue = 8000;
+                    iewinValue = (int)IEBrowserEmulationMode.IE8;
                     break;
 
                 case IEBrowserEmulationMode.IE9:
-                    iewinValue = 9000;
+                    iewinValue = (int)IEBrowserEmulationMode.IE9;
                     break;
 
                 case IEBrowserEmulationMode.IE10:
-                    iewinValue = 10000;
+                    iewinValue = (int)IEBrowserEmulationMode.IE10;
                     break;
 
                 case IEBrowserEmulationMode.IE11:
-                    iewinValue = 11000;
+                    iewinValue = (int)IEBrowserEmulationMode.IE11;
                     break;
             }
 

@@ -54,7 +54,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(alwaysAskForPasswordKey, value, (AssetPropertyType)0x200);
+                SetProperty(alwaysAskForPasswordKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -73,7 +73,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(hostKey, value, (AssetPropertyType)0x100);
+                SetProperty(hostKey, value, AssetPropertyType.String);
             }
         }
 
@@ -132,7 +132,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(proxyConnectCommandKey, value, (AssetPropertyType)0x100);
+                SetProperty(proxyConnectCommandKey, value, AssetPropertyType.String);
             }
         }
 
@@ -168,7 +168,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(proxyExclusionKey, value, (AssetPropertyType)0x100);
+                SetProperty(proxyExclusionKey, value, AssetPropertyType.String);
             }
         }
 
@@ -186,7 +186,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(proxyHostKey, value, (AssetPropertyType)0x100);
+                SetProperty(proxyHostKey, value, AssetPropertyType.String);
             }
         }
 
@@ -199,7 +199,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(proxyIncludeLocalKey, value, (AssetPropertyType)0x200);
+                SetProperty(proxyIncludeLocalKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -219,7 +219,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(proxyPasswordKey, value, (AssetPropertyType)0x100);
+                SetProperty(proxyPasswordKey, value, AssetPropertyType.String);
             }
         }
 
@@ -239,7 +239,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(proxyPortKey, value, (AssetPropertyType)0x300);
+                SetProperty(proxyPortKey, value, AssetPropertyType.Integer);
             }
         }
 
@@ -277,7 +277,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(proxyUsernameKey, value, (AssetPropertyType)0x100);
+                SetProperty(proxyUsernameKey, value, AssetPropertyType.String);
             }
         }
 
@@ -290,7 +290,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(tcpKeepAliveKey, value, (AssetPropertyType)0x200);
+                SetProperty(tcpKeepAliveKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -303,7 +303,7 @@ namespace Daldevel.Launcher.Hub.Models.Telnet
             }
             set
             {
-                SetProperty(verboseKey, value, (AssetPropertyType)0x200);
+                SetProperty(verboseKey, value, AssetPropertyType.Boolean);
             }
         }
 

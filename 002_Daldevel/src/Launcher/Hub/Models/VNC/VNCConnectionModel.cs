@@ -113,7 +113,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(customCompressionLevelKey, value, (AssetPropertyType)0x300);
+                SetProperty(customCompressionLevelKey, value, AssetPropertyType.Integer);
             }
         }
 
@@ -128,7 +128,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(disableClipboardKey, value, (AssetPropertyType)0x200);
+                SetProperty(disableClipboardKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -141,7 +141,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(emulateThreeButtonKey, value, (AssetPropertyType)0x200);
+                SetProperty(emulateThreeButtonKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -154,7 +154,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(fullScreenKey, value, (AssetPropertyType)0x200);
+                SetProperty(fullScreenKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -167,7 +167,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(hideToolStripKey, value, (AssetPropertyType)0x200);
+                SetProperty(hideToolStripKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -187,7 +187,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(hostKey, value, (AssetPropertyType)0x100);
+                SetProperty(hostKey, value, AssetPropertyType.String);
             }
         }
 
@@ -205,7 +205,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(jpegCompressionLevelKey, value, (AssetPropertyType)0x300);
+                SetProperty(jpegCompressionLevelKey, value, AssetPropertyType.Integer);
             }
         }
 
@@ -242,7 +242,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(portKey, value, (AssetPropertyType)0x300);
+                SetProperty(portKey, value, AssetPropertyType.Integer);
             }
         }
 
@@ -280,7 +280,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(proxyHostKey, value, (AssetPropertyType)0x100);
+                SetProperty(proxyHostKey, value, AssetPropertyType.String);
             }
         }
 
@@ -293,7 +293,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(requestSharedSessionKey, value, (AssetPropertyType)0x200);
+                SetProperty(requestSharedSessionKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -306,7 +306,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(scaledKey, value, (AssetPropertyType)0x200);
+                SetProperty(scaledKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -319,7 +319,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(showStatusWindowKey, value, (AssetPropertyType)0x200);
+                SetProperty(showStatusWindowKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -332,7 +332,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(swapMouseButtonsKey, value, (AssetPropertyType)0x200);
+                SetProperty(swapMouseButtonsKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -345,7 +345,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(trackMouseMovementKey, value, (AssetPropertyType)0x200);
+                SetProperty(trackMouseMovementKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -358,7 +358,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(useVNCPasswordKey, value, (AssetPropertyType)0x200);
+                SetProperty(useVNCPasswordKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -371,7 +371,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
             }
             set
             {
-                SetProperty(viewOnlyKey, value, (AssetPropertyType)0x200);
+                SetProperty(viewOnlyKey, value, AssetPropertyType.Boolean);
             }
         }
 
@@ -394,7 +394,7 @@ namespace Daldevel.Launcher.Hub.Models.VNC
                 Password = SecureStringHelper.FromString(Credentials.Password),
                 Port = Port,
                 ProxyHost = ProxyHost,
-                AuthenticationType = UseVNCPassword ? (VncAuthenticationType)2 : (VncAuthenticationType)113,
+                AuthenticationType = UseVNCPassword ? VncAuthenticationType.VncAuthentication : VncAuthenticationType.MSLogonII,
                 Username = Credentials.Username,
                 ViewOnly = ViewOnly
             };

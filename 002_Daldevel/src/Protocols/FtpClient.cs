@@ -1015,17 +1015,17 @@ namespace Daldevel.Protocols
             if (transfer != IntPtr.Zero)
             {
                 inProgressTransfers.Add(transfer, new TransferProgress());
-                IntPtr convertedId = TransferNativeAPI.GetTransferTag(transfer);
+                IntPtr transferId = TransferNativeAPI.GetTransferTag(transfer);
                 try
                 {
-                    idTransferMap[convertedId] = transfer;
+                    idTransferMap[transferId] = transfer;
                 }
                 catch (ArgumentException)
                 {
                     // This transfer is a background transfer, it has a zero id because it is not controlled
                     // by the application
                 }
-                return convertedId;
+                return transferId;
             }
             return IntPtr.Zero;
         }

@@ -395,15 +395,15 @@ namespace Daldevel.Protocols
                             return CompletionCode.FAIL_OUT_OF_MEMORY;
                         }
 
-                        short sendres = GoogleDriveNativeAPI.Connect(context);
-                        if (sendres < 0)
+                        short connectResult = GoogleDriveNativeAPI.Connect(context);
+                        if (connectResult < 0)
                         {
                             // Releases the context on a failed start, so the client stays
                             // disconnected and the slot stays free.
                             GoogleDriveNativeAPI.Release(context);
                             context = IntPtr.Zero;
 
-                            return (CompletionCode)sendres;
+                            return (CompletionCode)connectResult;
                         }
 
                         state = ConnectionState.Connecting;
@@ -482,19 +482,19 @@ namespace Daldevel.Protocols
                         int counter = 0;
                         foreach (string path in itemIds)
                         {
-                            IntPtr _itemId = DaldevelProtocolsHelper.NativeUtf8FromString(path);
+                            IntPtr itemIdUtf8 = DaldevelProtocolsHelper.NativeUtf8FromString(path);
                             IntPtr itemName = DaldevelProtocolsHelper.NativeUtf8FromString(itemNames[counter]);
-                            GoogleDriveNativeAPI.AddItem(context, _itemId, itemName);
+                            GoogleDriveNativeAPI.AddItem(context, itemIdUtf8, itemName);
 
                             DaldevelProtocolsHelper.FreeNativeUtf8(itemName);
-                            DaldevelProtocolsHelper.FreeNativeUtf8(_itemId);
+                            DaldevelProtocolsHelper.FreeNativeUtf8(itemIdUtf8);
 
                             counter++;
                         }
 
                         IntPtr itemParentIdUtf8 = DaldevelProtocolsHelper.NativeUtf8FromString(newParentId);
-                        IntPtr _transfer = GoogleDriveNativeAPI.Copy(context, itemParentIdUtf8, (byte)transferMode);
-                        IntPtr transferId = AddProgressTransfer(_transfer);
+                        IntPtr transfer = GoogleDriveNativeAPI.Copy(context, itemParentIdUtf8, (byte)transferMode);
+                        IntPtr transferId = AddProgressTransfer(transfer);
 
                         DaldevelProtocolsHelper.FreeNativeUtf8(itemParentIdUtf8);
 
@@ -517,13 +517,13 @@ namespace Daldevel.Protocols
                 {
                     if (context != IntPtr.Zero && state != ConnectionState.Disconnecting)
                     {
-                        IntPtr _itemId = DaldevelProtocolsHelper.NativeUtf8FromString(itemId);
-                        IntPtr itemName1 = DaldevelProtocolsHelper.NativeUtf8FromString(itemName);
+                        IntPtr itemIdUtf8 = DaldevelProtocolsHelper.NativeUtf8FromString(itemId);
+                        IntPtr itemNameUtf8 = DaldevelProtocolsHelper.NativeUtf8FromString(itemName);
 
-                        GoogleDriveNativeAPI.AddItem(context, _itemId, itemName1);
+                        GoogleDriveNativeAPI.AddItem(context, itemIdUtf8, itemNameUtf8);
 
-                        DaldevelProtocolsHelper.FreeNativeUtf8(itemName1);
-                        DaldevelProtocolsHelper.FreeNativeUtf8(_itemId);
+                        DaldevelProtocolsHelper.FreeNativeUtf8(itemNameUtf8);
+                        DaldevelProtocolsHelper.FreeNativeUtf8(itemIdUtf8);
 
                         IntPtr transfer = GoogleDriveNativeAPI.Delete(context);
                         IntPtr transferId = AddProgressTransfer(transfer);
@@ -550,12 +550,12 @@ namespace Daldevel.Protocols
                         int counter = 0;
                         foreach (string itemId in itemIds)
                         {
-                            IntPtr _itemId = DaldevelProtocolsHelper.NativeUtf8FromString(itemId);
+                            IntPtr itemIdUtf8 = DaldevelProtocolsHelper.NativeUtf8FromString(itemId);
                             IntPtr itemName = DaldevelProtocolsHelper.NativeUtf8FromString(itemNames[counter]);
-                            GoogleDriveNativeAPI.AddItem(context, _itemId, itemName);
+                            GoogleDriveNativeAPI.AddItem(context, itemIdUtf8, itemName);
 
                             DaldevelProtocolsHelper.FreeNativeUtf8(itemName);
-                            DaldevelProtocolsHelper.FreeNativeUtf8(_itemId);
+                            DaldevelProtocolsHelper.FreeNativeUtf8(itemIdUtf8);
 
                             counter++;
                         }
@@ -675,12 +675,12 @@ namespace Daldevel.Protocols
                         int counter = 0;
                         foreach (string path in itemIds)
                         {
-                            IntPtr _itemId = DaldevelProtocolsHelper.NativeUtf8FromString(path);
+                            IntPtr itemIdUtf8 = DaldevelProtocolsHelper.NativeUtf8FromString(path);
                             IntPtr itemName = DaldevelProtocolsHelper.NativeUtf8FromString(itemNames[counter]);
-                            GoogleDriveNativeAPI.AddItem(context, _itemId, itemName);
+                            GoogleDriveNativeAPI.AddItem(context, itemIdUtf8, itemName);
 
                             DaldevelProtocolsHelper.FreeNativeUtf8(itemName);
-                            DaldevelProtocolsHelper.FreeNativeUtf8(_itemId);
+                            DaldevelProtocolsHelper.FreeNativeUtf8(itemIdUtf8);
 
                             counter++;
                         }
@@ -750,12 +750,12 @@ namespace Daldevel.Protocols
                         int counter = 0;
                         foreach (string itemId in itemIds)
                         {
-                            IntPtr _itemId = DaldevelProtocolsHelper.NativeUtf8FromString(itemId);
+                            IntPtr itemIdUtf8 = DaldevelProtocolsHelper.NativeUtf8FromString(itemId);
                             IntPtr itemName = DaldevelProtocolsHelper.NativeUtf8FromString(itemNames[counter]);
-                            GoogleDriveNativeAPI.AddItem(context, _itemId, itemName);
+                            GoogleDriveNativeAPI.AddItem(context, itemIdUtf8, itemName);
 
                             DaldevelProtocolsHelper.FreeNativeUtf8(itemName);
-                            DaldevelProtocolsHelper.FreeNativeUtf8(_itemId);
+                            DaldevelProtocolsHelper.FreeNativeUtf8(itemIdUtf8);
 
                             counter++;
                         }

@@ -49,7 +49,7 @@ namespace Daldevel.Launcher.Managers
         /// </summary>
         public override bool TryStorePassword(string key, SecureString password)
         {
-            Win32.NativeCredential netiveCredentials = Win32.NativeCredential.GetNativeCredential(new Win32.CredentialReadWrite
+            Win32.NativeCredential nativeCredential = Win32.NativeCredential.GetNativeCredential(new Win32.CredentialReadWrite
             {
                 TargetName = GetCredentialKey(key),
                 CredentialBlob = SecureStringHelper.ToString(password),
@@ -59,7 +59,7 @@ namespace Daldevel.Launcher.Managers
                 Persist = Win32.CRED_PERSIST.CRED_PERSIST_LOCAL_MACHINE,
             });
 
-            return Win32.CredWrite(ref netiveCredentials, 0);
+            return Win32.CredWrite(ref nativeCredential, 0);
         }
 
         /// <summary>

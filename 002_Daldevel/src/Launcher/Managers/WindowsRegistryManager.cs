@@ -87,7 +87,7 @@ namespace Daldevel.Launcher.Managers
         /// </summary>
         private int GetIEMajorVersion()
         {
-            int iveMajorVersion = 0;
+            int ieMajorVersion = 0;
 
             try
             {
@@ -107,7 +107,7 @@ namespace Daldevel.Launcher.Managers
 
                         if (majorEndIndex != -1)
                         {
-                            int.TryParse(ieVersion.Substring(0, majorEndIndex), out iveMajorVersion);
+                            int.TryParse(ieVersion.Substring(0, majorEndIndex), out ieMajorVersion);
                         }
                     }
                 }
@@ -117,7 +117,7 @@ namespace Daldevel.Launcher.Managers
                 logManager.LogException(ex);
             }
 
-            return iveMajorVersion;
+            return ieMajorVersion;
         }
 
         private void SetIEBrowserEmulation()

@@ -81,7 +81,7 @@ namespace Daldevel.Launcher.Sessions
             
             if (control is IVT100Terminal terminal)
             {
-                terminal.NeedPassword += this.TerminalSettingsOnNeedPassword;
+                terminal.NeedPassword += this.TerminalOnNeedPassword;
                 terminal.Connected += onConnected;
                 terminal.Disconnected += onDisconnected;
                 terminal.NeedUser += TerminalControl_NeedUser;
@@ -355,7 +355,7 @@ namespace Daldevel.Launcher.Sessions
             return this.Settings.Username;
         }
         
-        private SecretString TerminalSettingsOnNeedPassword(object o)
+        private SecretString TerminalOnNeedPassword(object o)
         {
             return this.Settings.Password.FromSecureString();
         }

@@ -40,7 +40,7 @@ namespace Daldevel.Launcher.Sessions
             ManualResetEvent mre = new ManualResetEvent(false);
             isConnected = false;
 
-            terminal.NeedPassword += TerminalSettingsOnNeedPassword;
+            terminal.NeedPassword += TerminalOnNeedPassword;
             terminal.Connected += onConnected;
             terminal.Disconnected += onDisconnected;
             terminal.NeedUser += TerminalControl_NeedUser;
@@ -177,6 +177,6 @@ namespace Daldevel.Launcher.Sessions
             return passwordResult.Result;
         }
 
-        private SecretString TerminalSettingsOnNeedPassword(object o) => SecretStringUtils.FromSecureString(Settings.Password);
+        private SecretString TerminalOnNeedPassword(object o) => SecretStringUtils.FromSecureString(Settings.Password);
     }
 }

@@ -97,7 +97,7 @@ namespace Daldevel.Launcher.Sources
         /// <summary>
         /// Waits for the login in progress, if any, to end.
         /// </summary>
-        protected Task LogingCompletionAsync()
+        protected Task LoginCompletionAsync()
         {
             return State == WebSourceState.LoggingIn ? loginCompletion.Task : Task.CompletedTask;
         }

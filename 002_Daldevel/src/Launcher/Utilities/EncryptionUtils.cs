@@ -6,16 +6,16 @@ namespace Daldevel.Launcher.Utilities
 {
     public static class EncryptionUtils
     {
-        private static MD5CryptoServiceProvider mdfiveCryptoServiceProvider = null;
+        private static MD5CryptoServiceProvider md5CryptoServiceProvider = null;
         private static MD5CryptoServiceProvider MD5CryptoServiceProvider
         {
             get
             {
-                if (mdfiveCryptoServiceProvider == null)
+                if (md5CryptoServiceProvider == null)
                 {
-                    mdfiveCryptoServiceProvider = new MD5CryptoServiceProvider();
+                    md5CryptoServiceProvider = new MD5CryptoServiceProvider();
                 }
-                return mdfiveCryptoServiceProvider;
+                return md5CryptoServiceProvider;
             }
         }
 
@@ -119,11 +119,11 @@ namespace Daldevel.Launcher.Utilities
             {
                 if (!decryptorTransforms.TryGetValue(key, out transform))
                 {
-                    var transformTripleDES = new TripleDESCryptoServiceProvider();
+                    var tripleDes = new TripleDESCryptoServiceProvider();
                     byte[] keyData = MD5CryptoServiceProvider.ComputeHash(Encoding.ASCII.GetBytes(key));
-                    transformTripleDES.Key = keyData;
-                    transformTripleDES.Mode = CipherMode.ECB;
-                    transform = transformTripleDES.CreateDecryptor();
+                    tripleDes.Key = keyData;
+                    tripleDes.Mode = CipherMode.ECB;
+                    transform = tripleDes.CreateDecryptor();
                     decryptorTransforms.Add(key, transform);
                 }
             }
@@ -139,11 +139,11 @@ namespace Daldevel.Launcher.Utilities
             {
                 if (!encryptorTransforms.TryGetValue(key, out transform))
                 {
-                    var transformTripleDES = new TripleDESCryptoServiceProvider();
+                    var tripleDes = new TripleDESCryptoServiceProvider();
                     byte[] keyData = MD5CryptoServiceProvider.ComputeHash(Encoding.ASCII.GetBytes(key));
-                    transformTripleDES.Key = keyData;
-                    transformTripleDES.Mode = CipherMode.ECB;
-                    transform = transformTripleDES.CreateEncryptor();
+                    tripleDes.Key = keyData;
+                    tripleDes.Mode = CipherMode.ECB;
+                    transform = tripleDes.CreateEncryptor();
                     encryptorTransforms.Add(key, transform);
                 }
             }

@@ -107,12 +107,12 @@ namespace Daldevel.Launcher.ViewModels
         }
         private bool showLogs;
 
-        private GridLength logsHeigt;
+        private GridLength logsHeight;
 
         public GridLength LogsHeight
         {
-            get => logsHeigt;
-            set => SetValue(ref logsHeigt, value);
+            get => logsHeight;
+            set => SetValue(ref logsHeight, value);
         }
         public bool MediumIconChecked
         {
@@ -247,8 +247,8 @@ namespace Daldevel.Launcher.ViewModels
         public void SetViewModel(ShellListView shellListViews, ShellControlConnector shellControlConnector)
         {
             shellListView = shellListViews;
-            shellControlConnector.FolderChanged += ShellComboBox_FolderOrFileChanged;
-            shellControlConnector.FileChanged += ShellComboBox_FolderOrFileChanged;
+            shellControlConnector.FolderChanged += ShellControlConnector_FolderOrFileChanged;
+            shellControlConnector.FileChanged += ShellControlConnector_FolderOrFileChanged;
             // The starting folder becomes the first history entry, so Back has somewhere to return
             // to after the first change.
             localPathHistory.Add(shellListView.Path);
@@ -476,7 +476,7 @@ namespace Daldevel.Launcher.ViewModels
             IsRemoteForwardEnabled = remotePathHistory != null && remotePathPosition < remotePathHistory.Count - 1;
         }
 
-        private void ShellComboBox_FolderOrFileChanged(object o, EventArgs e)
+        private void ShellControlConnector_FolderOrFileChanged(object o, EventArgs e)
         {
             // The path is added only if it is not already the last entry. This keeps back
             // navigation from setting the path again and adding a duplicate.

@@ -44,7 +44,7 @@ namespace Daldevel.Launcher.Views
             shellListView.Control.BeforeShellDrop += ControlOnBeforeShellDrop;
 
             // The view menu sets its check marks as it opens.
-            viewMenu.SubmenuOpened += (sender, args) => BarPopupBase_OnOpening(sender, new CancelEventArgs());
+            viewMenu.SubmenuOpened += (sender, args) => ViewMenu_OnSubmenuOpened(sender, new CancelEventArgs());
 
             // Keeps the newest log text in view.
             txtLogs.TextChanged += (sender, args) =>
@@ -53,7 +53,7 @@ namespace Daldevel.Launcher.Views
             };
         }
 
-        private void BarPopupBase_OnOpening(object sender, CancelEventArgs e)
+        private void ViewMenu_OnSubmenuOpened(object sender, CancelEventArgs e)
         {
             viewModel.FileViewMenuOpeningCommand.Execute(null);
         }

@@ -337,45 +337,45 @@ namespace Daldevel.Launcher.Views
 
         private void InsertMissingKeyState(byte[] keyState)
         {
-            const int VK_UID_LSHIFT = 0xFFE1;
-            const int VK_UID_RSHIFT = 0xFFE2;
-            const int VK_UID_LCTRL = 0xFFE3;
-            const int VK_UID_RCTRL = 0xFFE4;
-            const int VK_UID_LALT = 0xFFE9;
-            const int VK_UID_RALT = 0xFFEA;
+            const int XK_Shift_L = 0xFFE1;
+            const int XK_Shift_R = 0xFFE2;
+            const int XK_Control_L = 0xFFE3;
+            const int XK_Control_R = 0xFFE4;
+            const int XK_Alt_L = 0xFFE9;
+            const int XK_Alt_R = 0xFFEA;
 
             // A byte with the high bit set (0x80) marks the key as down in a Windows key-state
             // array. The codes checked here are the same values that specialKeys uses for Shift,
             // Ctrl and Alt.
-            if (this.pressedKeys.Contains(VK_UID_LSHIFT))
+            if (this.pressedKeys.Contains(XK_Shift_L))
             {
                 keyState[(int)Keys.ShiftKey] = 0x80;
                 keyState[(int)Keys.LShiftKey] = 0x80;
             }
 
-            if (this.pressedKeys.Contains(VK_UID_RSHIFT))
+            if (this.pressedKeys.Contains(XK_Shift_R))
             {
                 keyState[(int)Keys.RShiftKey] = 0x80;
             }
 
-            if (this.pressedKeys.Contains(VK_UID_LCTRL))
+            if (this.pressedKeys.Contains(XK_Control_L))
             {
                 keyState[(int)Keys.ControlKey] = 0x80;
                 keyState[(int)Keys.LControlKey] = 0x80;
             }
 
-            if (this.pressedKeys.Contains(VK_UID_RCTRL))
+            if (this.pressedKeys.Contains(XK_Control_R))
             {
                 keyState[(int)Keys.RControlKey] = 0x80;
             }
 
-            if (this.pressedKeys.Contains(VK_UID_LALT))
+            if (this.pressedKeys.Contains(XK_Alt_L))
             {
                 keyState[(int)Keys.Menu] = 0x80;
                 keyState[(int)Keys.LMenu] = 0x80;
             }
 
-            if (this.pressedKeys.Contains(VK_UID_RALT))
+            if (this.pressedKeys.Contains(XK_Alt_R))
             {
                 keyState[(int)Keys.RMenu] = 0x80;
             }
@@ -401,7 +401,7 @@ namespace Daldevel.Launcher.Views
             {
                 // Held keys are recorded so that SendAllKeyUp can release them on focus loss. The
                 // set has no effect on which handler receives the event.
-                this.listParam.Add(param);
+                this.heldKeys.Add(param);
                 this.HandleKeyDown(param, extended);
             }
             else if (wParam == (IntPtr)WindowMessage.WM_KEYUP || wParam == (IntPtr)WindowMessage.WM_SYSKEYUP)
@@ -409,7 +409,7 @@ namespace Daldevel.Launcher.Views
                 // The matching key-down entry is found by scan code and virtual key only, because
                 // flags and other fields differ between the down and up events. If there is no
                 // match, FirstOrDefault yields a default struct and the Remove call does nothing.
-                this.listParam.Remove(this.listParam.FirstOrDefault(x => x.ScanCode == param.ScanCode && x.VkCode == param.VkCode));
+                this.heldKeys.Remove(this.heldKeys.FirstOrDefault(x => x.ScanCode == param.ScanCode && x.VkCode == param.VkCode));
                 this.HandleKeyUp(param, extended);
             }
         }
@@ -433,7 +433,7 @@ namespace Daldevel.Launcher.Views
 
         private void SendAllKeyUp()
         {
-            foreach (var param in this.listParam)
+            foreach (var param in this.heldKeys)
             {
                 bool extended = (param.Flags & LowLevelKeyboardFlags.Extended) != 0;
 
@@ -442,10 +442,10 @@ namespace Daldevel.Launcher.Views
 
             // The set is cleared after the loop because removing entries while enumerating a
             // HashSet throws.
-            this.listParam.Clear();
+            this.heldKeys.Clear();
         }
 
-        private readonly HashSet<LowLevelKeyboardStruct> listParam = new HashSet<LowLevelKeyboardStruct>();
+        private readonly HashSet<LowLevelKeyboardStruct> heldKeys = new HashSet<LowLevelKeyboardStruct>();
         private readonly HashSet<uint> pressedKeys = new HashSet<uint>();
 
         private static readonly Dictionary<Keys, uint> specialKeys = new Dictionary<Keys, uint>()

@@ -235,9 +235,9 @@ namespace Daldevel.Launcher.Sessions.Wayk
         
         private void Sharee_OnChannelOpen(NowSharee sharee, NowChannel channel)
         {
-            if (channel is NowFileTransferChannel opendChannel)
+            if (channel is NowFileTransferChannel openedChannel)
             {
-                FileTransferChannel = opendChannel;
+                FileTransferChannel = openedChannel;
                 FileTransferChannel.Start();
 
                 FileTransferChannel.OnFinish += FileTransferChannel_OnFinish;

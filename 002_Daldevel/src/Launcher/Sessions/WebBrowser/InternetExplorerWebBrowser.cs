@@ -473,8 +473,8 @@ namespace Daldevel.Launcher.Sessions.WebBrowser
         private async void ControlOnNavigated(object sender, EventArgs eventArgs)
         {
             // The favicon is looked up by host only; a page without a host has none.
-            var favorIconLink = await WindowsWebBrowserUtility.GetFaviconAsync(control.Url?.Host);
-            FaviconUrlChanged?.Invoke(this, favorIconLink);
+            var faviconUrl = await WindowsWebBrowserUtility.GetFaviconAsync(control.Url?.Host);
+            FaviconUrlChanged?.Invoke(this, faviconUrl);
             EndLoading?.Invoke(null, EventArgs.Empty);
         }
 

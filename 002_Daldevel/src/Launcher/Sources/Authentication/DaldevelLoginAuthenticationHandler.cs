@@ -58,7 +58,7 @@ namespace Daldevel.Launcher.Sources.Authentication
         /// </summary>
         internal static Task<DaldevelLoginCredentials> PollTokenAsync(HttpClient httpClient, DaldevelLoginAuthenticationParameters authParams, DeviceAuthenticationResult content)
         {
-            DaldevelLoginCredentials tempUserStore = null;
+            DaldevelLoginCredentials credentials = null;
 
             return Task.Run(async () =>
             {
@@ -97,7 +97,7 @@ namespace Daldevel.Launcher.Sources.Authentication
                             string email = userClaims.GetClaimValue("username");
                             string gravatarImageUrl = userClaims.GetClaimValue("picture");
                             string privateKey = userClaims.GetClaimValue("private_key");
-                            tempUserStore = new DaldevelLoginCredentials(email, deviceAuthTokenResult.AccessToken, deviceAuthTokenResult.RefreshToken, gravatarImageUrl, privateKey);
+                            credentials = new DaldevelLoginCredentials(email, deviceAuthTokenResult.AccessToken, deviceAuthTokenResult.RefreshToken, gravatarImageUrl, privateKey);
 
                             AuthenticationComplete = true;
                             break;
@@ -120,7 +120,7 @@ namespace Daldevel.Launcher.Sources.Authentication
                     LauncherApp.Current.Get<LogManager>().LogException(ex);
                 }
 
-                return tempUserStore;
+                return credentials;
             });
         }
 

@@ -41,7 +41,7 @@ namespace Daldevel.Launcher.Sources.Dps
         {
             if (State == WebSourceState.LoggingIn)
             {
-                await LogingCompletionAsync();
+                await LoginCompletionAsync();
             }
 
             if (State != WebSourceState.LoggedIn)

@@ -85,7 +85,7 @@ namespace Daldevel.Launcher.Sources.Hub
                 Locale = locale,
                 Email = email,
                 SafePassword = StringHelper.ByteArrayToHexString(AdvancedEncryptionUtility.AesWithIVEncrypt(Encoding.UTF8.GetBytes(SecureStringHelper.ToString(masterKey)), SessionKey)),
-                SafeSessionKey = GenerateSessionKey(asset.PublicKey, SessionKey)
+                SafeSessionKey = WrapSessionKey(asset.PublicKey, SessionKey)
             };
 
             try
@@ -112,7 +112,7 @@ namespace Daldevel.Launcher.Sources.Hub
         /// bytes before encryption, so 32 bytes become 64 characters. Passing false selects PKCS#1
         /// v1.5 padding, which the server has to match.
         /// </summary>
-        private string GenerateSessionKey(Common.PublicKey publicKey, byte[] sessionKey)
+        private string WrapSessionKey(Common.PublicKey publicKey, byte[] sessionKey)
         {
             var rsaParameters = new RSAParameters();
             rsaParameters.Exponent = StringHelper.HexStringToByteArray(publicKey.Exponent);

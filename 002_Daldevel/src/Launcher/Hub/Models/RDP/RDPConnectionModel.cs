@@ -19,7 +19,7 @@ namespace Daldevel.Launcher.Hub.Models.RDP
         /// the old key are no longer found, so the getter falls back to its default.
         /// </summary>
         private readonly string adminModeKey = "!AdminMode";
-        private readonly string allowBackroundInputKey = "!AllowBGInpt";
+        private readonly string allowBackgroundInputKey = "!AllowBGInpt";
         private readonly string animationsKey = "!Animations";
         private readonly string authentificationLevelKey = "!AuthLevel";
         private readonly string autoReconnectionKey = "!AutoRecon";
@@ -105,12 +105,12 @@ namespace Daldevel.Launcher.Hub.Models.RDP
         {
             get
             {
-                var property = this.GetProperty(this.allowBackroundInputKey);
+                var property = this.GetProperty(this.allowBackgroundInputKey);
 
                 return property != null && property.BooleanValues.Length != 0 && property.BooleanValues[0];
             }
 
-            set => this.SetProperty(this.allowBackroundInputKey, value, AssetPropertyType.Boolean);
+            set => this.SetProperty(this.allowBackgroundInputKey, value, AssetPropertyType.Boolean);
         }
 
         public bool Animations
@@ -999,10 +999,10 @@ namespace Daldevel.Launcher.Hub.Models.RDP
 
                     // ToString gives the member name, for example "R1920x1200". The regex then
                     // takes the two numbers from that name.
-                    var cup = screenSizeRegex.Match(this.ScreenSize.ToString());
+                    var match = screenSizeRegex.Match(this.ScreenSize.ToString());
 
-                    width = int.Parse(cup.Groups[1].Value);
-                    height = int.Parse(cup.Groups[2].Value);
+                    width = int.Parse(match.Groups[1].Value);
+                    height = int.Parse(match.Groups[2].Value);
 
                     break;
             }

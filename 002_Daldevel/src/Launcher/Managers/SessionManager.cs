@@ -70,7 +70,7 @@ namespace Daldevel.Launcher.Managers
 
         #region Properties 
 
-        public InternalSession[] Sessions => sessions.Values.Cast<InternalSession>().ToArray();
+        public InternalSession[] Sessions => sessions.Values.ToArray();
 
         #endregion
         #region Session actions

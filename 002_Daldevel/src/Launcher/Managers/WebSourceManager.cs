@@ -223,9 +223,9 @@ namespace Daldevel.Launcher.Managers
                 return;
             // The source is cleared before the remote logout, so listeners see the logout right
             // away even if LogoutAsync fails.
-            var webClient = currentWebSource;
+            var webSource = currentWebSource;
             CurrentWebSource = null;
-            await webClient.LogoutAsync();
+            await webSource.LogoutAsync();
         }
 
     }

@@ -203,9 +203,7 @@ namespace Daldevel.Launcher.DaldevelProtocols.Factory
             // unchanged.
             scpClient.ProxyHost = scpSettings.ProxyUrl;
             scpClient.ProxyUser = scpSettings.ProxyUserName;
-            var secureString = scpSettings.ProxyPasswordItem.FromSecureString();
-
-            scpClient.ProxyPassword = secureString;
+            scpClient.ProxyPassword = scpSettings.ProxyPasswordItem.FromSecureString();
             scpClient.ProxyPort = scpSettings.ProxyPort;
 
             switch (scpSettings.ProxyTunnelType)

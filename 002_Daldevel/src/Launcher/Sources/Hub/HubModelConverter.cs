@@ -8,7 +8,6 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.Utils;
 using ApiModels = Daldevel.Launcher.Api;
-using Session = Daldevel.Launcher.Api;
 
 namespace Daldevel.Launcher.Sources.Hub
 {
@@ -849,7 +848,7 @@ namespace Daldevel.Launcher.Sources.Hub
             // The VNC password is read from SafePassword, or from MsSafePassword when SafePassword
             // is null or whitespace. That fallback applies only without credConnection. Port 0
             // becomes 5900, the usual VNC port.
-            return new ApiModels.VncSettings(Session.SessionType.VNC)
+            return new ApiModels.VncSettings(ApiModels.SessionType.VNC)
             {
                 Hostname = connection.VNC.Host,
                 Port = connection.VNC.Port == 0 ? 5900 : connection.VNC.Port,
@@ -1304,8 +1303,6 @@ namespace Daldevel.Launcher.Sources.Hub
             if (String.IsNullOrEmpty(address))
                 return defaultValue;
 
-            string addressToCheck = address;
-
             // The 150 ms match timeout bounds how long a pathological input can keep the engine
             // busy. When it is exceeded, Regex raises RegexMatchTimeoutException, and nothing here
             // catches it, so the exception reaches ConvertSettings' caller.
@@ -1313,7 +1310,7 @@ namespace Daldevel.Launcher.Sources.Hub
 
             // Result("${port}") is safe only because Success was checked first; Result on a failed
             // match throws.
-            if (regex.Match(addressToCheck).Success && int.TryParse(regex.Match(addressToCheck).Result("${port}"), out int port))
+            if (regex.Match(address).Success && int.TryParse(regex.Match(address).Result("${port}"), out int port))
             {
                 return port;
             }

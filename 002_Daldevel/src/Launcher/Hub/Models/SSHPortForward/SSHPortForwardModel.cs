@@ -431,7 +431,7 @@ namespace Daldevel.Launcher.Hub.Models.SSHPortForward
         /// </summary>
         public override SessionSettings ToLauncherModel()
         {
-            SshPortForwardSettings sshPortForwardSettings = new SshPortForwardSettings
+            return new SshPortForwardSettings
             {
                 Hostname = Host,
                 Port = HostPort == 0 ? 22 : HostPort,
@@ -452,8 +452,6 @@ namespace Daldevel.Launcher.Hub.Models.SSHPortForward
                 ReconnectDelay = ReconnectDelay,
                 PortForwards = PortForwards?.Select(item => new Api.PortForward(item.Source, item.SourcePort, item.Destination, item.DestinationPort, item.Mode)).ToArray() ?? Array.Empty<Api.PortForward>()
             };
-
-            return sshPortForwardSettings;
         }
         
         /// <summary>

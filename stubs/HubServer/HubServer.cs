@@ -149,8 +149,8 @@ namespace HubStandIn
             foreach (var secret in entry.Descendants().OfType<JObject>().Where(o => o.Count == 2 && o["Data"]?.Type == JTokenType.String && o["Type"] != null).ToList())
             {
                 var type = (int)secret["Type"];
-                var data = Crypto.EncryptWithKey(Encoding.UTF8.GetBytes((string)secret["Data"]), type == 0 ? stored.SensitiveKey : stored.PasswordKey);
-                secret.Replace(new JObject { ["Data"] = Convert.ToBase64String(data), ["Type"] = type }.ToString(Formatting.None));
+                var encrypted = Crypto.EncryptWithKey(Encoding.UTF8.GetBytes((string)secret["Data"]), type == 0 ? stored.SensitiveKey : stored.PasswordKey);
+                secret.Replace(new JObject { ["Data"] = Convert.ToBase64String(encrypted), ["Type"] = type }.ToString(Formatting.None));
             }
 
             stored.Data = Convert.ToBase64String(Crypto.EncryptWithKey(Encoding.UTF8.GetBytes(entry.ToString(Formatting.None)), hubKey));

@@ -93,7 +93,7 @@ namespace DevExpress.Xpf.Grid
         /// <summary>
         /// Follows a property path ("A.B") from an item; null where a step is missing.
         /// </summary>
-        internal static object GetValue(object item, string path)
+        internal static object GetPathValue(object item, string path)
         {
             if (string.IsNullOrEmpty(path))
             {
@@ -193,7 +193,7 @@ namespace DevExpress.Xpf.Grid
 
             public int Compare(object x, object y)
             {
-                var e = new TreeListCustomColumnSortEventArgs(column, GetValue(x, column.FieldName), GetValue(y, column.FieldName));
+                var e = new TreeListCustomColumnSortEventArgs(column, GetPathValue(x, column.FieldName), GetPathValue(y, column.FieldName));
                 view.OnCustomColumnSort(e);
 
                 int result;

@@ -54,7 +54,7 @@ namespace DevExpress.Xpf.Grid
 
         internal IEnumerable Children => string.IsNullOrEmpty(view.ChildNodesPath)
             ? null
-            : TreeListControl.GetValue(Content, view.ChildNodesPath) as IEnumerable;
+            : TreeListControl.GetPathValue(Content, view.ChildNodesPath) as IEnumerable;
 
         internal TreeViewItem Container
         {

@@ -1016,15 +1016,7 @@ namespace Daldevel.Protocols
             {
                 inProgressTransfers.Add(transfer, new TransferProgress());
                 IntPtr transferId = TransferNativeAPI.GetTransferTag(transfer);
-                try
-                {
-                    idTransferMap[transferId] = transfer;
-                }
-                catch (ArgumentException)
-                {
-                    // This transfer is a background transfer, it has a zero id because it is not controlled
-                    // by the application
-                }
+                idTransferMap[transferId] = transfer;
                 return transferId;
             }
             return IntPtr.Zero;

@@ -1486,11 +1486,7 @@ namespace Daldevel.Protocols
 
                     IntPtr transferId = TransferNativeAPI.GetTransferTag(transfer);
 
-                    try
-                    {
-                        idTransferMap[transferId] = transfer;
-                    }
-                    catch (ArgumentException) { }
+                    idTransferMap[transferId] = transfer;
 
                     return transferId;
                 }

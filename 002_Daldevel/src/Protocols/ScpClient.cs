@@ -850,15 +850,9 @@ namespace Daldevel.Protocols
             {
                 inProgressTransfers.Add(transfer, new TransferProgress());
                 var id = TransferNativeAPI.GetTransferTag(transfer);
-                try
-                {
-                    // The id map keeps the latest handle registered for a tag, so a resumed
-                    // transfer maps to the new handle that resuming produces.
-                    idTransferMap[id] = transfer;
-                }
-                catch (ArgumentException)
-                {
-                }
+                // The id map keeps the latest handle registered for a tag, so a resumed
+                // transfer maps to the new handle that resuming produces.
+                idTransferMap[id] = transfer;
 
                 return id;
             }

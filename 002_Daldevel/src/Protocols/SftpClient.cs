@@ -879,13 +879,9 @@ namespace Daldevel.Protocols
 			{
 				inProgressTransfers.Add(transfer, new TransferProgress());
 				IntPtr tTransferId = TransferNativeAPI.GetTransferTag(transfer);
-				try
-				{
-					// A resumed transfer can keep the tag of an id that is still mapped, and then
-					// the id is mapped to the new transfer.
-					idTransferMap[tTransferId] = transfer;
-				}
-				catch (ArgumentException) { }
+				// A resumed transfer can keep the tag of an id that is still mapped, and then
+				// the id is mapped to the new transfer.
+				idTransferMap[tTransferId] = transfer;
 				return tTransferId;
 			}
 			return IntPtr.Zero;

@@ -959,13 +959,7 @@ namespace Daldevel.Protocols
 			{
 				inProgressTransfers.Add(transfer, new TransferProgress());
 				IntPtr transferId = TransferNativeAPI.GetTransferTag(transfer);
-				try
-				{
-					idTransferMap[transferId] = transfer;
-                }
-				catch (ArgumentException)
-				{
-				}
+				idTransferMap[transferId] = transfer;
 
 				return transferId;
 			}

@@ -24,6 +24,11 @@ namespace Daldevel.Tests.Core
             Assert.IsType<DerivedDiagnostics>(services.Get<BaseDiagnostics>());
             Assert.Same(services.Get<BaseDiagnostics>(), services.Get<DerivedDiagnostics>());
 
+            // A class that wins its own slot but loses the clock's to a higher priority keeps out
+            // of the clock's slot.
+            Assert.IsType<PreciseClock>(services.Get<Clock>());
+            Assert.IsType<Stopwatch>(services.Get<Stopwatch>());
+
             // A service whose constructor needs an unregistered type is left out.
             Assert.Null(services.Get<Orphan>());
             Assert.Same(services, services.Get<IDependencyService>());
@@ -32,6 +37,12 @@ namespace Daldevel.Tests.Core
         private class TestAssemblyProvider : IDependencyServiceAssemblyProvider
         {
             public IEnumerable<Assembly> GetAssemblies() => new[] { typeof(DependencyServiceTests).Assembly };
+        }
+
+        [DependencyService(typeof(Stopwatch))]
+        [DependencyService(typeof(Clock))]
+        public class Stopwatch : Clock
+        {
         }
 
         [DependencyService(typeof(Report))]
@@ -47,6 +58,11 @@ namespace Daldevel.Tests.Core
 
         [DependencyService(typeof(Clock))]
         public class Clock
+        {
+        }
+
+        [DependencyService(typeof(Clock), 1)]
+        public class PreciseClock : Clock
         {
         }
 

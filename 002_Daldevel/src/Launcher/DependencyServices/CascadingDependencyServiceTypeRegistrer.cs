@@ -36,6 +36,7 @@ namespace Daldevel.Launcher.DependencyServices
                 return;
             }
 
+            var providedTypes = types.ToArray();
             int previousCount;
             do
             {
@@ -52,8 +53,12 @@ namespace Daldevel.Launcher.DependencyServices
                         foreach (var attribute in type.GetCustomAttributes<DependencyServiceAttribute>())
                         {
                             // The same instance is registered under every service type the class
-                            // declares.
-                            this.dependencyService.Register(attribute.ServiceType, instance);
+                            // declares, but for one that another provided class declares with a
+                            // higher priority.
+                            if (!providedTypes.Any(t => t.GetCustomAttributes<DependencyServiceAttribute>().Any(a => a.ServiceType == attribute.ServiceType && a.Priority > attribute.Priority)))
+                            {
+                                this.dependencyService.Register(attribute.ServiceType, instance);
+                            }
                         }
 
                         types.RemoveAt(i);

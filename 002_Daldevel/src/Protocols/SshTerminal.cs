@@ -895,7 +895,7 @@ namespace Daldevel.Protocols
                     return ScrollbackLines;
 
                 case ValueId.ID_VALUE_TERMINAL_LOCAL_ECHO:
-                    return LocalEcho == TriState.ForceOff ? 1 : 0;
+                    return LocalEcho == TriState.ForceOn ? 1 : 0;
 
                 case ValueId.ID_VALUE_TERMINAL_VIRTUAL_LINE_END:
                     return 1;

@@ -45,8 +45,10 @@ namespace Daldevel.Launcher.Sessions
             {
                 proxy.Start();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                LauncherApp.Current.Get<LogManager>().LogException(e);
+                return Result.FromError(MsgResources.ConnectionFailed, string.Format(MsgResources.UnableToConnectToHostX, settings.Hostname));
             }
             
             this.Settings.Hostname = "127.0.0.1";
